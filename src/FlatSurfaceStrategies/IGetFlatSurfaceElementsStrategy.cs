@@ -1,0 +1,14 @@
+using Autodesk.Revit.DB;
+using SelsaVex.Models;
+using System.Collections.Generic;
+
+namespace SelsaVex.FlatSurfaceStrategies
+{
+    /// <summary>
+    /// Collects the flat surface elements of a 3D view for one export type.
+    /// </summary>
+    public interface IGetFlatSurfaceElementsStrategy
+    {
+        public List<FlatSurfaceElement> GetFlatSurfaceElements(View3D view3d, ExportType type);
+    }
+}

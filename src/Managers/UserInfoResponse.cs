@@ -1,0 +1,18 @@
+using Newtonsoft.Json;
+using System.Net.Http;
+using System.Net.Http.Json;
+
+namespace SelsaVex.Managers
+{
+    /// <summary>
+    /// Outer wrapper of the reply, with the account under data.
+    /// </summary>
+    [JsonObject(MemberSerialization.Fields)]
+    internal class UserInfoResponse
+    {
+        /// <summary>
+        /// Null when the reply has no data value.
+        /// </summary>
+        public UserInfo? data;
+    }
+}

@@ -1,0 +1,75 @@
+using Autodesk.Revit.DB;
+
+namespace SelsaVex.Models;
+
+/// <summary>
+/// Path of element ids from the root document through nested link instances down to the target
+/// element.
+/// </summary>
+internal class LinkedElementIdPath
+{
+    public readonly List<ElementId> ElementIds = [];
+
+    public LinkedElementIdPath(IEnumerable<ElementId> elementIds)
+    {
+        ElementIds.AddRange(elementIds);
+    }
+
+    public override string ToString()
+    {
+        return string.Join("/", ElementIds.Select(id => id.ToString()));
+    }
+
+    /// <summary>
+    /// Returns null when an intermediate id is not a link instance. An empty path throws on the
+    /// final index.
+    /// </summary>
+    public Element? GetElement(Document rootDocument)
+    {
+        Document current = rootDocument;
+        // Every id but the last must be a link instance; the last id is looked up in the innermost
+        // linked document.
+        foreach (ElementId id in ElementIds[..^1])
+        {
+            if (current.GetElement(id) is not RevitLinkInstance linkInstance)
+            {
+                return null;
+            }
+            current = linkInstance.GetLinkDocument();
+        }
+        return current.GetElement(ElementIds[^1]);
+    }
+
+    /// <summary>
+    /// Only the first link's transform is returned, so nested link transforms are not composed; a
+    /// single-id path yields identity.
+    /// </summary>
+    public Transform? GetFirstLinkTotalTransform(Document rootDocument)
+    {
+        Document current = rootDocument;
+        return ElementIds.Count > 1
+            ? (current.GetElement(ElementIds[0]) as RevitLinkInstance)?.GetTotalTransform()
+            : Transform.Identity;
+    }
+
+    public override bool Equals(object? obj)
+    {
+        if (obj is not LinkedElementIdPath other) return false;
+        if (ElementIds.Count != other.ElementIds.Count) return false;
+
+        // Compares by id value rather than ElementId reference, so paths rebuilt from the same ids
+        // are equal.
+        return ElementIds.Zip(other.ElementIds, (left, right) => left.Value == right.Value).All(pair => pair);
+    }
+
+    public override int GetHashCode()
+    {
+        // Hash mixes the count and each id value in order, consistent with Equals.
+        int hash = ElementIds.Count.GetHashCode();
+        foreach (var id in ElementIds)
+        {
+            hash = HashCode.Combine(hash, id.Value.GetHashCode());
+        }
+        return hash;
+    }
+}

@@ -1,0 +1,71 @@
+using Autodesk.Revit.DB;
+using SelsaVex.Storages;
+
+namespace SelsaVex.Models
+{
+    internal class ProjectLocationInformation
+    {
+        public XYZ Position { get; private set; } = XYZ.Zero;
+        public double AngleToNorth { get; private set; } = 0.0;
+
+        public static ProjectLocationInformation FromDocument(Document doc)
+        {
+            ProjectLocationInformation result = new ProjectLocationInformation();
+
+            Element? element = new FilteredElementCollector(doc)
+                .WhereElementIsNotElementType()
+                .OfCategory(BuiltInCategory.OST_ProjectBasePoint)
+                .FirstElement();
+
+            if (element is null)
+            {
+                return result;
+            }
+
+            // Angle from project north to true north in radians, as stored on the project base
+            // point.
+            BuiltInParameter builtInParameter = BuiltInParameter.BASEPOINT_ANGLETON_PARAM;
+
+            double angle = element.get_Parameter(builtInParameter).AsDouble();
+            result.AngleToNorth = angle;
+
+            // The stored origin choice decides which point supplies Position; InternalOrigin keeps
+            // it at zero.
+            OriginType originType = new ProjectInfoStorage(doc).OriginType;
+            switch (originType)
+            {
+                case OriginType.InternalOrigin:
+                    return result;
+                case OriginType.BasePoint:
+                    // Uses the bounding box minimum of the point's glyph in the active view as its
+                    // location; the box may be null when the point is hidden there.
+                    BoundingBoxXYZ boundingBox = element.get_BoundingBox(doc.ActiveView);
+                    result.Position = boundingBox.Min;
+                    break;
+                case OriginType.SurveyPoint:
+                    Element? surveyPointElement = new FilteredElementCollector(doc)
+                        .OfCategory(BuiltInCategory.OST_SharedBasePoint)
+                        .FirstElement();
+                    // No survey point leaves Position at zero while keeping the angle.
+                    if (surveyPointElement is null)
+                    {
+                        return result;
+                    }
+                    BoundingBoxXYZ surveyPointBoundingBox = surveyPointElement.get_BoundingBox(doc.ActiveView);
+                    result.Position = surveyPointBoundingBox.Min;
+                    break;
+            }
+
+            return result;
+        }
+
+        public Transform AsTransform()
+        {
+            // Rotates about negative Z by the angle after translating by Position, since Multiply
+            // applies the right-hand transform first.
+            return Transform
+                .CreateRotation(-XYZ.BasisZ, AngleToNorth)
+                .Multiply(Transform.CreateTranslation(Position));
+        }
+    }
+}
