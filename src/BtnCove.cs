@@ -3,6 +3,7 @@ using System.Windows.Media.Imaging;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
+using Autodesk.Revit.UI.Events;
 using System.Reflection;
 using SelsaVex.Events;
 using System.Windows;
@@ -15,7 +16,7 @@ namespace SelsaVex
     /// changes how every command in this assembly may modify the document.
     /// </summary>
     [Transaction(TransactionMode.Manual), Regeneration(RegenerationOption.Manual)]
-    class BtnCove : IExternalApplication
+    public class BtnCove : IExternalApplication
     {
         /// <summary>
         /// Builds the ribbon tab, panel and buttons once per session. Any exception here is shown
@@ -53,19 +54,19 @@ namespace SelsaVex
                 button.LargeImage = LoadPngImgSource("SelsaVex.Resources.icon-cove.tool-32.png");
                 // Buttons appear in the order they are added, so the link button sits between the
                 // export and login buttons.
-                PushButtonData d5 = new PushButtonData(buttonDataId5, "Link to\nProject", Assembly.GetExecutingAssembly().Location, "SelsaVex.EventLaunchLinker");
+                PushButtonData d5 = new PushButtonData(buttonDataId5, "Link to\nProject", Assembly.GetExecutingAssembly().Location, "SelsaVex.SwitchProject");
                 button = ribbonPanel.AddItem(d5) as PushButton;
                 button.ToolTip = "Link to an existing or new cove.tool project.";
                 button.LongDescription = "Link the Revit model to an existing cove.tool project, or create a new project. This is required for exporting to cove.tool.";
                 button.Image = LoadPngImgSource("SelsaVex.Resources.file-link-16.png");
                 button.LargeImage = LoadPngImgSource("SelsaVex.Resources.file-link-32.png");
-                PushButtonData d2 = new PushButtonData(buttonDataId2, "Login", Assembly.GetExecutingAssembly().Location, "SelsaVex.EventAuth");
+                PushButtonData d2 = new PushButtonData(buttonDataId2, "Login", Assembly.GetExecutingAssembly().Location, "SelsaVex.UpdateCreds");
                 button = ribbonPanel.AddItem(d2) as PushButton;
                 button.ToolTip = "Login to your cove.tool account.";
                 button.LongDescription = "Login to your cove.tool account to take advantage of climate and product data tailored to your project. Required for exporting data to cove.tool for analysis.";
                 button.Image = LoadPngImgSource("SelsaVex.Resources.icon-log-in.png");
                 button.LargeImage = LoadPngImgSource("SelsaVex.Resources.icon-log-in.png");
-                PushButtonData d3 = new PushButtonData(buttonDataId3, "Export\nAll\nViews", Assembly.GetExecutingAssembly().Location, "SelsaVex.EventLaunchExporter");
+                PushButtonData d3 = new PushButtonData(buttonDataId3, "Export\nAll\nViews", Assembly.GetExecutingAssembly().Location, "SelsaVex.ExportAll");
                 button = ribbonPanel.AddItem(d3) as PushButton;
                 button.ToolTip = "Export all enabled 3D views to cove.tool.";
                 button.LongDescription = "If the 3D views or Elements have the proper Cove Parameters applied, will export all enabled 3D views to the cove.tool for analysis.";

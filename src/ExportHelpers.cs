@@ -15,7 +15,6 @@ using System.Linq;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Point = SelsaVex.Models.Point;
 
 namespace SelsaVex
 {
@@ -42,7 +41,7 @@ namespace SelsaVex
         /// <summary>
         /// Thin entry point that passes every argument straight to ExecuteExportCommand.
         /// </summary>
-        public static Result ExecuteCommand(ExternalCommandData commandData, CoveExportType type, bool askConfirmation, bool showResult, TriangleCounterUtils triangleCounter = null)
+        public static Result ExecuteCommand(ExternalCommandData commandData, CoveExportType type, bool askConfirmation = true, bool showResult = true, TriangleCounterUtils triangleCounter = null)
         {
             return ExecuteExportCommand(commandData, type, askConfirmation, showResult, triangleCounter);
         }
@@ -232,9 +231,9 @@ namespace SelsaVex
                     triangleCounter = new TriangleCounterUtils();
                 }
                 triangleCounter.SetType(type);
-                // Other types look for a view named "3D - cove.tool <description>". If it is
+                // Other types look for a view named "3D - velvono <description>". If it is
                 // missing, the current active view is used, provided it is 3D.
-                var view3d = new FilteredElementCollector(doc).WhereElementIsNotElementType().FirstOrDefault(x => x is View3D && x.Name.Equals($"3D - cove.tool {type.Description.ToLower()}")) as View3D;
+                var view3d = new FilteredElementCollector(doc).WhereElementIsNotElementType().FirstOrDefault(x => x is View3D && x.Name.Equals($"3D - velvono {type.Description.ToLower()}")) as View3D;
 
 
                 if (view3d != null)
@@ -321,7 +320,7 @@ namespace SelsaVex
                 }
                 else
                 {
-                    var view3d = new FilteredElementCollector(doc).WhereElementIsNotElementType().FirstOrDefault(x => x is View3D && x.Name.Equals($"3D - cove.tool {item.Description.ToLower()}")) as View3D;
+                    var view3d = new FilteredElementCollector(doc).WhereElementIsNotElementType().FirstOrDefault(x => x is View3D && x.Name.Equals($"3D - velvono {item.Description.ToLower()}")) as View3D;
 
                     if (view3d == null) throw new Exception("No suitable combined view3D type could be found in the document.");
                     commandData.Application.ActiveUIDocument.ActiveView = view3d;
@@ -635,7 +634,7 @@ namespace SelsaVex
                     }
                     else
                     {
-                        var view3d = new FilteredElementCollector(doc).WhereElementIsNotElementType().FirstOrDefault(x => x is View3D && x.Name.Equals($"3D - cove.tool {item.Description.ToLower()}")) as View3D;
+                        var view3d = new FilteredElementCollector(doc).WhereElementIsNotElementType().FirstOrDefault(x => x is View3D && x.Name.Equals($"3D - velvono {item.Description.ToLower()}")) as View3D;
 
                         if (view3d == null) throw new Exception("No suitable combined view3D type could be found in the document.");
                         commandData.Application.ActiveUIDocument.ActiveView = view3d;

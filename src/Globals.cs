@@ -19,9 +19,12 @@ namespace SelsaVex
             get
             {
                 // Evaluated on every access, so a change to IsStaging applies to the next request.
-                return UserInfoStorage.IsStaging ? "https://app-staging.velvono.example/api/v2/" : "https://app.velvono.example/api/v2/";
+                // An api_url setting points every request at another server, such as a local one.
+                return UserInfoStorage.ApiUrl ?? (UserInfoStorage.IsStaging ? "https://app-staging.velvono.example/api/v2/" : "https://app.velvono.example/api/v2/");
             }
         }
+        public static String TAB_NAME { get { return "SelsaVex"; } }
+        public static String PANEL_NAME { get { return "Export"; } }
         public static long MAXTRIANGLE { get { return 50000; } }
 
         // File paths for Cove.tool Export

@@ -16,8 +16,14 @@ namespace SelsaVex
 		/// and is shared by every instance.
 		/// </summary>
 		public static string BuildingTypeSelection { get; set; }
-		public ProjectForm()
+		public ProjectForm() : this(Globals.DbDoc) { }
+
+		/// <summary>
+		/// The project link is stored in this document.
+		/// </summary>
+		public ProjectForm(Autodesk.Revit.DB.Document document)
 		{
+			Globals.DbDoc = document;
 			InitializeComponent();
 			var success = Utils.GetProjects(out List<CoveProject> projects, out string error);
 

@@ -3,7 +3,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
 using SelsaVex.Extensions;
-using SelsaVex.Forms;
 using SelsaVex.Managers;
 using SelsaVex.Managers.Export;
 using SelsaVex.Models;
@@ -155,12 +154,13 @@ namespace SelsaVex
             // The token is captured before the dialog so the command can tell afterwards whether
             // the login actually changed the credentials.
             string tokenBefore;
+            Globals.DbDoc = commandData.Application.ActiveUIDocument.Document;
             try
             {
                 tokenBefore = AuthenticationManager.ApiToken;
                 // Request user credentials
-                AuthenticationForm request = new();
-                bool? dialogResult = request.ShowDialog();
+                AuthForm request = new();
+                bool? dialogResult = request.ShowDialog() == System.Windows.Forms.DialogResult.OK;
 
                 // Closing or cancelling the dialog (false or null) counts as failure.
                 if (dialogResult != true)
@@ -172,7 +172,7 @@ namespace SelsaVex
                 if (tokenBefore != AuthenticationManager.ApiToken)
                 {
                     ProjectForm project = new(commandData.Application.ActiveUIDocument.Document);
-                    dialogResult = project.ShowDialog();
+                    dialogResult = project.ShowDialog() == System.Windows.Forms.DialogResult.OK;
                     if (dialogResult != true)
                     {
                         return Result.Failed;
@@ -198,6 +198,7 @@ namespace SelsaVex
 
         public override Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
+            Globals.DbDoc = commandData.Application.ActiveUIDocument.Document;
             try
             {
                 // The login dialog is shown only when there is no current authentication. The
@@ -205,8 +206,8 @@ namespace SelsaVex
                 if (!AuthenticationManager.IsAuthenticated)
                 {
                     // Authenticate if needed
-                    AuthenticationForm request = new();
-                    bool? dialogResult = request.ShowDialog();
+                    AuthForm request = new();
+                    bool? dialogResult = request.ShowDialog() == System.Windows.Forms.DialogResult.OK;
 
                     if (dialogResult != true)
                     {
@@ -216,7 +217,7 @@ namespace SelsaVex
 
                 // Request user project
                 ProjectForm dialog = new(commandData.Application.ActiveUIDocument.Document);
-                bool? result = dialog.ShowDialog();
+                bool? result = dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK;
 
                 // A null result (the window was closed) is treated the same as an explicit cancel.
                 if (result != true)
@@ -425,11 +426,12 @@ namespace SelsaVex
         {
             // Authentication is required before creating rooms. Cancelling the login returns
             // Failed.
+            Globals.DbDoc = commandData.Application.ActiveUIDocument.Document;
             if (!AuthenticationManager.IsAuthenticated)
             {
                 // Authenticate if needed
-                AuthenticationForm request = new();
-                bool? dialogResult = request.ShowDialog();
+                AuthForm request = new();
+                bool? dialogResult = request.ShowDialog() == System.Windows.Forms.DialogResult.OK;
 
                 if (dialogResult != true)
                 {
@@ -534,7 +536,7 @@ namespace SelsaVex
         {
             // The form opens with 0.5 as its initial threshold and "feet" as its unit label.
             ExportOffsetForm form = new(0.5, "feet");
-            if (form.ShowDialog() == true)
+            if (form.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 // Offsets are adjusted only when the form is confirmed. The floor-to-floor check
                 // below runs either way.

@@ -4,7 +4,6 @@ using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.UI;
 using SelsaVex.Extensions;
 using SelsaVex.Models;
-using SelsaVex.Models.Materials;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,7 +22,7 @@ namespace SelsaVex
 
             // The root document is included so its own rooms are exported alongside those of
             // linked models.
-            var documents = rootDocument.GetLinkedDocuments(includeThisIfRoot: true, Transform.Identity);
+            var documents = rootDocument.GetLinkedDocuments(includeRoot: true, Transform.Identity);
 
             string errors = string.Empty;
             foreach (var document in documents)

@@ -34,6 +34,17 @@ namespace SelsaVex
             }
         }
 
+        /// <summary>
+        /// The service's base URL from the "api_url" setting; null when it is not set.
+        /// </summary>
+        public static string ApiUrl
+        {
+            get
+            {
+                return Read("api_url")?.Trim();
+            }
+        }
+
         private static string Read(string key)
         {
             var path = BuildPath(key);

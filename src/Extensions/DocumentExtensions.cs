@@ -2,14 +2,13 @@ using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.DB;
 using SelsaVex.Managers.Export;
 using SelsaVex.Managers;
-using SelsaVex.Models.FilteredView;
+using static SelsaVex.Models.FilteredView;
 using SelsaVex.Models;
 using Autodesk.Revit.UI;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB.Mechanical;
 using System;
-using SelsaVex.Views.Dialogs;
 
 namespace SelsaVex.Extensions
 {
@@ -34,7 +33,7 @@ namespace SelsaVex.Extensions
             if (view.Name == RoomsView.Name) // Check for rooms glitch
                 return new FilteredElementCollector(document, view.Id).WhereElementIsNotElementType().OfType<DirectShape>().Any();
 
-            var hasGeometryContext = new HasGeometryContext();
+            var hasGeometryContext = new ElementsCounterContext(document, view);
 
             // ShouldStopOnError is false, so one failing element does not end the walk before
             // geometry is found.
@@ -203,7 +202,7 @@ namespace SelsaVex.Extensions
 
                                 // Applies the link-to-root transform first, then the caller's
                                 // transformation.
-                                flatSurfaceElement.Mesh.FillFromMesh(mesh, transformation.Multiply(item.TransformToRoot));
+                                flatSurfaceElement.Mesh.FillFromMesh(mesh, transformation.Multiply(item.TransformToRoot), false);
 
                                 roomExport.Faces.Add(flatSurfaceElement);
                             }
@@ -253,7 +252,7 @@ namespace SelsaVex.Extensions
 
             foreach (PlanCircuit circuit in document.get_PlanTopology(level, phase).Circuits)
             {
-                if (circuit.IsRoomLocated)
+                if (!circuit.IsRoomLocated)
                 {
                     // The room is created unplaced with its name set first, then placed in the
                     // circuit.
@@ -281,7 +280,7 @@ namespace SelsaVex.Extensions
         /// Walks links recursively, so links inside links are included, each with its transform
         /// composed back to the root.
         /// </summary>
-        private static List<LinkedDocumentInformation> GetLinkedDocuments(this Document rootDocument, bool includeRoot, Transform baseTransform)
+        internal static List<LinkedDocumentInformation> GetLinkedDocuments(this Document rootDocument, bool includeRoot, Transform baseTransform)
         {
             var documents = new List<LinkedDocumentInformation>();
 

@@ -161,7 +161,7 @@ namespace SelsaVex.FlatSurfaceStrategies
                     }
                     // The area filter runs even when direction is null, so elements with no known
                     // facing are still dropped below the minimum area.
-                    flatSurfaceElement.FilterByZoneAreaTresshold(tressHoldMinimalAreaSquareFeet);
+                    flatSurfaceElement.FilterByZoneAreaThreshold(tressHoldMinimalAreaSquareFeet);
                 }
 
 
@@ -210,7 +210,7 @@ namespace SelsaVex.FlatSurfaceStrategies
                             flatSurfaceElement.Mesh.Reverse();
                         }
                     }
-                    flatSurfaceElement.FilterByZoneAreaTresshold(tressHoldMinimalAreaSquareFeet);
+                    flatSurfaceElement.FilterByZoneAreaThreshold(tressHoldMinimalAreaSquareFeet);
                 }
 
 

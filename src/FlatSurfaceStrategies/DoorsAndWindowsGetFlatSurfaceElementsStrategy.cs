@@ -117,7 +117,7 @@ namespace SelsaVex.FlatSurfaceStrategies
                                 flatSurfaceElement.Mesh.Reverse();
                         }
 
-                        flatSurfaceElement.FilterByZoneAreaTresshold(tressHoldMinimalAreaSquareFeet);
+                        flatSurfaceElement.FilterByZoneAreaThreshold(tressHoldMinimalAreaSquareFeet);
 
                     }
 
@@ -182,7 +182,7 @@ namespace SelsaVex.FlatSurfaceStrategies
                             }
                         }
 
-                        flatSurfaceElement2.FilterByZoneAreaTresshold(tressHoldMinimalAreaSquareFeet);
+                        flatSurfaceElement2.FilterByZoneAreaThreshold(tressHoldMinimalAreaSquareFeet);
 
                         flatSurfaceElement.Mesh = flatSurfaceElement2.Mesh;
                     }

@@ -7,8 +7,8 @@ namespace SelsaVex.FlatSurfaceStrategies
     /// <summary>
     /// Collects the flat surface elements of a 3D view for one export type.
     /// </summary>
-    public interface IGetFlatSurfaceElementsStrategy
+    internal interface IGetFlatSurfaceElementsStrategy
     {
-        public List<FlatSurfaceElement> GetFlatSurfaceElements(View3D view3d, ExportType type);
+        public List<FlatSurfaceElement> GetFlatSurfaceElements(View3D view3d, CoveExportType type);
     }
 }

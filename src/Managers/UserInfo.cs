@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using System.Net.Http;
-using System.Net.Http.Json;
 
 namespace SelsaVex.Managers
 {

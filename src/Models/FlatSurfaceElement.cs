@@ -7,12 +7,12 @@ namespace SelsaVex.Models
 {
     public class FlatSurfaceElement
     {
-        public readonly long? Id;
-        public readonly long? LevelId;
-        public readonly string? DerrivingElementUniqueId;
-        public readonly string? DerrivingElementCategoryName;
-        public readonly string? DerrivingElementTypeName;
-        public readonly string? DerrivingInstanceFamilyName;
+        public long Id;
+        public long? LevelId;
+        public string? DerrivingElementUniqueId;
+        public string? DerrivingElementCategoryName;
+        public string? DerrivingElementTypeName;
+        public string? DerrivingInstanceFamilyName;
 
         [JsonIgnore]
         public Element? element;
@@ -55,6 +55,14 @@ namespace SelsaVex.Models
         }
 
         public FlatSurfaceElement(Element derivingElement)
+        {
+            Attach(derivingElement);
+        }
+
+        /// <summary>
+        /// Takes the identity of the element (ids, names, host) and leaves the mesh as it is.
+        /// </summary>
+        public void Attach(Element derivingElement)
         {
             Id = derivingElement.Id.Value;
             LevelId = derivingElement.LevelId.Value;

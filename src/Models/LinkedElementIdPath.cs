@@ -29,7 +29,7 @@ internal class LinkedElementIdPath
         Document current = rootDocument;
         // Every id but the last must be a link instance; the last id is looked up in the innermost
         // linked document.
-        foreach (ElementId id in ElementIds[..^1])
+        foreach (ElementId id in ElementIds.Take(ElementIds.Count - 1))
         {
             if (current.GetElement(id) is not RevitLinkInstance linkInstance)
             {
@@ -50,6 +50,23 @@ internal class LinkedElementIdPath
         return ElementIds.Count > 1
             ? (current.GetElement(ElementIds[0]) as RevitLinkInstance)?.GetTotalTransform()
             : Transform.Identity;
+    }
+
+    /// <summary>
+    /// Composes the transforms of every link on the path, outermost first, so points of the
+    /// target element map into the root document; a single-id path yields identity.
+    /// </summary>
+    public Transform GetLinkTransform(Document rootDocument)
+    {
+        Document current = rootDocument;
+        Transform transform = Transform.Identity;
+        foreach (ElementId id in ElementIds.Take(ElementIds.Count - 1))
+        {
+            var linkInstance = (RevitLinkInstance)current.GetElement(id);
+            transform = transform.Multiply(linkInstance.GetTotalTransform());
+            current = linkInstance.GetLinkDocument();
+        }
+        return transform;
     }
 
     public override bool Equals(object? obj)

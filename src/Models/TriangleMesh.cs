@@ -8,15 +8,12 @@ using System.Runtime.CompilerServices;
 using System.Windows.Interop;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
-using serilogger = Serilog.Log;
 using System.Linq;
-using System.Data.SQLite;
 using System.Windows.Controls;
 using System.Data;
 using System.Security.Cryptography;
 using System.Net.Http;
 using System.Net.NetworkInformation;
-using System.Net.Http.Json;
 using System.Windows.Media.Media3D;
 
 namespace SelsaVex.Models

@@ -1,7 +1,6 @@
 using Autodesk.Revit.DB;
 using SelsaVex.Models;
 using SelsaVex.Services;
-using SelsaVex.Services.ThicknessGetters;
 using System;
 using System.Collections.Generic;
 

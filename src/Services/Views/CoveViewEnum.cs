@@ -2,9 +2,7 @@ using System.ComponentModel;
 
 using Autodesk.Revit.DB;
 
-using SelsaVex.Constants;
 using SelsaVex.Models;
-using SelsaVex.Services.Geometry;
 
 namespace SelsaVex.Services.Views;
 

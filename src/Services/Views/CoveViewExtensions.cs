@@ -1,4 +1,3 @@
-using SelsaVex.Services.Spaces;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

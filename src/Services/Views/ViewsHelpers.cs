@@ -1,6 +1,5 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.ExtensibleStorage;
-using SelsaVex.Services.Global;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
