@@ -31,7 +31,7 @@ namespace SelsaVex
         {
             // Each export first validates its matching view. A non-empty error string cancels the
             // command before anything is exported.
-            var viewHelper = new ViewsHelpers(commandData.Application.ActiveUIDocument.Document);
+            var viewHelper = new Services.Views.ViewsHelpers(commandData.Application.ActiveUIDocument.Document);
             var error = viewHelper.ValidateCoveView(CoveViewEnum.Roofs);
             if (!string.IsNullOrEmpty(error))
             {
@@ -51,7 +51,7 @@ namespace SelsaVex
     {
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
-            var viewHelper = new ViewsHelpers(commandData.Application.ActiveUIDocument.Document);
+            var viewHelper = new Services.Views.ViewsHelpers(commandData.Application.ActiveUIDocument.Document);
             var error = viewHelper.ValidateCoveView(CoveViewEnum.Floors);
             if (!string.IsNullOrEmpty(error))
             {
@@ -68,7 +68,7 @@ namespace SelsaVex
     {
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
-            var viewHelper = new ViewsHelpers(commandData.Application.ActiveUIDocument.Document);
+            var viewHelper = new Services.Views.ViewsHelpers(commandData.Application.ActiveUIDocument.Document);
             var error = viewHelper.ValidateCoveView(CoveViewEnum.ExteriorWalls);
             if (!string.IsNullOrEmpty(error))
             {
@@ -85,7 +85,7 @@ namespace SelsaVex
     {
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
-            var viewHelper = new ViewsHelpers(commandData.Application.ActiveUIDocument.Document);
+            var viewHelper = new Services.Views.ViewsHelpers(commandData.Application.ActiveUIDocument.Document);
             var error = viewHelper.ValidateCoveView(CoveViewEnum.Windows);
             if (!string.IsNullOrEmpty(error))
             {
@@ -101,7 +101,7 @@ namespace SelsaVex
     {
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
-            var viewHelper = new ViewsHelpers(commandData.Application.ActiveUIDocument.Document);
+            var viewHelper = new Services.Views.ViewsHelpers(commandData.Application.ActiveUIDocument.Document);
             var error = viewHelper.ValidateCoveView(CoveViewEnum.OutdoorFloor);
             if (!string.IsNullOrEmpty(error))
             {

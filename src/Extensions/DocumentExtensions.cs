@@ -353,7 +353,7 @@ namespace SelsaVex.Extensions
                         // Element ids are unique within one collector, so Add never sees a
                         // duplicate key.
                         roomOffsets.Add(room.Id, param.AsDouble()); //to revert later
-                        param.Set(0);
+                        param.Set(0.0);
                     }
 
                     // Set floor with absolute offsets smaller than x mm to zero
@@ -366,7 +366,7 @@ namespace SelsaVex.Extensions
                         if (param is not null && Math.Abs(param.AsDouble()) < offsetThreshold)
                         {
                             floorOffsets.Add(floor.Id, param.AsDouble()); //to revert later
-                            param.Set(0);
+                            param.Set(0.0);
                         }
                     }
 

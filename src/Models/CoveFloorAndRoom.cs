@@ -30,7 +30,7 @@ namespace SelsaVex.Models
                     var floors = room.Faces.Where(floor => floor.DerrivingElementCategoryName == "Floors").ToList();
                     if (floors.Count > 1) {
                     
-                        room.Faces = room.Faces.Where(floor => floor.DerrivingElementCategoryName != "Floors").ToList();
+                        room.Faces = room.Faces.Where(floor => floor.DerrivingElementCategoryName != "Floors" || floor == floors[0]).ToList();
                         var first = floors[0];
                         if ( first.MergedElementIds == null) first.MergedElementIds = new List<long>();
                         // The first face lists its own id too. For example, joining faces 5, 8 and

@@ -42,7 +42,7 @@ namespace SelsaVex.Managers.Export
         public void ValidateAndExportAll()
         {
             Document document = Document;
-            string error = new ViewsHelpers(document).ValidateAllCoveViews();
+            string error = new Services.Views.ViewsHelpers(document).ValidateAllCoveViews();
             if (!string.IsNullOrEmpty(error)) throw new Exception(error);
 
             var triangleCounter = new TriangleCounterUtils();
@@ -53,7 +53,7 @@ namespace SelsaVex.Managers.Export
                 // The other types are taken from the active view, so their own view is made active.
                 if (type != CoveExportType.Envelope && type != CoveExportType.Rooms)
                 {
-                    View3D view = CoveViewHelpers.GetCoveViewForType(document, type, false)?.RevitView;
+                    View3D view = Services.Views.CoveViewHelpers.GetCoveViewForType(document, type, false)?.RevitView;
                     if (view == null) continue;
                     commandData.Application.ActiveUIDocument.ActiveView = view;
                 }
@@ -82,7 +82,7 @@ namespace SelsaVex.Managers.Export
 
         private void ValidateAndExport(CoveExportType type, params CoveViewEnum[] views)
         {
-            var viewsHelpers = new ViewsHelpers(Document);
+            var viewsHelpers = new Services.Views.ViewsHelpers(Document);
             foreach (CoveViewEnum view in views)
             {
                 string error = viewsHelpers.ValidateCoveView(view);
