@@ -99,10 +99,15 @@ namespace Autodesk.Revit.DB
             return this;
         }
 
+        /// <summary>The element's solid; a family instance's as its symbol's geometry placed by its transform.</summary>
         public GeometryElement get_Geometry(Options options)
         {
             var solid = StandInGeometry;
-            return new GeometryElement(solid == null ? new GeometryObject[0] : new GeometryObject[] { solid });
+            if (solid == null) return new GeometryElement(new GeometryObject[0]);
+            if (this is Instance instance)
+                return new GeometryElement(new GeometryObject[] { new GeometryInstance(
+                    new GeometryElement(new[] { solid.Transformed(instance.GetTransform().Inverse) }), instance.GetTransform()) });
+            return new GeometryElement(new GeometryObject[] { solid });
         }
 
         /// <summary>The box of the element's solid; for an element without one, its location point (a base point, say).</summary>
@@ -364,17 +369,75 @@ namespace Autodesk.Revit.DB
 
         internal double StandInBaseElevation => ((StandInLookup(LevelId) as Level)?.Elevation ?? 0) + StandInBaseOffset;
 
-        /// <summary>A box along the location line, Width thick and StandInHeight tall; curtain walls have none.</summary>
+        /// <summary>
+        /// A box along the location line, Width thick and StandInHeight tall; curtain walls have none.
+        /// Each window or door it hosts cuts an opening through it, as wide and tall as the
+        /// instance's box: a hole in both side faces (a notch in their lower edge, and a gap in the
+        /// bottom face, when it reaches the wall's base) lined by reveal faces. Faces: bottom (its
+        /// pieces between door gaps), top, interior side, end, exterior side, end, then the reveals.
+        /// </summary>
         protected override Solid StandInBuildSolid()
         {
             var curve = (Location as LocationCurve)?.Curve;
             if (curve == null || Width <= 0 || StandInHeight <= 0 || WallType?.Kind == WallKind.Curtain) return null;
-            double z = StandInBaseElevation;
-            XYZ a = curve.GetEndPoint(0), b = curve.GetEndPoint(1);
+            double z = StandInBaseElevation, top = z + StandInHeight;
+            XYZ d = StandInDirection, a = curve.GetEndPoint(0), b = curve.GetEndPoint(1);
             a = new XYZ(a.X, a.Y, z);
             b = new XYZ(b.X, b.Y, z);
-            XYZ n = XYZ.BasisZ.CrossProduct(StandInDirection) * (Width / 2);
-            return Solid.CreatePrism(new List<XYZ> { a - n, b - n, b + n, a + n }, new XYZ(0, 0, StandInHeight));
+            double length = new XYZ(b.X - a.X, b.Y - a.Y, 0).GetLength();
+            XYZ n = XYZ.BasisZ.CrossProduct(d) * (Width / 2);
+            var prism = Solid.CreatePrism(new List<XYZ> { a - n, b - n, b + n, a + n }, new XYZ(0, 0, StandInHeight));
+            var openings = new List<double[]>();
+            foreach (var box in (Document?.AllElements ?? Enumerable.Empty<Element>()).OfType<FamilyInstance>()
+                .Where(i => i.StandInHostId == Id && (i.StandInCategory == BuiltInCategory.OST_Windows || i.StandInCategory == BuiltInCategory.OST_Doors))
+                .Select(i => i.StandInGeometry?.GetBoundingBox()).Where(box => box != null))
+            {
+                var along = new[] { box.Min.X, box.Max.X }.SelectMany(x => new[] { box.Min.Y, box.Max.Y }.Select(y => (new XYZ(x, y, z) - a).DotProduct(d))).ToList();
+                double s0 = Math.Max(0, along.Min()), s1 = Math.Min(length, along.Max()), z0 = Math.Max(z, box.Min.Z), z1 = Math.Min(top, box.Max.Z);
+                if (s1 - s0 > 1e-6 && z1 - z0 > 1e-6 && (s0 > 1e-6 || s1 < length - 1e-6 || z0 > z + 1e-6 || z1 < top - 1e-6)) openings.Add(new[] { s0, s1, z0 > z + 1e-6 ? z0 : z, z1 });
+            }
+            if (openings.Count == 0) return prism;
+
+            XYZ P(double s, double h, double side) => a + d * s + n * side + new XYZ(0, 0, h - z);
+            var notches = openings.Where(o => o[2] <= z).OrderBy(o => o[0]).ToList();
+            PlanarFace Side(double side)
+            {
+                var outer = new List<XYZ> { P(0, z, side) };
+                foreach (var o in notches) outer.AddRange(new[] { P(o[0], z, side), P(o[0], o[3], side), P(o[1], o[3], side), P(o[1], z, side) });
+                outer.AddRange(new[] { P(length, z, side), P(length, top, side), P(0, top, side) });
+                var holes = openings.Except(notches).Select(o => (IList<XYZ>)new List<XYZ> { P(o[0], o[2], side), P(o[1], o[2], side), P(o[1], o[3], side), P(o[0], o[3], side) }).ToList();
+                return Facing(outer, holes, n * side);
+            }
+            var faces = prism.Faces.Skip(1).ToList();
+            faces[1] = Side(-1);
+            faces[3] = Side(1);
+            var cuts = new List<double> { 0 };
+            foreach (var o in notches) cuts.AddRange(new[] { o[0], o[1] });
+            cuts.Add(length);
+            for (int i = cuts.Count - 2; i >= 0; i -= 2)
+                if (cuts[i + 1] - cuts[i] > 1e-6)
+                    faces.Insert(0, Facing(new List<XYZ> { P(cuts[i], z, -1), P(cuts[i + 1], z, -1), P(cuts[i + 1], z, 1), P(cuts[i], z, 1) }, null, -XYZ.BasisZ));
+            foreach (var o in openings)
+            {
+                var c = new[] { new[] { o[0], o[2] }, new[] { o[1], o[2] }, new[] { o[1], o[3] }, new[] { o[0], o[3] } };
+                XYZ middle = P((o[0] + o[1]) / 2, (o[2] + o[3]) / 2, 0);
+                for (int i = o[2] <= z ? 1 : 0; i < 4; i++)
+                {
+                    var p = c[i]; var q = c[(i + 1) % 4];
+                    var quad = new List<XYZ> { P(p[0], p[1], 1), P(q[0], q[1], 1), P(q[0], q[1], -1), P(p[0], p[1], -1) };
+                    faces.Add(Facing(quad, null, middle - P((p[0] + q[0]) / 2, (p[1] + q[1]) / 2, 0)));
+                }
+            }
+            return new Solid(faces);
+        }
+
+        /// <summary>The planar face of the loops whose normal points along <paramref name="toward"/>.</summary>
+        static PlanarFace Facing(List<XYZ> outer, IList<IList<XYZ>> holes, XYZ toward)
+        {
+            var face = new PlanarFace(outer, holes);
+            if (face.FaceNormal.DotProduct(toward) >= 0) return face;
+            outer.Reverse();
+            return new PlanarFace(outer, holes);
         }
     }
 

@@ -90,7 +90,8 @@ namespace Autodesk.Revit.DB
 
     /// <summary>
     /// Walks the elements drawn in a view: each element's solid faces as polymeshes (in the
-    /// element's own document coordinates), and linked documents inside OnLinkBegin/OnLinkEnd.
+    /// element's own document coordinates; a family instance's in its symbol's, inside
+    /// OnInstanceBegin/OnInstanceEnd), and linked documents inside OnLinkBegin/OnLinkEnd.
     /// </summary>
     public class CustomExporter : IDisposable
     {
@@ -160,20 +161,15 @@ namespace Autodesk.Revit.DB
                 if (solid == null || solid.Faces.IsEmpty) return true;
                 if (context.OnElementBegin(element.Id) == RenderNodeAction.Proceed)
                 {
-                    foreach (var face in solid.Faces)
+                    if (element is Instance instance)
                     {
-                        var mesh = face.Triangulate();
-                        if (mesh == null || mesh.NumTriangles == 0) continue;
-                        if (IncludeGeometricObjects)
-                        {
-                            var node = new FaceNode(face);
-                            if (context.OnFaceBegin(node) == RenderNodeAction.Proceed)
-                                context.OnPolymesh(new PolymeshTopology(mesh));
-                            context.OnFaceEnd(node);
-                        }
-                        else
-                            context.OnPolymesh(new PolymeshTopology(mesh));
+                        // A family instance: its symbol's geometry inside OnInstanceBegin/End, with the placement.
+                        var node = new InstanceNode(instance.GetTransform());
+                        if (context.OnInstanceBegin(node) == RenderNodeAction.Proceed)
+                            Faces(solid.Transformed(instance.GetTransform().Inverse));
+                        context.OnInstanceEnd(node);
                     }
+                    else Faces(solid);
                 }
                 context.OnElementEnd(element.Id);
             }
@@ -182,6 +178,24 @@ namespace Autodesk.Revit.DB
                 if (ShouldStopOnError) throw;
             }
             return true;
+        }
+
+        void Faces(Solid solid)
+        {
+            foreach (var face in solid.Faces)
+            {
+                var mesh = face.Triangulate();
+                if (mesh == null || mesh.NumTriangles == 0) continue;
+                if (IncludeGeometricObjects)
+                {
+                    var node = new FaceNode(face);
+                    if (context.OnFaceBegin(node) == RenderNodeAction.Proceed)
+                        context.OnPolymesh(new PolymeshTopology(mesh));
+                    context.OnFaceEnd(node);
+                }
+                else
+                    context.OnPolymesh(new PolymeshTopology(mesh));
+            }
         }
 
         public void Dispose() { }
