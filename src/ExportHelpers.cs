@@ -334,7 +334,7 @@ namespace SelsaVex
                             // Direction seeds go into finalgeomElements, but the areas are summed
                             // in allEnvelopeView. The copy below overwrites the 0.0 seeds with
                             // those sums.
-                            finalgeomElements.Add(directionString, 0.0);
+                            finalgeomElements[directionString] = 0.0;
                         }
                     }
                     // allEnvelopeView is shared across envelope types, so each type must use
