@@ -8,6 +8,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Newtonsoft.Json.Linq;
 using SelsaVex.Models;
+using RevitHost;
 using VelvonoApi;
 using Xunit;
 using View = Autodesk.Revit.DB.View;
@@ -15,8 +16,12 @@ using View = Autodesk.Revit.DB.View;
 namespace SelsaVex.Tests
 {
     /// <summary>
-    /// The single-type exports and Export Current View, run through Execute on a two-storey model
-    /// linked to project 1, against the service stand-in; and the geometry they rest on.
+    /// The single-type exports and Export Current View, run through Execute on the host runner's
+    /// sample model linked to project 1, against the service stand-in; and the geometry they rest on.
+    /// The sample's exterior walls: 100 (S, window 130, door 135), 101 (W, window 131), 102 (N),
+    /// 103 (E, a curtain wall: glazed panels 121, 123 and mullions 124, 125) on level 1 and
+    /// 110-113 (S, W, N, E; windows 132, 133) on level 2; floors 140, 141; roof 150; its base point
+    /// is at (10, 5) ft, turned 20° from true north.
     /// </summary>
     public class ExportTests : IDisposable
     {
@@ -42,48 +47,17 @@ namespace SelsaVex.Tests
             public static Hashtable Elements(Document doc, CoveExportType type, View3D view) => GetElements(doc, type, new Hashtable(), view, new TriangleCounterUtils());
         }
 
-        /// <summary>
-        /// A 40 x 30 ft box of two 12 ft storeys on levels at 0, 12 and 24 ft: walls facing S, W, N
-        /// and E, two 4 x 5 ft windows in each south wall and one in each east wall, a 3 x 7 ft door
-        /// in the lower north wall, two floors and a flat roof.
-        /// </summary>
+        private static readonly string SamplePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/RevitHost/sample-model.json");
+
+        /// <summary>The host runner's sample model, in metres when asked.</summary>
         private static Document Model(bool metric = false)
         {
-            var doc = new Document("two storeys") { LoadingModel = true };
+            Document doc = ModelFile.Load(SamplePath);
+            doc.LoadingModel = metric;
             if (metric) doc.SetUnits(new Units(UnitSystem.Metric));
-            doc.AddElement(new ViewFamilyType { Name = "3D View" });
-            var levels = new[] { 0.0, 12, 24 }.Select((z, i) => doc.AddElement(new Level { Name = "Level " + (i + 1), Elevation = z })).ToList();
-            var wallType = doc.AddElement(new WallType { Name = "Exterior", Width = 1 });
-            var windowType = doc.AddElement(new FamilySymbol { Name = "4 x 5", FamilyName = "Fixed", StandInCategory = BuiltInCategory.OST_Windows });
-            var doorType = doc.AddElement(new FamilySymbol { Name = "3 x 7", FamilyName = "Door", StandInCategory = BuiltInCategory.OST_Doors });
-            doorType.StandInAddParameter(BuiltInParameter.DOOR_CURTAIN_WALL_TYPE_PARAM, "D1");
-            doorType.StandInAddParameter(BuiltInParameter.FUNCTION_PARAM, (int)WallFunction.Exterior);
-            var corners = new[] { new XYZ(40, 0, 0), new XYZ(0, 0, 0), new XYZ(0, 30, 0), new XYZ(40, 30, 0) };
-            for (int storey = 0; storey < 2; storey++)
-                for (int side = 0; side < 4; side++)
-                {
-                    var wall = doc.AddElement(new Wall { LevelId = levels[storey].Id, StandInTypeId = wallType.Id, Width = 1, StandInHeight = 12,
-                        Location = new LocationCurve(Line.CreateBound(corners[side], corners[(side + 1) % 4])) });
-                    double z = levels[storey].Elevation + 3;
-                    if (side == 0)
-                        foreach (double x in new[] { 5.0, 25 })
-                            Hosted(wall, windowType, new XYZ(x, -0.5, z), new XYZ(x + 4, 0.5, z + 5));
-                    if (side == 3) Hosted(wall, windowType, new XYZ(39.5, 10, z), new XYZ(40.5, 14, z + 5));
-                    if (side == 2 && storey == 0) Hosted(wall, doorType, new XYZ(18, 29.5, 0), new XYZ(21, 30.5, 7));
-                }
-            var outline = new List<XYZ> { new XYZ(0, 0, 0), new XYZ(40, 0, 0), new XYZ(40, 30, 0), new XYZ(0, 30, 0) };
-            var floorType = doc.AddElement(new FloorType { Name = "Slab" });
-            foreach (var level in levels.Take(2))
-                doc.AddElement(new Floor { LevelId = level.Id, StandInTypeId = floorType.Id, StandInOutline = outline });
-            var roofType = doc.AddElement(new RoofType { Name = "Flat" });
-            doc.AddElement(new FootPrintRoof { LevelId = levels[2].Id, StandInTypeId = roofType.Id, StandInSolid = Solid.CreateBox(new XYZ(0, 0, 24), new XYZ(40, 30, 25)) });
             doc.LoadingModel = false;
             return doc;
         }
-
-        private static void Hosted(Wall wall, FamilySymbol type, XYZ min, XYZ max) =>
-            wall.Document.AddElement(new FamilyInstance { StandInCategory = type.StandInCategory, StandInTypeId = type.Id, StandInHostId = wall.Id, LevelId = wall.LevelId,
-                StandInSolid = Solid.CreateBox(min, max), StandInTransform = Transform.CreateTranslation((min + max) / 2) });
 
         private static View3D View(Document doc, string name) => doc.AllElements.OfType<View3D>().Single(view => view.Name == "3D - velvono " + name);
 
@@ -125,19 +99,20 @@ namespace SelsaVex.Tests
         /// <summary>What every export sends besides its own type: the envelope parts and their areas.</summary>
         private static void AssertEnvelope(JObject body, double buildingHeight = 30)
         {
-            Assert.Equal(0.0, (double)body["rotation_angle"]);
-            Assert.Equal(new[] { 1, 2, 6, 8 }, new[] { "roofs", "floors", "windows", "walls" }.Select(key => ((JArray)body[key]).Count));
-            Assert.Equal(1200, (double)body["roof_area"], 6);
-            Assert.Equal(2400, (double)body["floor_area"], 6);
+            Assert.Equal(20.0, (double)body["rotation_angle"]);
+            Assert.Equal(new[] { 1, 2, 6, 7 }, new[] { "roofs", "floors", "windows", "walls" }.Select(key => ((JArray)body[key]).Count));
+            Assert.Equal(28 * 30, (double)body["roof_area"], 6);
+            Assert.Equal(40 * 30 + 28 * 30, (double)body["floor_area"], 6);
             Assert.Equal(buildingHeight, (double)body["building_height"], 6);
-            // 40 x 24 and 30 x 24 ft facades less their windows (20 ft² each) and door (21 ft²).
-            Assert.Equal(new[] { 960.0 - 21, 720 - 40, 960 - 80, 720 }, Areas(body, "wall_area"));
-            Assert.Equal(new[] { 0.0, 40, 80, 0 }, Areas(body, "window_area"));
+            // 40 x 24 and 30 x 24 ft facades less their windows (20 ft² each) and door (21 ft²); of
+            // the east one only the upper storey is a wall, the lower one's two 15 x 9 ft panels are windows.
+            Assert.Equal(new[] { 960.0, 360, 960 - 40 - 21, 720 - 40 }, Areas(body, "wall_area"));
+            Assert.Equal(new[] { 0.0, 270, 40, 40 }, Areas(body, "window_area"));
             Assert.Equal("{{1}}", (string)body["project_id"]);
         }
 
         private static string Success(string type, int triangles) =>
-            $"{type} successfully exported with {triangles} triangles. \nEnvelope successfully exported with 74 triangles.";
+            $"{type} successfully exported with {triangles} triangles. \nEnvelope successfully exported with 60 triangles.";
 
         [Fact]
         public void ExportRoofsUploadsTheRoofMeshAndAreaWithTheEnvelope()
@@ -148,7 +123,7 @@ namespace SelsaVex.Tests
             JObject body = Upload();
             AssertEnvelope(body);
             Assert.Equal(2, body["roofs"][0]["Mesh"]["Triangles"].Count());
-            Assert.Equal(1200, (double)body["roofs"][0]["Area"], 6);
+            Assert.Equal(150, (long)body["roofs"][0]["Id"]);
             Assert.Equal("Building Height: Building height (feet):", forms.Shown.Last());
             Assert.Equal(Success("Roofs", 2), TaskDialog.Shown.Last().Text);
         }
@@ -161,7 +136,7 @@ namespace SelsaVex.Tests
 
             JObject body = Upload();
             AssertEnvelope(body);
-            Assert.All(body["floors"], floor => Assert.Equal(1200, (double)floor["Area"], 6));
+            Assert.Equal(new[] { 1200.0, 840 }, body["floors"].Select(floor => Math.Round((double)floor["Area"], 6)));
             Assert.Equal(Success("Floors", 4), TaskDialog.Shown.Last().Text);
         }
 
@@ -173,9 +148,9 @@ namespace SelsaVex.Tests
 
             JObject body = Upload();
             AssertEnvelope(body);
-            // Each window is named by the wall it is in: two per south wall, one per east wall.
-            Assert.Equal(new[] { 1, 1, 2, 2 }, body["walls"].Select(wall => wall["Windows"]?.Count() ?? 0).Where(count => count > 0).OrderBy(count => count));
-            Assert.Equal(Success("Walls", 56), TaskDialog.Shown.Last().Text);
+            // Each window is named by the wall it is in.
+            Assert.Equal(new long[] { 130, 131, 132, 133 }, body["walls"].SelectMany(wall => wall["Windows"] ?? new JArray()).Select(id => (long)id));
+            Assert.Equal(Success("Walls", 42), TaskDialog.Shown.Last().Text);
         }
 
         [Fact]
@@ -186,7 +161,9 @@ namespace SelsaVex.Tests
 
             JObject body = Upload();
             AssertEnvelope(body);
-            Assert.All(body["windows"], window => Assert.Equal(20, (double)window["HostCutArea"], 6));
+            Assert.Equal(new[] { 135.0, 135, 20, 20, 20, 20 }, body["windows"].Select(window => Math.Round((double)window["HostCutArea"], 6)));
+            // The glazed panels name the curtain wall's other panels and its mullions.
+            Assert.Equal(new long[] { 124, 125 }, body["windows"][0]["Mullions"].Select(id => (long)id));
             Assert.Equal(Success("Windows", 12), TaskDialog.Shown.Last().Text);
         }
 
@@ -210,7 +187,7 @@ namespace SelsaVex.Tests
 
             AssertEnvelope(Upload(), 9 / 0.3048);
             Assert.Equal("Building Height: Building height (meters):", forms.Shown.Last());
-            Assert.Equal("Building_height successfully exported with 74 triangles.", TaskDialog.Shown.Last().Text);
+            Assert.Equal("Building_height successfully exported with 60 triangles.", TaskDialog.Shown.Last().Text);
         }
 
         [Fact]
@@ -259,17 +236,15 @@ namespace SelsaVex.Tests
             var doc = Model();
             Linked(doc);
             var surfaces = Surfaces(doc);
-            var southWall = ((List<FlatSurfaceElement>)surfaces["walls"]).First(wall => wall.Normal.IsAlmostEqualTo(-XYZ.BasisY));
-            var windows = ((List<FlatSurfaceElement>)surfaces["windows"]).Where(window => window.HostId == southWall.Id).ToList();
+            var wall = ((List<FlatSurfaceElement>)surfaces["walls"]).Single(surface => surface.Id == 100);
+            var window = ((List<FlatSurfaceElement>)surfaces["windows"]).Single(surface => surface.HostId == 100);
 
-            Assert.Equal(40 * 12 - 2 * 20, southWall.Area, 6);
-            Assert.Equal(2, windows.Count);
-            Assert.All(windows, window =>
-            {
-                Assert.Equal(20, window.Area, 6);
-                Assert.Equal(20, window.HostCutArea.Value, 6);
-                Assert.True(window.Normal.IsAlmostEqualTo(-XYZ.BasisY));
-            });
+            Assert.Equal(40 * 12 - 20 - 21, wall.Area, 6);
+            Assert.True(wall.Normal.IsAlmostEqualTo(-XYZ.BasisY));
+            Assert.Equal(130, window.Id);
+            Assert.Equal(20, window.Area, 6);
+            Assert.Equal(20, window.HostCutArea.Value, 6);
+            Assert.True(window.Normal.IsAlmostEqualTo(-XYZ.BasisY));
             Assert.Equal(21, ((List<FlatSurfaceElement>)surfaces["doors"]).Single().HostCutArea.Value, 6);
         }
 
@@ -296,17 +271,16 @@ namespace SelsaVex.Tests
         {
             var doc = Model();
             Linked(doc);
-            var basePoint = doc.AddElement(new Element { StandInCategory = BuiltInCategory.OST_ProjectBasePoint, Location = new LocationPoint(new XYZ(10, 5, 0)) });
-            basePoint.StandInAddParameter(BuiltInParameter.BASEPOINT_ANGLETON_PARAM, Math.PI / 2);
+            doc.GetElement(new ElementId(180)).StandInAddParameter(BuiltInParameter.BASEPOINT_ANGLETON_PARAM, Math.PI / 2);
             ProjectInfoStorageExtensible.SetCoveOriginType(doc, ProjectInfoStorageExtensible.CoveOriginType.BasePoint);
 
             Hashtable table = Probe.Elements(doc, CoveExportType.ExteriorWalls, View(doc, "exterior walls"));
 
             // Turned a quarter clockwise: the south facade faces west, the east one south, and so on.
-            Assert.Equal(new[] { 720.0, 960 - 21, 720 - 40, 960 - 80 }, Areas(table, "wall_area").ToArray());
+            Assert.Equal(new[] { 720.0 - 40, 960, 360, 960 - 40 - 21 }, Areas(table, "wall_area").ToArray());
             Assert.Equal(5, table.Count); // the walls and the four facades that have some
             // Moved so that the base point is the origin.
-            Assert.Equal(-10.5, ((List<FlatSurfaceElement>)table["walls"]).SelectMany(wall => wall.Mesh.Vertices).Min(v => v.X), 6);
+            Assert.Equal(-10 - 0.67 / 2, ((List<FlatSurfaceElement>)table["walls"]).SelectMany(wall => wall.Mesh.Vertices).Min(v => v.X), 6);
         }
 
         private static double[] Areas(Hashtable table, string key) => Facades.Select(f => Math.Round(Convert.ToDouble(table[key + "_" + f]), 6)).ToArray();
