@@ -1,0 +1,288 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using Newtonsoft.Json.Linq;
+using SelsaVex.Models;
+using RevitHost;
+using VelvonoApi;
+using Xunit;
+using View = Autodesk.Revit.DB.View;
+
+namespace SelsaVex.Tests
+{
+    /// <summary>
+    /// The single-type exports and Export Current View, run through Execute on the host runner's
+    /// sample model linked to project 1, against the service stand-in; and the geometry they rest on.
+    /// The sample's exterior walls: 100 (S, window 130, door 135), 101 (W, window 131), 102 (N),
+    /// 103 (E, a curtain wall: glazed panels 121, 123 and mullions 124, 125) on level 1 and
+    /// 110-113 (S, W, N, E; windows 132, 133) on level 2; floors 140, 141; roof 150; its base point
+    /// is at (10, 5) ft, turned 20° from true north.
+    /// </summary>
+    public class ExportTests : IDisposable
+    {
+        private readonly string uploads = Path.Combine(Path.GetTempPath(), "selsavex-uploads-" + Guid.NewGuid().ToString("N"));
+        private readonly VelvonoServer server;
+        private FormAnswers forms;
+
+        public ExportTests()
+        {
+            server = VelvonoServer.Start(0, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.json"), uploads);
+            TestSettings.Write("api_url", server.BaseUrl);
+        }
+
+        public void Dispose()
+        {
+            server.Dispose();
+            TestSettings.Write("api_url", null);
+            Directory.Delete(uploads, true);
+        }
+
+        private class Probe : ExportHelpers
+        {
+            public static Hashtable Elements(Document doc, CoveExportType type, View3D view) => GetElements(doc, type, new Hashtable(), view, new TriangleCounterUtils());
+        }
+
+        private static readonly string SamplePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/RevitHost/sample-model.json");
+
+        /// <summary>The host runner's sample model, in metres when asked.</summary>
+        private static Document Model(bool metric = false)
+        {
+            Document doc = ModelFile.Load(SamplePath);
+            doc.LoadingModel = metric;
+            if (metric) doc.SetUnits(new Units(UnitSystem.Metric));
+            doc.LoadingModel = false;
+            return doc;
+        }
+
+        private static View3D View(Document doc, string name) => doc.AllElements.OfType<View3D>().Single(view => view.Name == "3D - velvono " + name);
+
+        /// <summary>The velvono views made by CreateViews (the roofs view active), the model linked to project 1, signed in.</summary>
+        private static ExternalCommandData Linked(Document doc, bool views = true)
+        {
+            var data = new ExternalCommandData(new UIApplication(doc.Application) { ActiveUIDocument = new UIDocument(doc) });
+            Globals.DbDoc = doc;
+            string message = "";
+            if (views)
+            {
+                Assert.Equal(Result.Succeeded, new CreateViews().Execute(data, ref message, new ElementSet()));
+                data.Application.ActiveUIDocument.ActiveView = View(doc, "roofs");
+            }
+            Utils.SetProjectInfo("1", "Harbor Office Tower", "Office");
+            Assert.True(Utils.GetApiToken("demo@example.com", "demo-password"));
+            return data;
+        }
+
+        private Result Run(IExternalCommand command, ExternalCommandData data, params Action<Form>[] answers)
+        {
+            string message = "";
+            TaskDialog.Shown.Clear();
+            using (forms = new FormAnswers(answers))
+                return command.Execute(data, ref message, new ElementSet());
+        }
+
+        /// <summary>The body of the last upload, null when there was none.</summary>
+        private JObject Upload()
+        {
+            string last = Directory.GetFiles(uploads).OrderBy(file => file).LastOrDefault();
+            return last == null ? null : (JObject)JObject.Parse(File.ReadAllText(last))["body"];
+        }
+
+        private static readonly string[] Facades = { "n", "e", "s", "w" };
+
+        private static double[] Areas(JObject body, string key) => Facades.Select(f => Math.Round((double)body[key + "_" + f], 6)).ToArray();
+
+        /// <summary>What every export sends besides its own type: the envelope parts and their areas.</summary>
+        private static void AssertEnvelope(JObject body, double buildingHeight = 30)
+        {
+            Assert.Equal(20.0, (double)body["rotation_angle"]);
+            Assert.Equal(new[] { 1, 2, 6, 7 }, new[] { "roofs", "floors", "windows", "walls" }.Select(key => ((JArray)body[key]).Count));
+            Assert.Equal(28 * 30, (double)body["roof_area"], 6);
+            Assert.Equal(40 * 30 + 28 * 30, (double)body["floor_area"], 6);
+            Assert.Equal(buildingHeight, (double)body["building_height"], 6);
+            // 40 x 24 and 30 x 24 ft facades less their windows (20 ft² each) and door (21 ft²); of
+            // the east one only the upper storey is a wall, the lower one's two 15 x 9 ft panels are windows.
+            Assert.Equal(new[] { 960.0, 360, 960 - 40 - 21, 720 - 40 }, Areas(body, "wall_area"));
+            Assert.Equal(new[] { 0.0, 270, 40, 40 }, Areas(body, "window_area"));
+            Assert.Equal("{{1}}", (string)body["project_id"]);
+        }
+
+        private static string Success(string type, int triangles) =>
+            $"{type} successfully exported with {triangles} triangles. \nEnvelope successfully exported with 60 triangles.";
+
+        [Fact]
+        public void ExportRoofsUploadsTheRoofMeshAndAreaWithTheEnvelope()
+        {
+            var data = Linked(Model());
+            Assert.Equal(Result.Succeeded, Run(new ExportRoofs(), data, FormAnswers.Press("OK"), FormAnswers.Type("30")));
+
+            JObject body = Upload();
+            AssertEnvelope(body);
+            Assert.Equal(2, body["roofs"][0]["Mesh"]["Triangles"].Count());
+            Assert.Equal(150, (long)body["roofs"][0]["Id"]);
+            Assert.Equal("Building Height: Building height (feet):", forms.Shown.Last());
+            Assert.Equal(Success("Roofs", 2), TaskDialog.Shown.Last().Text);
+        }
+
+        [Fact]
+        public void ExportFloorsUploadsEachFloorTop()
+        {
+            var data = Linked(Model());
+            Assert.Equal(Result.Succeeded, Run(new ExportFloors(), data, FormAnswers.Press("OK"), FormAnswers.Type("30")));
+
+            JObject body = Upload();
+            AssertEnvelope(body);
+            Assert.Equal(new[] { 1200.0, 840 }, body["floors"].Select(floor => Math.Round((double)floor["Area"], 6)));
+            Assert.Equal(Success("Floors", 4), TaskDialog.Shown.Last().Text);
+        }
+
+        [Fact]
+        public void ExportExteriorWallsUploadsTheWallsWithTheirWindows()
+        {
+            var data = Linked(Model());
+            Assert.Equal(Result.Succeeded, Run(new ExportExteriorWalls(), data, FormAnswers.Press("OK"), FormAnswers.Type("30")));
+
+            JObject body = Upload();
+            AssertEnvelope(body);
+            // Each window is named by the wall it is in.
+            Assert.Equal(new long[] { 130, 131, 132, 133 }, body["walls"].SelectMany(wall => wall["Windows"] ?? new JArray()).Select(id => (long)id));
+            Assert.Equal(Success("Walls", 42), TaskDialog.Shown.Last().Text);
+        }
+
+        [Fact]
+        public void ExportWindowsUploadsTheWindowAreasByFacade()
+        {
+            var data = Linked(Model());
+            Assert.Equal(Result.Succeeded, Run(new ExportWindows(), data, FormAnswers.Press("OK"), FormAnswers.Type("30")));
+
+            JObject body = Upload();
+            AssertEnvelope(body);
+            Assert.Equal(new[] { 135.0, 135, 20, 20, 20, 20 }, body["windows"].Select(window => Math.Round((double)window["HostCutArea"], 6)));
+            // The glazed panels name the curtain wall's other panels and its mullions.
+            Assert.Equal(new long[] { 124, 125 }, body["windows"][0]["Mullions"].Select(id => (long)id));
+            Assert.Equal(Success("Windows", 12), TaskDialog.Shown.Last().Text);
+        }
+
+        [Fact]
+        public void ExportOutdoorFloorObjectsUploadsItsEmptyViewWithTheEnvelope()
+        {
+            var data = Linked(Model());
+            Assert.Equal(Result.Succeeded, Run(new ExportOutdoorFloorObjects(), data, FormAnswers.Press("OK"), FormAnswers.Type("30")));
+
+            JObject body = Upload();
+            AssertEnvelope(body);
+            Assert.Empty(body["outdoor_floors"]);
+            Assert.Equal(Success("Outdoor_floors", 0), TaskDialog.Shown.Last().Text);
+        }
+
+        [Fact]
+        public void ExportHeightAsksInMetresForAMetricModelAndUploadsFeet()
+        {
+            var data = Linked(Model(metric: true));
+            Assert.Equal(Result.Succeeded, Run(new ExportHeight(), data, FormAnswers.Press("OK"), FormAnswers.Type("9")));
+
+            AssertEnvelope(Upload(), 9 / 0.3048);
+            Assert.Equal("Building Height: Building height (meters):", forms.Shown.Last());
+            Assert.Equal("Building_height successfully exported with 60 triangles.", TaskDialog.Shown.Last().Text);
+        }
+
+        [Fact]
+        public void ExportCurrentViewInTheRoofsViewSendsWhatExportRoofsSends()
+        {
+            var doc = Model();
+            var data = Linked(doc);
+            Run(new ExportRoofs(), data, FormAnswers.Press("OK"), FormAnswers.Type("30"));
+            JObject roofs = Upload();
+
+            data.Application.ActiveUIDocument.ActiveView = View(doc, "roofs");
+            Assert.Equal(Result.Succeeded, Run(new EventMain(), data, FormAnswers.Press("OK"), FormAnswers.Type("30")));
+            Assert.True(JToken.DeepEquals(roofs, Upload()));
+            Assert.Equal(Success("Roofs", 2), TaskDialog.Shown.Last().Text);
+        }
+
+        [Fact]
+        public void AMissingViewCancelsAndAnUnknownTokenBringsTheSignInBack()
+        {
+            var doc = Model();
+            var data = Linked(doc, views: false);
+            Assert.Equal(Result.Cancelled, Run(new ExportRoofs(), data, FormAnswers.Press("OK")));
+            Assert.Equal("Export views check: ", forms.Shown.Single());
+            Assert.Equal("'3D - velvono roofs' view not found in the Revit Project", new Services.Views.ViewsHelpers(doc).ValidateCoveView(Services.Views.CoveViewEnum.Roofs));
+            Assert.Null(Upload());
+
+            data = Linked(doc);
+            TestSettings.Write("token", "expired");
+            Assert.Equal(Result.Cancelled, Run(new ExportRoofs(), data, FormAnswers.Press("OK"), FormAnswers.Type("30")));
+            Assert.Null(Upload());
+            Assert.Equal("Failed to export roofs to cove.tool.", TaskDialog.Shown.Last().Text);
+            Assert.StartsWith("cove.tool Login", forms.Shown.Last());
+        }
+
+        /// <summary>What the strategies make of the walls, windows and door views.</summary>
+        private static Hashtable Surfaces(Document doc) => new Hashtable
+        {
+            ["walls"] = CoveExportType.ExteriorWalls.SurfaceExportStrategy.GetFlatSurfaceElements(View(doc, "exterior walls"), CoveExportType.ExteriorWalls),
+            ["windows"] = CoveExportType.Windows.SurfaceExportStrategy.GetFlatSurfaceElements(View(doc, "windows"), CoveExportType.Windows),
+            ["doors"] = CoveExportType.ExteriorDoors.SurfaceExportStrategy.GetFlatSurfaceElements(View(doc, "exterior doors"), CoveExportType.ExteriorDoors),
+        };
+
+        [Fact]
+        public void AWindowsCutOutLeavesItsWallAndBecomesTheWindowsSurface()
+        {
+            var doc = Model();
+            Linked(doc);
+            var surfaces = Surfaces(doc);
+            var wall = ((List<FlatSurfaceElement>)surfaces["walls"]).Single(surface => surface.Id == 100);
+            var window = ((List<FlatSurfaceElement>)surfaces["windows"]).Single(surface => surface.HostId == 100);
+
+            Assert.Equal(40 * 12 - 20 - 21, wall.Area, 6);
+            Assert.True(wall.Normal.IsAlmostEqualTo(-XYZ.BasisY));
+            Assert.Equal(130, window.Id);
+            Assert.Equal(20, window.Area, 6);
+            Assert.Equal(20, window.HostCutArea.Value, 6);
+            Assert.True(window.Normal.IsAlmostEqualTo(-XYZ.BasisY));
+            Assert.Equal(21, ((List<FlatSurfaceElement>)surfaces["doors"]).Single().HostCutArea.Value, 6);
+        }
+
+        [Fact]
+        public void DoorsAndWindowsAreAttachedToTheirHostWall()
+        {
+            var doc = Model();
+            Linked(doc);
+            var surfaces = Surfaces(doc);
+            CoveAssociations.SolveWallAssociations(doc, surfaces);
+
+            List<long> HostedIn(long wallId, BuiltInCategory category) => doc.AllElements.OfType<FamilyInstance>()
+                .Where(instance => instance.StandInHostId.Value == wallId && instance.StandInCategory == category).Select(instance => instance.Id.Value).ToList();
+            foreach (var wall in (List<FlatSurfaceElement>)surfaces["walls"])
+            {
+                Assert.Equal(HostedIn(wall.Id, BuiltInCategory.OST_Windows), wall.Windows ?? new List<long>());
+                Assert.Equal(HostedIn(wall.Id, BuiltInCategory.OST_Doors), wall.Doors ?? new List<long>());
+            }
+            Assert.Single((List<FlatSurfaceElement>)surfaces["walls"], wall => wall.Doors != null);
+        }
+
+        [Fact]
+        public void WallAreasAreSummedByFacadeTurnedByTheAngleToTrueNorth()
+        {
+            var doc = Model();
+            Linked(doc);
+            doc.GetElement(new ElementId(180)).StandInAddParameter(BuiltInParameter.BASEPOINT_ANGLETON_PARAM, Math.PI / 2);
+            ProjectInfoStorageExtensible.SetCoveOriginType(doc, ProjectInfoStorageExtensible.CoveOriginType.BasePoint);
+
+            Hashtable table = Probe.Elements(doc, CoveExportType.ExteriorWalls, View(doc, "exterior walls"));
+
+            // Turned a quarter clockwise: the south facade faces west, the east one south, and so on.
+            Assert.Equal(new[] { 720.0 - 40, 960, 360, 960 - 40 - 21 }, Areas(table, "wall_area").ToArray());
+            Assert.Equal(5, table.Count); // the walls and the four facades that have some
+            // Moved so that the base point is the origin.
+            Assert.Equal(-10 - 0.67 / 2, ((List<FlatSurfaceElement>)table["walls"]).SelectMany(wall => wall.Mesh.Vertices).Min(v => v.X), 6);
+        }
+
+        private static double[] Areas(Hashtable table, string key) => Facades.Select(f => Math.Round(Convert.ToDouble(table[key + "_" + f]), 6)).ToArray();
+    }
+}
