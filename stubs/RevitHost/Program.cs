@@ -37,6 +37,13 @@ namespace RevitHost
                 string manifestPath = options.TryGetValue("addin", out var addin) ? addin : FindManifest();
                 var manifest = XDocument.Load(manifestPath).Root.Elements("AddIn").First();
                 string assemblyPath = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(manifestPath)), (string)manifest.Element("Assembly"));
+                // As Revit does, the add-in's folder answers for the assemblies it ships, whatever
+                // version is asked for (its forms' resources name an older System.Resources.Extensions).
+                AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
+                {
+                    string shipped = Path.Combine(Path.GetDirectoryName(assemblyPath), new AssemblyName(e.Name).Name + ".dll");
+                    return File.Exists(shipped) ? Assembly.LoadFrom(shipped) : null;
+                };
                 var application = new Autodesk.Revit.ApplicationServices.Application
                 {
                     ActiveAddInId = new AddInId(Guid.Parse((string)manifest.Element("ClientId"))),
