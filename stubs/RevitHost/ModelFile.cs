@@ -15,7 +15,7 @@
 //   FootPrintRoof outline, thickness (its bottom at the level plus baseOffset), glazed (a grid holds its Panels)
 //   FamilyInstance, Panel: in a wall along (the centre's distance from the line's start), sill, width, height,
 //     depth (else the wall's width)
-//   Room number, phase, boundary [p, ...], upperLimit, limitOffset (its name and base offset are parameters)
+//   Room, Space number, phase, boundary [p, ...], upperLimit, limitOffset (its name and base offset are parameters)
 //   View3D, ViewPlan: hiddenElements [ids], hiddenCategories [names], overrides { "id": [r, g, b] }
 //   DirectShape applicationId | RevitLinkInstance path (a model file, relative to this one), offset p
 // Save writes each element with the keys it was read with and, over them, what a command can change.
@@ -41,7 +41,7 @@ namespace RevitHost
             ["FamilySymbol"] = () => new FamilySymbol(), ["ViewFamilyType"] = () => new ViewFamilyType(),
             ["Wall"] = () => new Wall(), ["Floor"] = () => new Floor(), ["FootPrintRoof"] = () => new FootPrintRoof(),
             ["FamilyInstance"] = () => new FamilyInstance(), ["Panel"] = () => new Panel(), ["Opening"] = () => new Opening(),
-            ["Room"] = () => new Room(), ["View3D"] = () => new View3D(), ["ViewPlan"] = () => new ViewPlan(),
+            ["Room"] = () => new Room(), ["Space"] = () => new Autodesk.Revit.DB.Mechanical.Space(), ["View3D"] = () => new View3D(), ["ViewPlan"] = () => new ViewPlan(),
             ["DataStorage"] = () => new DataStorage(), ["DirectShape"] = () => new DirectShape(),
             ["RevitLinkInstance"] = () => new RevitLinkInstance(), ["Element"] = () => new Element(),
         };
@@ -120,11 +120,11 @@ namespace RevitHost
                 case FamilyInstance instance:
                     if (o["host"] != null) instance.StandInHostId = Id(o["host"]);
                     break;
-                case Room room:
+                case SpatialElement room:
                     room.Number = (string)o["number"] ?? "";
                     if (o["phase"] != null) room.StandInPhaseId = Id(o["phase"]);
                     room.StandInBoundary = o["boundary"]?.Select(P).ToList();
-                    if (o["limitOffset"] != null) room.LimitOffset = D(o, "limitOffset");
+                    if (o["limitOffset"] != null) room.StandInLimitOffset = D(o, "limitOffset");
                     break;
                 case View view:
                     foreach (var id in o["hiddenElements"] ?? new JArray()) view.StandInHiddenElementIds.Add(Id(id));
@@ -181,8 +181,8 @@ namespace RevitHost
                             : new List<XYZ> { box.Min, new XYZ(box.Max.X, box.Min.Y, 0), box.Max, new XYZ(box.Min.X, box.Max.Y, 0) }.Select(p => Flat(p, box.Max.Z)).ToList());
                     }
                     break;
-                case Room room when o["upperLimit"] != null:
-                    room.UpperLimit = document.GetElement(Id(o["upperLimit"])) as Level;
+                case SpatialElement room when o["upperLimit"] != null:
+                    room.StandInUpperLimit = document.GetElement(Id(o["upperLimit"])) as Level;
                     break;
                 case View view:
                     foreach (var p in ((JObject)o["overrides"] ?? new JObject()).Properties())
@@ -268,12 +268,12 @@ namespace RevitHost
 
             switch (e)
             {
-                case Room room:
+                case SpatialElement room:
                     o["number"] = room.Number;
                     Put(o, "phase", room.StandInPhaseId == ElementId.InvalidElementId ? null : (JToken)room.StandInPhaseId.Value);
                     Put(o, "boundary", room.StandInBoundary == null ? null : new JArray(room.StandInBoundary.Select(J)));
-                    Put(o, "upperLimit", room.UpperLimit == null ? null : (JToken)room.UpperLimit.Id.Value);
-                    o["limitOffset"] = room.LimitOffset;
+                    Put(o, "upperLimit", room.StandInUpperLimit == null ? null : (JToken)room.StandInUpperLimit.Id.Value);
+                    o["limitOffset"] = room.StandInLimitOffset;
                     break;
                 case View view:
                     Put(o, "hiddenElements", new JArray(view.StandInHiddenElementIds.Select(id => id.Value).OrderBy(v => v)));

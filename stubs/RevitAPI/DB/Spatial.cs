@@ -73,13 +73,13 @@ namespace Autodesk.Revit.DB
             set => base.Location = value;
         }
 
-        protected Level StandInUpperLimit
+        public Level StandInUpperLimit
         {
             get => StandInLookup(upperLimitId) as Level;
             set { var old = upperLimitId; StandInChange(() => upperLimitId = old); upperLimitId = value?.Id ?? ElementId.InvalidElementId; }
         }
 
-        protected double StandInLimitOffset
+        public double StandInLimitOffset
         {
             get => limitOffset;
             set { double old = limitOffset; StandInChange(() => limitOffset = old); limitOffset = value; }
@@ -194,9 +194,9 @@ namespace Autodesk.Revit.DB
         /// <summary>
         /// The element faces that bound a face of the geometry: the floor on the room's level for
         /// the bottom, the floor or roof above for the top, for a side the walls whose location line
-        /// runs along its bottom edge (within half the wall's width). Unbounded parts are free
-        /// subfaces when StoreFreeBoundaryFaces is set. A face of a transformed copy of the
-        /// geometry is recognised by its reference.
+        /// runs along its bottom edge (within half the wall's width), each over the height it
+        /// covers. Unbounded parts are free subfaces when StoreFreeBoundaryFaces is set. A face of
+        /// a transformed copy of the geometry is recognised by its reference.
         /// </summary>
         public IList<SpatialElementBoundarySubface> GetBoundaryFaceInfo(Face face)
         {
@@ -224,7 +224,7 @@ namespace Autodesk.Revit.DB
             double z0 = box.Min(v => v.Z), z1 = box.Max(v => v.Z);
             XYZ normal = own.ComputeNormal(new UV());
 
-            var pieces = new List<Tuple<double, double, Wall>>();
+            var pieces = new List<Tuple<double, double, Wall, double, double>>();
             foreach (var wall in doc.AllElements.OfType<Wall>())
             {
                 if (!((wall.Location as LocationCurve)?.Curve is Line line)) continue;
@@ -236,21 +236,29 @@ namespace Autodesk.Revit.DB
                 if (wz1 <= z0 + 1e-6 || wz0 >= z1 - 1e-6) continue;
                 double ta = (a - p).DotProduct(u), tc = (c - p).DotProduct(u);
                 double s = Math.Max(0, Math.Min(ta, tc)), e = Math.Min(length, Math.Max(ta, tc));
-                if (e - s > 1e-6) pieces.Add(Tuple.Create(s, e, wall));
+                if (e - s > 1e-6) pieces.Add(Tuple.Create(s, e, wall, Math.Max(z0, wz0), Math.Min(z1, wz1)));
             }
 
-            double cursor = 0;
-            foreach (var piece in pieces.OrderBy(t => t.Item1).ThenBy(t => t.Item3.Id.Value))
+            // One band per height range the same walls bound (walls of two storeys split a tall room's side).
+            var heights = pieces.SelectMany(t => new[] { t.Item4, t.Item5 }).Concat(new[] { z0, z1 }).Distinct().OrderBy(z => z).ToList();
+            for (int h = 0; h + 1 < heights.Count; h++)
             {
-                double s = Math.Max(cursor, piece.Item1), e = piece.Item2;
-                if (e - s <= 1e-6) continue;
-                if (s - cursor > 1e-6 && storeFree) result.Add(Free(face, Strip(p, u, cursor, s, z0, z1, normal)));
-                var sub = s < 1e-6 && e > length - 1e-6 ? face : Strip(p, u, s, e, z0, z1, normal);
-                result.Add(new SpatialElementBoundarySubface(face, sub, piece.Item3, WallFaceToward(piece.Item3, -normal), SubfaceType.Side));
-                cursor = e;
+                double b0 = heights[h], b1 = heights[h + 1];
+                if (b1 - b0 <= 1e-6) continue;
+                bool whole = b0 - z0 < 1e-6 && z1 - b1 < 1e-6;
+                double cursor = 0;
+                foreach (var piece in pieces.Where(t => t.Item4 < b0 + 1e-6 && t.Item5 > b1 - 1e-6).OrderBy(t => t.Item1).ThenBy(t => t.Item3.Id.Value))
+                {
+                    double s = Math.Max(cursor, piece.Item1), e = piece.Item2;
+                    if (e - s <= 1e-6) continue;
+                    if (s - cursor > 1e-6 && storeFree) result.Add(Free(face, Strip(p, u, cursor, s, b0, b1, normal)));
+                    var sub = whole && s < 1e-6 && e > length - 1e-6 ? face : Strip(p, u, s, e, b0, b1, normal);
+                    result.Add(new SpatialElementBoundarySubface(face, sub, piece.Item3, WallFaceToward(piece.Item3, -normal), SubfaceType.Side));
+                    cursor = e;
+                }
+                if (length - cursor > 1e-6 && storeFree)
+                    result.Add(Free(face, whole && cursor < 1e-6 ? face : Strip(p, u, cursor, length, b0, b1, normal)));
             }
-            if (length - cursor > 1e-6 && storeFree)
-                result.Add(Free(face, cursor < 1e-6 ? face : Strip(p, u, cursor, length, z0, z1, normal)));
             return result;
         }
 
