@@ -356,10 +356,10 @@ namespace SelsaVex
             if (finalgeomElements.Count > 0)
             {
                 // Floor chunks are merged and checked only for rooms or floors exports. The user
-                // can cancel at either check.
+                // can cancel at either check. The rooms export keeps its rooms in a table of its own.
                 if (type.Name.Equals("rooms") || type.Name.Equals("floors"))
                 {
-                    CoveFloorAndRoom onlyMerged = new CoveFloorAndRoom(finalgeomElements);
+                    CoveFloorAndRoom onlyMerged = new CoveFloorAndRoom(finalgeomElements[type.Name] as Hashtable ?? finalgeomElements);
                     onlyMerged.MergeFloorChunksToSingleMesh();
                     bool canContinue = onlyMerged.CheckIfAnyMergedFloors();
                     if (!canContinue)

@@ -21,14 +21,16 @@ namespace SelsaVex.Managers.Export
             this.commandData = commandData;
         }
 
-        public void ValidateAndExportColumns() => ValidateAndExport(CoveExportType.Columns, CoveViewEnum.Combined);
-        public void ValidateAndExportShaftOpenings() => ValidateAndExport(CoveExportType.ShaftOpening, CoveViewEnum.Combined);
+        // Columns and shafts come from the combined view, which has no export type and so is no
+        // view ValidateCoveView knows: ExportHelpers itself stops when it is missing. Rooms name no view.
+        public void ValidateAndExportColumns() => ValidateAndExport(CoveExportType.Columns);
+        public void ValidateAndExportShaftOpenings() => ValidateAndExport(CoveExportType.ShaftOpening);
         public void ValidateAndExportSkylights() => ValidateAndExport(CoveExportType.Skylights, CoveViewEnum.SkyLights);
         public void ValidateAndExportInteriorWalls() => ValidateAndExport(CoveExportType.InteriorWalls, CoveViewEnum.InteriorWalls);
         public void ValidateAndExportEnvelope() => ValidateAndExport(CoveExportType.Envelope, CoveViewEnum.Roofs, CoveViewEnum.Floors, CoveViewEnum.Windows, CoveViewEnum.ExteriorWalls);
         public void ValidateAndExportDoors() => ValidateAndExport(CoveExportType.ExteriorDoors, CoveViewEnum.ExteriorDoors);
         public void ValidateAndExportShadingDevices() => ValidateAndExport(CoveExportType.ShadingDevices, CoveViewEnum.ShadingDevices);
-        public void ValidateAndExportRooms() => ValidateAndExport(CoveExportType.Rooms, CoveViewEnum.Rooms);
+        public void ValidateAndExportRooms() => ValidateAndExport(CoveExportType.Rooms);
         public void ValidateAndExportFurniture() => ValidateAndExport(CoveExportType.Furniture, CoveViewEnum.Furniture);
         public void ValidateAndExportSpandrels() => ValidateAndExport(CoveExportType.Spandrels, CoveViewEnum.Spandrels);
         public void ValidateAndExportBelowGradeWalls() => ValidateAndExport(CoveExportType.BelowGradeWalls, CoveViewEnum.BelowGradeWalls);
