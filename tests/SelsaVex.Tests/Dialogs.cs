@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -29,7 +30,9 @@ namespace SelsaVex.Tests
         {
             foreach (Form form in Application.OpenForms.Cast<Form>().Where(form => form.Visible && seen.Add(form)).ToList())
             {
-                Shown.Add(form.Text + ": " + string.Join(" | ", AllControls(form).OfType<Label>().Select(label => label.Text)));
+                // Mono's MessageBox draws its text itself, with no label.
+                string message = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form) as string;
+                Shown.Add(form.Text + ": " + (message ?? string.Join(" | ", AllControls(form).OfType<Label>().Select(label => label.Text))));
                 Action<Form> answer = answers.Count > 0 ? answers.Dequeue() : (f => f.Close());
                 form.BeginInvoke(new Action(() => answer(form)));
             }

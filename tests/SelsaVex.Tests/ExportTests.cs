@@ -16,20 +16,17 @@ using View = Autodesk.Revit.DB.View;
 namespace SelsaVex.Tests
 {
     /// <summary>
-    /// The single-type exports and Export Current View, run through Execute on the host runner's
-    /// sample model linked to project 1, against the service stand-in; and the geometry they rest on.
-    /// The sample's exterior walls: 100 (S, window 130, door 135), 101 (W, window 131), 102 (N),
-    /// 103 (E, a curtain wall: glazed panels 121, 123 and mullions 124, 125) on level 1 and
-    /// 110-113 (S, W, N, E; windows 132, 133) on level 2; floors 140, 141; roof 150; its base point
-    /// is at (10, 5) ft, turned 20° from true north.
+    /// What the export tests share: the service stand-in on a free port with its own uploads folder
+    /// (stopped after each test), the host runner's sample model, its velvono views and its link to
+    /// project 1, running a command with its dialogs answered, and reading the upload back.
     /// </summary>
-    public class ExportTests : IDisposable
+    public abstract class UploadTests : IDisposable
     {
         private readonly string uploads = Path.Combine(Path.GetTempPath(), "selsavex-uploads-" + Guid.NewGuid().ToString("N"));
         private readonly VelvonoServer server;
-        private FormAnswers forms;
+        internal FormAnswers forms;
 
-        public ExportTests()
+        protected UploadTests()
         {
             server = VelvonoServer.Start(0, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.json"), uploads);
             TestSettings.Write("api_url", server.BaseUrl);
@@ -42,15 +39,10 @@ namespace SelsaVex.Tests
             Directory.Delete(uploads, true);
         }
 
-        private class Probe : ExportHelpers
-        {
-            public static Hashtable Elements(Document doc, CoveExportType type, View3D view) => GetElements(doc, type, new Hashtable(), view, new TriangleCounterUtils());
-        }
-
         private static readonly string SamplePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/RevitHost/sample-model.json");
 
         /// <summary>The host runner's sample model, in metres when asked.</summary>
-        private static Document Model(bool metric = false)
+        internal static Document Model(bool metric = false)
         {
             Document doc = ModelFile.Load(SamplePath);
             doc.LoadingModel = metric;
@@ -59,10 +51,10 @@ namespace SelsaVex.Tests
             return doc;
         }
 
-        private static View3D View(Document doc, string name) => doc.AllElements.OfType<View3D>().Single(view => view.Name == "3D - velvono " + name);
+        internal static View3D View(Document doc, string name) => doc.AllElements.OfType<View3D>().Single(view => view.Name == "3D - velvono " + name);
 
         /// <summary>The velvono views made by CreateViews (the roofs view active), the model linked to project 1, signed in.</summary>
-        private static ExternalCommandData Linked(Document doc, bool views = true)
+        internal static ExternalCommandData Linked(Document doc, bool views = true)
         {
             var data = new ExternalCommandData(new UIApplication(doc.Application) { ActiveUIDocument = new UIDocument(doc) });
             Globals.DbDoc = doc;
@@ -77,7 +69,7 @@ namespace SelsaVex.Tests
             return data;
         }
 
-        private Result Run(IExternalCommand command, ExternalCommandData data, params Action<Form>[] answers)
+        internal Result Run(IExternalCommand command, ExternalCommandData data, params Action<Form>[] answers)
         {
             string message = "";
             TaskDialog.Shown.Clear();
@@ -86,18 +78,20 @@ namespace SelsaVex.Tests
         }
 
         /// <summary>The body of the last upload, null when there was none.</summary>
-        private JObject Upload()
+        internal JObject Upload()
         {
             string last = Directory.GetFiles(uploads).OrderBy(file => file).LastOrDefault();
             return last == null ? null : (JObject)JObject.Parse(File.ReadAllText(last))["body"];
         }
 
-        private static readonly string[] Facades = { "n", "e", "s", "w" };
+        internal int UploadCount => Directory.GetFiles(uploads).Length;
 
-        private static double[] Areas(JObject body, string key) => Facades.Select(f => Math.Round((double)body[key + "_" + f], 6)).ToArray();
+        internal static readonly string[] Facades = { "n", "e", "s", "w" };
+
+        internal static double[] Areas(JObject body, string key) => Facades.Select(f => Math.Round((double)body[key + "_" + f], 6)).ToArray();
 
         /// <summary>What every export sends besides its own type: the envelope parts and their areas.</summary>
-        private static void AssertEnvelope(JObject body, double buildingHeight = 30)
+        internal static void AssertEnvelope(JObject body, double buildingHeight = 30)
         {
             Assert.Equal(20.0, (double)body["rotation_angle"]);
             Assert.Equal(new[] { 1, 2, 6, 7 }, new[] { "roofs", "floors", "windows", "walls" }.Select(key => ((JArray)body[key]).Count));
@@ -109,6 +103,22 @@ namespace SelsaVex.Tests
             Assert.Equal(new[] { 960.0, 360, 960 - 40 - 21, 720 - 40 }, Areas(body, "wall_area"));
             Assert.Equal(new[] { 0.0, 270, 40, 40 }, Areas(body, "window_area"));
             Assert.Equal("{{1}}", (string)body["project_id"]);
+        }
+    }
+
+    /// <summary>
+    /// The single-type exports and Export Current View, run through Execute on the host runner's
+    /// sample model linked to project 1, against the service stand-in; and the geometry they rest on.
+    /// The sample's exterior walls: 100 (S, window 130, door 135), 101 (W, window 131), 102 (N),
+    /// 103 (E, a curtain wall: glazed panels 121, 123 and mullions 124, 125) on level 1 and
+    /// 110-113 (S, W, N, E; windows 132, 133) on level 2; floors 140, 141; roof 150; its base point
+    /// is at (10, 5) ft, turned 20° from true north.
+    /// </summary>
+    public class ExportTests : UploadTests
+    {
+        private class Probe : ExportHelpers
+        {
+            public static Hashtable Elements(Document doc, CoveExportType type, View3D view) => GetElements(doc, type, new Hashtable(), view, new TriangleCounterUtils());
         }
 
         private static string Success(string type, int triangles) =>
@@ -210,8 +220,7 @@ namespace SelsaVex.Tests
             var doc = Model();
             var data = Linked(doc, views: false);
             Assert.Equal(Result.Cancelled, Run(new ExportRoofs(), data, FormAnswers.Press("OK")));
-            Assert.Equal("Export views check: ", forms.Shown.Single());
-            Assert.Equal("'3D - velvono roofs' view not found in the Revit Project", new Services.Views.ViewsHelpers(doc).ValidateCoveView(Services.Views.CoveViewEnum.Roofs));
+            Assert.Equal("Export views check: '3D - velvono roofs' view not found in the Revit Project", forms.Shown.Single());
             Assert.Null(Upload());
 
             data = Linked(doc);
