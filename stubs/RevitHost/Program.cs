@@ -48,12 +48,6 @@ namespace RevitHost
                 {
                     ActiveAddInId = new AddInId(Guid.Parse((string)manifest.Element("ClientId"))),
                 };
-                // Like Revit, the add-in's own dependencies are found in its folder.
-                AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
-                {
-                    string dependency = Path.Combine(Path.GetDirectoryName(assemblyPath), new AssemblyName(e.Name).Name + ".dll");
-                    return File.Exists(dependency) ? Assembly.LoadFrom(dependency) : null;
-                };
                 var assembly = Assembly.LoadFrom(assemblyPath);
                 return startup
                     ? Startup(assembly, (string)manifest.Element("FullClassName"), application)
