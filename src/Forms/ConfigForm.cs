@@ -9,20 +9,14 @@ namespace SelsaVex
     /// <summary>
     /// Lists the origin types by their descriptions, in declaration order.
     /// </summary>
-    internal class ConfigForm : Form
+    internal class ConfigForm : DialogForm
     {
         private readonly ComboBox originSelect;
 
         public CoveOriginType OriginType => (CoveOriginType)originSelect.SelectedIndex;
 
-        public ConfigForm(CoveOriginType originType)
+        public ConfigForm(CoveOriginType originType) : base("Config", 360, 110)
         {
-            Text = "Config";
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            StartPosition = FormStartPosition.CenterScreen;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            ClientSize = new Size(360, 110);
 
             var originLabel = new Label { Text = "Model origin:", Location = new Point(12, 15), Size = new Size(100, 20) };
             originSelect = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Location = new Point(115, 12), Size = new Size(230, 20) };
@@ -30,11 +24,8 @@ namespace SelsaVex
                 .Select(value => typeof(CoveOriginType).GetField(value.ToString()).GetCustomAttribute<DescriptionAttribute>().Description)
                 .ToArray<object>());
             originSelect.SelectedIndex = (int)originType;
-            var okButton = new Button { Text = "OK", DialogResult = DialogResult.OK, Location = new Point(189, 70), Size = new Size(75, 28) };
-            var cancelButton = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new Point(270, 70), Size = new Size(75, 28) };
-            Controls.AddRange(new Control[] { originLabel, originSelect, okButton, cancelButton });
-            AcceptButton = okButton;
-            CancelButton = cancelButton;
+            Controls.AddRange(new Control[] { originLabel, originSelect });
+            AddOkCancel();
         }
     }
 }

@@ -8,31 +8,24 @@ namespace SelsaVex
     /// Asks for one number in the given unit, filled in with a proposed value. OK (or Enter) takes
     /// the number; a text that is not a number keeps the dialog open.
     /// </summary>
-    public class ValueForm : Form
+    public class ValueForm : DialogForm
     {
         private readonly TextBox valueBox;
         private readonly ErrorProvider errorProvider = new ErrorProvider();
 
         protected double Value { get; private set; }
 
-        protected ValueForm(string title, string label, double value, string unit)
+        protected ValueForm(string title, string label, double value, string unit) : base(title, 360, 110)
         {
-            Text = title;
             Value = value;
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            StartPosition = FormStartPosition.CenterScreen;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            ClientSize = new Size(360, 110);
 
             var valueLabel = new Label { Text = $"{label} ({unit}):", Location = new Point(12, 15), Size = new Size(170, 20) };
             valueBox = new TextBox { Text = value.ToString(CultureInfo.InvariantCulture), Location = new Point(185, 12), Size = new Size(160, 20) };
-            var okButton = new Button { Text = "OK", Location = new Point(189, 70), Size = new Size(75, 28) };
-            var cancelButton = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new Point(270, 70), Size = new Size(75, 28) };
+            Controls.AddRange(new Control[] { valueLabel, valueBox });
+            // OK closes the dialog only once the text is a number.
+            Button okButton = AddOkCancel();
+            okButton.DialogResult = DialogResult.None;
             okButton.Click += OkClick;
-            Controls.AddRange(new Control[] { valueLabel, valueBox, okButton, cancelButton });
-            AcceptButton = okButton;
-            CancelButton = cancelButton;
             Shown += (sender, e) => { valueBox.Focus(); valueBox.SelectAll(); };
         }
 
