@@ -12,7 +12,8 @@
 //   Wall line [p, q], height, width (else the type's), baseOffset, flipped; one of a Curtain type has a grid
 //     that holds the Panels and mullions hosted in it
 //   Floor outline, thickness (its top at the level plus FLOOR_HEIGHTABOVELEVEL_PARAM)
-//   FootPrintRoof outline, thickness (its bottom at the level plus baseOffset), glazed (a grid holds its Panels)
+//   FootPrintRoof outline, thickness (its bottom at the level plus baseOffset), glazed (a grid holds its Panels;
+//     the roof then gives no geometry of its own)
 //   FamilyInstance, Panel: in a wall along (the centre's distance from the line's start), sill, width, height,
 //     depth (else the wall's width)
 //   Room, Space number, phase, boundary [p, ...], upperLimit, limitOffset (its name and base offset are parameters)

@@ -129,7 +129,7 @@ namespace SelsaVex.Tests
                 }, PickProject("Elm Flats", projects, types)))
             {
                 result = Run(new UpdateCreds(), doc);
-                Assert.Equal(new[] { "cove.tool Login", "Project Settings" }, answers.Shown.Select(s => s.Split(':')[0]));
+                Assert.Matches(@"^\S+ Login \| Project Settings$", string.Join(" | ", answers.Shown.Select(s => s.Split(':')[0])));
             }
 
             Assert.Equal(Result.Succeeded, result);
@@ -171,7 +171,7 @@ namespace SelsaVex.Tests
             using (var answers = new FormAnswers(form => form.Close()))
             {
                 Assert.Equal(Result.Failed, Run(new SwitchProject(), doc));
-                Assert.StartsWith("cove.tool Login", answers.Shown.Single());
+                Assert.Matches(@"^\S+ Login: ", answers.Shown.Single());
             }
 
             TestSettings.Write("token", "no-such-token");

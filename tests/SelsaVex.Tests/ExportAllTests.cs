@@ -82,15 +82,17 @@ namespace SelsaVex.Tests
             // The outdoor floors view shows nothing, so Export All asks first.
             Assert.Equal(Result.Succeeded, Run(new ExportAll(), data, FormAnswers.Press("Yes"), FormAnswers.Type("30"), FormAnswers.Press("OK")));
             Assert.Contains("->3D - velvono outdoor floors", forms.Shown[0]);
-            Assert.Equal("All views successfully exported with 116 triangles.", TaskDialog.Shown.Last().Text);
+            Assert.Equal("All views successfully exported with 114 triangles.", TaskDialog.Shown.Last().Text);
 
             Assert.Equal(1, UploadCount);
             JObject body = Upload();
             AssertEnvelope(body);
             string[] types = { "rooms", "skylights", "interior_walls", "shading_devices", "spandrels", "outdoor_floors", "furniture", "below_grade_walls", "doors" };
-            Assert.Equal(new[] { 3, 2, 5, 2, 2, 0, 1, 1, 1 }, types.Select(key => body[key].Count()));
+            Assert.Equal(new[] { 3, 1, 5, 2, 2, 0, 1, 1, 1 }, types.Select(key => body[key].Count()));
             Assert.Null(body["columns"]);
-            Assert.Equal(400, (double)body["skylight_area"], 6);
+            // Only the panel: a glazed roof is no glass of its own.
+            Assert.Equal(152, (long)body["skylights"][0]["Id"]);
+            Assert.Equal(40, (double)body["skylight_area"], 6);
             Assert.Equal(new[] { 0.0, 90, 0, 0 }, Areas(body, "spandrel_area"));
             Assert.Equal(new[] { 0.0, 0, 21, 0 }, Areas(body, "door_area"));
             Assert.Equal(new[] { 0.0, 0, 40 * 8, 0 }, Areas(body, "below_grade_wall_area"));

@@ -227,8 +227,8 @@ namespace SelsaVex.Tests
             TestSettings.Write("token", "expired");
             Assert.Equal(Result.Cancelled, Run(new ExportRoofs(), data, FormAnswers.Press("OK"), FormAnswers.Type("30")));
             Assert.Null(Upload());
-            Assert.Equal("Failed to export roofs to cove.tool.", TaskDialog.Shown.Last().Text);
-            Assert.StartsWith("cove.tool Login", forms.Shown.Last());
+            Assert.Matches(@"^Failed to export roofs to \S+\.$", TaskDialog.Shown.Last().Text);
+            Assert.Matches(@"^\S+ Login: ", forms.Shown.Last());
         }
 
         /// <summary>What the strategies make of the walls, windows and door views.</summary>

@@ -56,6 +56,9 @@ namespace Autodesk.Revit.DB
         internal Solid StandInGeometry => StandInSolid ?? StandInBuildSolid();
         protected virtual Solid StandInBuildSolid() => null;
 
+        /// <summary>The solid that get_Geometry and exporters give: none for a glazed roof, whose glass is its panels.</summary>
+        internal Solid StandInDrawnGeometry => this is RoofBase roof && roof.StandInCurtainGrids.Count > 0 ? null : StandInGeometry;
+
         /// <summary>False for elements that are never drawn in a view (types, views, levels, phases, storage).</summary>
         internal virtual bool StandInIsModelElement => true;
 
@@ -102,7 +105,7 @@ namespace Autodesk.Revit.DB
         /// <summary>The element's solid; a family instance's as its symbol's geometry placed by its transform.</summary>
         public GeometryElement get_Geometry(Options options)
         {
-            var solid = StandInGeometry;
+            var solid = StandInDrawnGeometry;
             if (solid == null) return new GeometryElement(new GeometryObject[0]);
             if (this is Instance instance)
                 return new GeometryElement(new GeometryObject[] { new GeometryInstance(

@@ -157,7 +157,7 @@ namespace Autodesk.Revit.DB
                     return !canceled;
                 }
 
-                var solid = element.StandInGeometry;
+                var solid = element.StandInDrawnGeometry;
                 if (solid == null || solid.Faces.IsEmpty) return true;
                 if (context.OnElementBegin(element.Id) == RenderNodeAction.Proceed)
                 {
