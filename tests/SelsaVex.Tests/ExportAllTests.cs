@@ -42,11 +42,7 @@ namespace SelsaVex.Tests
         [InlineData("ExportBelowGradeWalls", "below_grade_walls", 107, "below_grade_wall_area")]
         public void EachCommandSendsItsOwnTypeWithTheEnvelope(string command, string key, long id, string areaKey)
         {
-            var data = Linked(Model());
-            Assert.Equal(Result.Succeeded, Run(Command(command), data, FormAnswers.Press("OK"), FormAnswers.Type("30")));
-
-            JObject body = Upload();
-            AssertEnvelope(body);
+            JObject body = Exported(Command(command));
             Assert.Contains(id, body[key].Select(surface => (long)surface["Id"]));
             // The type's area, summed over the eight facade keys.
             if (areaKey != null)

@@ -77,6 +77,15 @@ namespace SelsaVex.Tests
                 return command.Execute(data, ref message, new ElementSet());
         }
 
+        /// <summary>Runs an export command on the linked sample model (OK, then a 30 ft height) and returns its upload, checked for the envelope.</summary>
+        internal JObject Exported(IExternalCommand command)
+        {
+            Assert.Equal(Result.Succeeded, Run(command, Linked(Model()), FormAnswers.Press("OK"), FormAnswers.Type("30")));
+            JObject body = Upload();
+            AssertEnvelope(body);
+            return body;
+        }
+
         /// <summary>The body of the last upload, null when there was none.</summary>
         internal JObject Upload()
         {
@@ -127,11 +136,7 @@ namespace SelsaVex.Tests
         [Fact]
         public void ExportRoofsUploadsTheRoofMeshAndAreaWithTheEnvelope()
         {
-            var data = Linked(Model());
-            Assert.Equal(Result.Succeeded, Run(new ExportRoofs(), data, FormAnswers.Press("OK"), FormAnswers.Type("30")));
-
-            JObject body = Upload();
-            AssertEnvelope(body);
+            JObject body = Exported(new ExportRoofs());
             Assert.Equal(2, body["roofs"][0]["Mesh"]["Triangles"].Count());
             Assert.Equal(150, (long)body["roofs"][0]["Id"]);
             Assert.Equal("Building Height: Building height (feet):", forms.Shown.Last());
@@ -141,11 +146,7 @@ namespace SelsaVex.Tests
         [Fact]
         public void ExportFloorsUploadsEachFloorTop()
         {
-            var data = Linked(Model());
-            Assert.Equal(Result.Succeeded, Run(new ExportFloors(), data, FormAnswers.Press("OK"), FormAnswers.Type("30")));
-
-            JObject body = Upload();
-            AssertEnvelope(body);
+            JObject body = Exported(new ExportFloors());
             Assert.Equal(new[] { 1200.0, 840 }, body["floors"].Select(floor => Math.Round((double)floor["Area"], 6)));
             Assert.Equal(Success("Floors", 4), TaskDialog.Shown.Last().Text);
         }
@@ -153,11 +154,7 @@ namespace SelsaVex.Tests
         [Fact]
         public void ExportExteriorWallsUploadsTheWallsWithTheirWindows()
         {
-            var data = Linked(Model());
-            Assert.Equal(Result.Succeeded, Run(new ExportExteriorWalls(), data, FormAnswers.Press("OK"), FormAnswers.Type("30")));
-
-            JObject body = Upload();
-            AssertEnvelope(body);
+            JObject body = Exported(new ExportExteriorWalls());
             // Each window is named by the wall it is in.
             Assert.Equal(new long[] { 130, 131, 132, 133 }, body["walls"].SelectMany(wall => wall["Windows"] ?? new JArray()).Select(id => (long)id));
             Assert.Equal(Success("Walls", 42), TaskDialog.Shown.Last().Text);
@@ -166,11 +163,7 @@ namespace SelsaVex.Tests
         [Fact]
         public void ExportWindowsUploadsTheWindowAreasByFacade()
         {
-            var data = Linked(Model());
-            Assert.Equal(Result.Succeeded, Run(new ExportWindows(), data, FormAnswers.Press("OK"), FormAnswers.Type("30")));
-
-            JObject body = Upload();
-            AssertEnvelope(body);
+            JObject body = Exported(new ExportWindows());
             Assert.Equal(new[] { 135.0, 135, 20, 20, 20, 20 }, body["windows"].Select(window => Math.Round((double)window["HostCutArea"], 6)));
             // The glazed panels name the curtain wall's other panels and its mullions.
             Assert.Equal(new long[] { 124, 125 }, body["windows"][0]["Mullions"].Select(id => (long)id));
@@ -180,11 +173,7 @@ namespace SelsaVex.Tests
         [Fact]
         public void ExportOutdoorFloorObjectsUploadsItsEmptyViewWithTheEnvelope()
         {
-            var data = Linked(Model());
-            Assert.Equal(Result.Succeeded, Run(new ExportOutdoorFloorObjects(), data, FormAnswers.Press("OK"), FormAnswers.Type("30")));
-
-            JObject body = Upload();
-            AssertEnvelope(body);
+            JObject body = Exported(new ExportOutdoorFloorObjects());
             Assert.Empty(body["outdoor_floors"]);
             Assert.Equal(Success("Outdoor_floors", 0), TaskDialog.Shown.Last().Text);
         }
