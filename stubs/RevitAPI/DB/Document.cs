@@ -231,16 +231,11 @@ namespace Autodesk.Revit.DB
         public void set_Visible(View view, bool visible) => view.SetCategoryHidden(Id, !visible);
     }
 
-    public class CategoryNameMap : IEnumerable<Category>
+    public class CategoryNameMap : StandInList<Category>
     {
-        readonly List<Category> items;
-        internal CategoryNameMap(IEnumerable<Category> categories) { items = categories.ToList(); }
-        public int Size => items.Count;
-        public bool IsEmpty => items.Count == 0;
+        internal CategoryNameMap(IEnumerable<Category> categories) : base(categories) { }
         public bool Contains(string name) => items.Any(c => c.Name == name);
         public Category get_Item(string name) => items.FirstOrDefault(c => c.Name == name);
-        public IEnumerator<Category> GetEnumerator() => items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class Transaction : IDisposable

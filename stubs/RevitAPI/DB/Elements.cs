@@ -2,7 +2,6 @@
 // Members whose names start with "StandIn", public setters of read-only Revit properties and the
 // public constructors exist so that a host program can build a model; Revit has none of them.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -269,14 +268,9 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class ParameterSet : IEnumerable<Parameter>
+    public class ParameterSet : StandInList<Parameter>
     {
-        readonly List<Parameter> items;
-        internal ParameterSet(IEnumerable<Parameter> parameters) { items = parameters.ToList(); }
-        public int Size => items.Count;
-        public bool IsEmpty => items.Count == 0;
-        public IEnumerator<Parameter> GetEnumerator() => items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        internal ParameterSet(IEnumerable<Parameter> parameters) : base(parameters) { }
     }
 
     // ---- locations ----
@@ -548,14 +542,9 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class CurtainGridSet : IEnumerable<CurtainGrid>
+    public class CurtainGridSet : StandInList<CurtainGrid>
     {
-        readonly List<CurtainGrid> items;
-        internal CurtainGridSet(IEnumerable<CurtainGrid> grids) { items = grids.ToList(); }
-        public int Size => items.Count;
-        public bool IsEmpty => items.Count == 0;
-        public IEnumerator<CurtainGrid> GetEnumerator() => items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        internal CurtainGridSet(IEnumerable<CurtainGrid> grids) : base(grids) { }
     }
 
     // ---- instances ----

@@ -85,24 +85,28 @@ namespace Autodesk.Revit.DB
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class CurveArray : IEnumerable<Curve>
+    /// <summary>Stand-in: the list behind the API's sets and arrays (their Size, IsEmpty and enumeration).</summary>
+    public abstract class StandInList<T> : IEnumerable<T>
     {
-        readonly List<Curve> items = new List<Curve>();
-        public void Append(Curve curve) => items.Add(curve);
+        protected readonly List<T> items;
+        protected StandInList() { items = new List<T>(); }
+        protected StandInList(IEnumerable<T> items) { this.items = items.ToList(); }
         public int Size => items.Count;
-        public Curve this[int index] => items[index];
-        public IEnumerator<Curve> GetEnumerator() => items.GetEnumerator();
+        public bool IsEmpty => items.Count == 0;
+        public IEnumerator<T> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class CurveArrArray : IEnumerable<CurveArray>
+    public class CurveArray : StandInList<Curve>
     {
-        readonly List<CurveArray> items = new List<CurveArray>();
+        public void Append(Curve curve) => items.Add(curve);
+        public Curve this[int index] => items[index];
+    }
+
+    public class CurveArrArray : StandInList<CurveArray>
+    {
         public void Append(CurveArray curves) => items.Add(curves);
-        public int Size => items.Count;
         public CurveArray this[int index] => items[index];
-        public IEnumerator<CurveArray> GetEnumerator() => items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     // ---- Faces ----
@@ -378,15 +382,10 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class FaceArray : IEnumerable<Face>
+    public class FaceArray : StandInList<Face>
     {
-        readonly List<Face> items = new List<Face>();
         public void Append(Face face) => items.Add(face);
-        public int Size => items.Count;
-        public bool IsEmpty => items.Count == 0;
         public Face this[int index] => items[index];
-        public IEnumerator<Face> GetEnumerator() => items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     // ---- Meshes ----

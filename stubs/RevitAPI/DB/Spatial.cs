@@ -1,6 +1,5 @@
 // Stand-in for the Revit API: rooms and spaces, plan topology, room geometry, host-object faces, IFC cut-outs, stairs. Written from the add-in's callers; not Autodesk's code.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB.Architecture;
@@ -410,14 +409,9 @@ namespace Autodesk.Revit.DB
         public int SideNum => StandInBoundary.Count;
     }
 
-    public class PlanCircuitSet : IEnumerable<PlanCircuit>
+    public class PlanCircuitSet : StandInList<PlanCircuit>
     {
-        readonly List<PlanCircuit> items;
-        internal PlanCircuitSet(IEnumerable<PlanCircuit> circuits) { items = circuits.ToList(); }
-        public int Size => items.Count;
-        public bool IsEmpty => items.Count == 0;
-        public IEnumerator<PlanCircuit> GetEnumerator() => items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        internal PlanCircuitSet(IEnumerable<PlanCircuit> circuits) : base(circuits) { }
     }
 
     /// <summary>Plan (XY) helpers for the spatial stand-ins.</summary>

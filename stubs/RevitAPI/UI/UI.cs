@@ -300,13 +300,8 @@ namespace Autodesk.Revit.UI.Selection
 
 namespace Autodesk.Revit.DB
 {
-    public class ElementSet : System.Collections.Generic.IEnumerable<Element>
+    public class ElementSet : StandInList<Element>
     {
-        readonly System.Collections.Generic.List<Element> items = new System.Collections.Generic.List<Element>();
-        public int Size => items.Count;
-        public bool IsEmpty => items.Count == 0;
         public void Insert(Element element) { if (!items.Contains(element)) items.Add(element); }
-        public System.Collections.Generic.IEnumerator<Element> GetEnumerator() => items.GetEnumerator();
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 }
