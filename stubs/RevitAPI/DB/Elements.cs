@@ -55,8 +55,8 @@ namespace Autodesk.Revit.DB
         internal Solid StandInGeometry => StandInSolid ?? StandInBuildSolid();
         protected virtual Solid StandInBuildSolid() => null;
 
-        /// <summary>The solid that get_Geometry and exporters give: none for a glazed roof, whose glass is its panels.</summary>
-        internal Solid StandInDrawnGeometry => this is RoofBase roof && roof.StandInCurtainGrids.Count > 0 ? null : StandInGeometry;
+        /// <summary>The solid that get_Geometry and exporters give (a glazed roof gives none).</summary>
+        internal virtual Solid StandInDrawnGeometry => StandInGeometry;
 
         /// <summary>False for elements that are never drawn in a view (types, views, levels, phases, storage).</summary>
         internal virtual bool StandInIsModelElement => true;
@@ -469,6 +469,8 @@ namespace Autodesk.Revit.DB
         public RoofType RoofType => StandInLookup(GetTypeId()) as RoofType;
         /// <summary>Stand-in: the curtain grids of a glazed roof (empty for a plain roof).</summary>
         public List<CurtainGrid> StandInCurtainGrids { get; } = new List<CurtainGrid>();
+        /// <summary>A glazed roof's glass is its panels: the roof itself is drawn with no solid.</summary>
+        internal override Solid StandInDrawnGeometry => StandInCurtainGrids.Count > 0 ? null : StandInGeometry;
     }
 
     public class FootPrintRoof : RoofBase
