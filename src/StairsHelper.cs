@@ -38,9 +38,9 @@ namespace SelsaVex
                 Stairs stair = el as Stairs;
                 ElementId multiId = stair.MultistoryStairsId;
                 // A stair that belongs to a multistory stair is replaced by every stair in that
-                // group, so a group reached through several members is added more than once.
+                // group, once for the group however many of its members are reached.
                 if (multiId == ElementId.InvalidElementId) result.Add(stair);
-                else result.AddRange(GetStairsFromMultitory(multiId));
+                else if (!result.Any(added => added.MultistoryStairsId == multiId)) result.AddRange(GetStairsFromMultitory(multiId));
 
             }
             return result;
@@ -52,15 +52,15 @@ namespace SelsaVex
         /// <returns>Total Landing Area value</returns>
         private double CalculateLandingArea(Stairs stairs)
         {
-            // Landing footprints are gathered together so their combined area comes from a single
-            // call.
+            // Each landing's footprint is measured on its own and the areas are summed, so separate
+            // landings are not taken as holes of the first.
             List<CurveLoop> loops = new List<CurveLoop>();
             foreach (ElementId id in stairs.GetStairsLandings())
             {
                 StairsLanding landing = (StairsLanding)Document.GetElement(id);
                 loops.Add(landing.GetFootprintBoundary());
             }
-            return ExporterIFCUtils.ComputeAreaOfCurveLoops(loops);
+            return loops.Sum(loop => ExporterIFCUtils.ComputeAreaOfCurveLoops(new List<CurveLoop> { loop }));
         }
         /// <summary>
         /// GetAllStairs from a MultistoryStairs Element

@@ -360,8 +360,8 @@ namespace SelsaVex
                                 foreach (var face in solid.Faces)
                                 {
                                     var mesh = face as Face;
-                                    // A face that fails to triangulate adds 0 here. The instance
-                                    // branch below has no such null guard.
+                                    // A face that fails to triangulate adds 0, here and in the
+                                    // instance branch below.
                                     result += mesh.Triangulate()?.NumTriangles ?? 0;
                                 }
                             }
@@ -378,7 +378,7 @@ namespace SelsaVex
                                         foreach (var face in s.Faces)
                                         {
                                             var mesh = face as Face;
-                                            result += mesh.Triangulate().NumTriangles;
+                                            result += mesh.Triangulate()?.NumTriangles ?? 0;
                                         }
                                     }
                                 }

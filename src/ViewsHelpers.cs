@@ -149,7 +149,7 @@ namespace SelsaVex
                 var customExporterView = new ElementsCounterContext(_document, itemView);
                 // ShouldStopOnError is false so one failing element does not abort the count for
                 // the whole view.
-                var exporter = new CustomExporter(_document, customExporterView) { IncludeGeometricObjects = true, ShouldStopOnError = false };
+                using var exporter = new CustomExporter(_document, customExporterView) { IncludeGeometricObjects = true, ShouldStopOnError = false };
                 exporter.Export(new List<ElementId>() { itemView.Id });
                 if (!customExporterView.HasGeometries)
                     EmptyViews.Add(itemView.Name);

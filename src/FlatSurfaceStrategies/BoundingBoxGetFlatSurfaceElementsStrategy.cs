@@ -12,7 +12,7 @@ namespace SelsaVex.FlatSurfaceStrategies
         {
             var doc = view3d.Document;
             MeshCreator customExportContext = new MeshCreator();
-            var customExporter = new CustomExporter(doc, customExportContext);
+            using var customExporter = new CustomExporter(doc, customExportContext);
 
             // Continue exporting past per-element errors so one bad element does not abort the
             // whole mesh pass.

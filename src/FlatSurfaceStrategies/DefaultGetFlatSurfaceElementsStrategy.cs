@@ -34,7 +34,7 @@ namespace SelsaVex.FlatSurfaceStrategies
 
             MeshCreator meshCreator = new MeshCreator();
             //create custom exporter
-            CustomExporter customExporter = new CustomExporter(doc, meshCreator);
+            using CustomExporter customExporter = new CustomExporter(doc, meshCreator);
             //export
             customExporter.ShouldStopOnError = false;
             // Only the given view is exported. With ShouldStopOnError off, one failing element
@@ -132,9 +132,9 @@ namespace SelsaVex.FlatSurfaceStrategies
                         }
                     }
 
-                    // Shading devices skip the geometry fill, so they always use the exported mesh
-                    // and the default direction.
-                    if (type.Name != "shading_devices")
+                    // Shading devices and elements that are no family instance skip the geometry
+                    // fill, so they always use the exported mesh and the default direction.
+                    if (type.Name != "shading_devices" && instance != null)
                         FillFromFamilyInstance(flatSurfaceElement, instance, view3d, linkTransform, ref direction, ref revert);
                 }
                 
@@ -334,10 +334,10 @@ namespace SelsaVex.FlatSurfaceStrategies
                     CurtainGrid microgrid = wall.CurtainGrid;
                     ICollection<ElementId> panelIds = microgrid.GetPanelIds();
                     // A panel is matched to its cell by position, which relies on the panel ids
-                    // and the cells being listed in the same order. If the panel is not found, the
-                    // index is -1, and the cell lookup throws into the catch in
-                    // GetFlatSurfaceElement.
+                    // and the cells being listed in the same order. An instance that is no panel,
+                    // such as a mullion, has no cell and keeps the default direction.
                     int index = panelIds.ToList().IndexOf(instance.Id);
+                    if (index < 0) return;
 
                     List<CurtainCell> cells = microgrid.GetCurtainCells().ToList();
 

@@ -34,7 +34,7 @@ namespace SelsaVex.FlatSurfaceStrategies
         {
             var document = view3d.Document;
             var meshCreator = new MeshCreator();
-            var customExporter = new CustomExporter(document, meshCreator)
+            using var customExporter = new CustomExporter(document, meshCreator)
             {
                 ShouldStopOnError = false
             };
@@ -337,8 +337,10 @@ namespace SelsaVex.FlatSurfaceStrategies
                     var curtainCells = curtainGrid.GetCurtainCells().ToList();
 
                     // This assumes the panel ids and the curtain cells come back in the same
-                    // order, so a panel's index picks its cell.
+                    // order, so a panel's index picks its cell. An instance that is no panel, such
+                    // as a mullion, has no cell and keeps the default direction.
                     var cellIndex = panelIds.IndexOf(instance.Id);
+                    if (cellIndex < 0) return (_defaultDirection, _defaultReverse);
                     var cell = curtainCells[cellIndex];
                     var curveArray = cell.CurveLoops[0];
 

@@ -41,7 +41,7 @@ namespace SelsaVex.FlatSurfaceStrategies
             Document doc = view3d.Document;
             MeshCreator mshcrt = new MeshCreator();
 
-            CustomExporter exporter = new CustomExporter(doc, mshcrt);
+            using CustomExporter exporter = new CustomExporter(doc, mshcrt);
             // Keeps one element's export error from aborting the whole view, so the rest still
             // yield meshes.
             exporter.ShouldStopOnError = false;

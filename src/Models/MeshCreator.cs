@@ -96,8 +96,8 @@ internal class MeshCreator : IExportContext {
 	}
 
 	public void OnPolymesh(PolymeshTopology node) {
-		// The stack is copied top first, so the innermost link id comes first and the element id
-		// comes last.
+		// The link stack is copied bottom first, so the outermost link id comes first and the
+		// element id comes last, the order in which the path is resolved from the root.
 		LinkedElementIdPath currentElementIdPath = GetCurrentElementIdPath();
 		// Several polymeshes from one element are merged into a single mesh under the same key.
 		if(!MeshByElementIdPath.ContainsKey(currentElementIdPath)) {
@@ -127,7 +127,7 @@ internal class MeshCreator : IExportContext {
 
 
 	LinkedElementIdPath GetCurrentElementIdPath() {
-		var currentLinkedIds = new List<ElementId>(linkIdStack);
+		var currentLinkedIds = new List<ElementId>(linkIdStack.Reverse());
 		currentLinkedIds.Add(elementIdStack.Peek());
 
 		return new LinkedElementIdPath(currentLinkedIds);

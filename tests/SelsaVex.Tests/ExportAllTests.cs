@@ -51,6 +51,17 @@ namespace SelsaVex.Tests
         }
 
         [Fact]
+        public void AnElementThatIsNoFamilyInstanceKeepsItsViewMesh()
+        {
+            Document doc = Model();
+            DirectShape slab = null;
+            Change(doc, () => (slab = DirectShape.CreateElement(doc, new ElementId(BuiltInCategory.OST_Floors)))
+                .SetShape(new GeometryObject[] { Solid.CreateBox(new XYZ(2, 2, 12), new XYZ(8, 4, 12.5)) }));
+            Assert.Equal(Result.Succeeded, Run(Command("ExportFloors"), Linked(doc), FormAnswers.Press("OK"), FormAnswers.Type("30")));
+            Assert.Contains(slab.Id.Value, Upload()["floors"].Select(surface => (long)surface["Id"]));
+        }
+
+        [Fact]
         public void ExportRoomsSendsEachRoomWithItsFacesOnTheirBoundingElementsAndOneMergedFloor()
         {
             var data = Linked(Model());

@@ -152,6 +152,26 @@ namespace SelsaVex.Tests
         }
 
         [Fact]
+        public void AFloorInALinkInsideALinkIsExportedToo()
+        {
+            Document doc = Model(), outer = Model();
+            doc.AddElement(new RevitLinkInstance { StandInLinkDocument = outer, StandInTransform = Transform.CreateTranslation(new XYZ(100, 0, 0)) }, 901);
+            outer.AddElement(new RevitLinkInstance { StandInLinkDocument = Model(), StandInTransform = Transform.CreateTranslation(new XYZ(0, 100, 0)) }, 902);
+            // The {3D} view shows the links; the floor is found in each of the three documents.
+            var floors = CoveExportType.Floors.SurfaceExportStrategy.GetFlatSurfaceElements((View3D)doc.GetElement(new ElementId(190)), CoveExportType.Floors);
+            Assert.Equal(3, floors.Count(floor => floor.Id == 140));
+        }
+
+        [Fact]
+        public void AMullionSeenWithTheWallsKeepsItsViewMesh()
+        {
+            Document doc = Model();
+            // The {3D} view shows the curtain wall's mullions; they are no panels, so they have no cell.
+            var surfaces = CoveExportType.ExteriorWalls.SurfaceExportStrategy.GetFlatSurfaceElements((View3D)doc.GetElement(new ElementId(190)), CoveExportType.ExteriorWalls);
+            Assert.Contains(surfaces, surface => surface.Id == 125);
+        }
+
+        [Fact]
         public void ExportExteriorWallsUploadsTheWallsWithTheirWindows()
         {
             JObject body = Exported(new ExportExteriorWalls());
