@@ -45,9 +45,8 @@ namespace SelsaVex
                     SpatialElementBoundaryLocation = SpatialElementBoundaryLocation.Finish,
                     StoreFreeBoundaryFaces = true
                 };
-                // The calculator is built on the root document even when the rooms come from a
-                // linked document.
-                var calculator = new SpatialElementGeometryCalculator(rootDocument, boundaryOptions);
+                // The calculator is built on the rooms' own document, which may be a linked one.
+                var calculator = new SpatialElementGeometryCalculator(document.Document, boundaryOptions);
                 foreach (var room in rooms)
                 {
                     try
@@ -88,20 +87,23 @@ namespace SelsaVex
                             DerrivingElementUniqueId = room.UniqueId,
                             LevelId = room.LevelId.IntegerValue,
                             Number = spatialElement.Number,
-                            Name = room.Name.TrimEnd((" " + spatialElement.Number).ToCharArray()),
+                            Name = room.Name.EndsWith(" " + spatialElement.Number) ? room.Name.Substring(0, room.Name.Length - spatialElement.Number.Length - 1) : room.Name,
                             TypeName = room.GetType().Name,
                             UnboundedHeight = mechanicalSpae != null ? mechanicalSpae.UnboundedHeight : arDocumentRoom.UnboundedHeight
                         };
 
                         Solid geometry = results.GetGeometry();
 
-                        // The solid is moved into root coordinates before the centroid is taken,
-                        // so centers from linked documents line up with the host.
-                        geometry = SolidUtils.CreateTransformed(geometry, document.TransformToRoot);
+                        // The solid is moved into root coordinates and by the caller's
+                        // transformation before the centroid is taken, as the face meshes are, so
+                        // centers from linked documents line up with the host.
+                        geometry = SolidUtils.CreateTransformed(geometry, transformation.Multiply(document.TransformToRoot));
 
                         coveRoom.Center = geometry.ComputeCentroid();
 
-                        var faceArray = geometry.Faces;
+                        // Boundary information is known only for the calculator's own faces, not
+                        // for those of the moved copy.
+                        var faceArray = results.GetGeometry().Faces;
 
                         foreach (Face face in faceArray)
                         {
@@ -142,9 +144,8 @@ namespace SelsaVex
                     }
                     catch (Exception)
                     {
-                        // The level is looked up in the root document, so for a room from a linked
-                        // document the name may be missing or belong to an unrelated element.
-                        errors += "\r\nRoom or Space Name : " + room.Name + " , Level : " + rootDocument.GetElement(room.LevelId).Name;
+                        // The level is looked up in the room's own document, which may be a linked one.
+                        errors += "\r\nRoom or Space Name : " + room.Name + " , Level : " + room.Document.GetElement(room.LevelId)?.Name;
                     }
                 }
             }

@@ -89,7 +89,9 @@ namespace SelsaVex.Extensions
                 }
                 catch
                 {
+                    // Nothing is kept, so the error goes on to the caller instead of a result.
                     transaction.RollBack();
+                    throw;
                 }
 
                 return result;
@@ -118,7 +120,7 @@ namespace SelsaVex.Extensions
                     SpatialElementBoundaryLocation = SpatialElementBoundaryLocation.CoreBoundary,
                     StoreFreeBoundaryFaces = true,
                 };
-                var calculator = new SpatialElementGeometryCalculator(document, opt);
+                var calculator = new SpatialElementGeometryCalculator(item.Document, opt);
 
                 foreach (var element in rooms)
                 {
@@ -155,9 +157,10 @@ namespace SelsaVex.Extensions
 
                         var roomGeometry = calResult.GetGeometry();
 
-                        // Link geometry is moved into root coordinates so centroids from different
-                        // links can be compared.
-                        roomGeometry = SolidUtils.CreateTransformed(roomGeometry, item.TransformToRoot);
+                        // Link geometry is moved into root coordinates and by the caller's
+                        // transformation, as the face meshes are, so centroids from different links
+                        // can be compared.
+                        roomGeometry = SolidUtils.CreateTransformed(roomGeometry, transformation.Multiply(item.TransformToRoot));
 
                         // For example, name "Office 101" with number "101" is exported as
                         // "Office".
@@ -177,7 +180,8 @@ namespace SelsaVex.Extensions
                             UnboundedHeight = upperlimit,
                         };
 
-                        foreach (var face in roomGeometry.Faces)
+                        // Boundary information is known only for the calculator's own faces.
+                        foreach (var face in calResult.GetGeometry().Faces)
                         {
                             foreach (var spatialElementBoundarySubface in calResult.GetBoundaryFaceInfo(face))
                             {
@@ -378,7 +382,7 @@ namespace SelsaVex.Extensions
                     // there is nothing to revert.
                     roomOffsets.Clear();
                     floorOffsets.Clear();
-                    transaction.RollBack();
+                    if (transaction.GetStatus() == TransactionStatus.Started) transaction.RollBack();
                     var message = AuthenticationManager.IsInternal() ? ex.ToString() : ex.Message;
                     TaskDialog.Show("Adjust room and floor offsets Error", message);
                 }
@@ -421,7 +425,7 @@ namespace SelsaVex.Extensions
                     StoreFreeBoundaryFaces = true,
                 };
 
-                var calculator = new SpatialElementGeometryCalculator(doc, opt);
+                var calculator = new SpatialElementGeometryCalculator(item.Document, opt);
 
                 foreach (var element in rooms)
                 {
@@ -459,7 +463,8 @@ namespace SelsaVex.Extensions
 
                         // Max.Z is the top of the room in root coordinates.
                         var highest = roomGeometry.GetBoundingBox().Max;
-                        var levelidx = levels.FindIndex(x => x.Id == level.Id);
+                        // A linked room's level is matched by its elevation in root coordinates.
+                        var levelidx = levels.FindIndex(x => x.Id == level.Id || item.Document != doc && Math.Abs(x.Elevation - item.TransformToRoot.OfPoint(new XYZ(0, 0, level.Elevation)).Z) < 1e-6);
 
                         // Rooms on the top level have no level above and can never exceed it.
                         if (levelidx != -1 && levelidx < levels.Count - 1)

@@ -57,7 +57,7 @@ namespace SelsaVex.Models
 
             if (showWarningExportForm) {
                 var message = "There are merged floors available wich means that they will have incorrect id's. Are you sure you want to continue to export";
-                var dataForm = new ExportForm(message);
+                using var dataForm = new ExportForm(message);
                 dataForm.ShowDialog();
                 if (dataForm.DialogResult != DialogResult.OK) {
                     return false;
@@ -87,7 +87,7 @@ namespace SelsaVex.Models
 
             if (showWarningExportForm) {
                 var message = "There are rooms that don't include any floors. Are you sure that you want to continue.";
-                var dataForm = new ExportForm(message);
+                using var dataForm = new ExportForm(message);
                 dataForm.ShowDialog();
                 if (dataForm.DialogResult != DialogResult.OK) {
                     return false;

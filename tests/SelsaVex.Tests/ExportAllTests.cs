@@ -64,7 +64,10 @@ namespace SelsaVex.Tests
         [Fact]
         public void ExportRoomsSendsEachRoomWithItsFacesOnTheirBoundingElementsAndOneMergedFloor()
         {
-            var data = Linked(Model());
+            Document doc = Model();
+            var data = Linked(doc);
+            // With the base point as the origin, rooms are moved by it.
+            ProjectInfoStorageExtensible.SetCoveOriginType(doc, ProjectInfoStorageExtensible.CoveOriginType.BasePoint);
             // The atrium rises past the floor above; the office's floor and the slab above it are two floor chunks.
             Assert.Equal(Result.Succeeded, Run(new ExportRooms(), data, FormAnswers.Press("OK"), FormAnswers.Press("OK"), FormAnswers.Type("30"), FormAnswers.Press("OK")));
             Assert.StartsWith("Export: There are merged floors", forms.Shown.Last());
@@ -80,6 +83,18 @@ namespace SelsaVex.Tests
             Assert.Equal(new long[] { 140, 141 }, office["Faces"][0]["MergedElementIds"].Select(merged => (long)merged));
             // Each storey of the atrium's sides is its own wall's face: 12 x 12 ft on the south and north, 30 x 12 ft east and west.
             Assert.Equal(new[] { "140: 360", "151: 360", "100: 144", "110: 144", "103: 360", "113: 360", "102: 144", "112: 144", "104: 360", "114: 360" }, FaceIds(rooms["Atrium"]));
+            // The closet's centre is moved as its faces are: it is the middle of their box.
+            var corners = rooms["Closet"]["Faces"].SelectMany(face => face["Mesh"]["Vertices"]).ToList();
+            Assert.Equal(new[] { "X", "Y" }.Select(axis => Math.Round((corners.Min(p => (double)p[axis]) + corners.Max(p => (double)p[axis])) / 2, 6)),
+                new[] { "X", "Y" }.Select(axis => Math.Round((double)rooms["Closet"]["Center"][axis], 6)));
+        }
+
+        [Fact]
+        public void ExportRoomsSendsTheRoomsOfALinkedModelToo()
+        {
+            var data = Linked(WithAnnex(Model()));
+            Assert.Equal(Result.Succeeded, Run(new ExportRooms(), data, FormAnswers.Press("OK"), FormAnswers.Press("OK"), FormAnswers.Type("30"), FormAnswers.Press("OK")));
+            Assert.Contains("Lobby", Upload()["rooms"]["rooms"].Select(room => (string)room["Name"]));
         }
 
         [Fact]

@@ -51,6 +51,17 @@ namespace SelsaVex.Tests
             return doc;
         }
 
+        /// <summary>Links an annex beside the model: levels at 0 and 12 ft of its own (ids the model does not use) and the lobby, a room rising 4 ft past the upper one.</summary>
+        internal static Document WithAnnex(Document doc)
+        {
+            Document annex = ModelFile.LoadJson(@"{""elements"": [
+                {""id"": 501, ""class"": ""Level"", ""name"": ""Annex 1"", ""elevation"": 0}, {""id"": 502, ""class"": ""Level"", ""name"": ""Annex 2"", ""elevation"": 12},
+                {""id"": 505, ""class"": ""Phase"", ""name"": ""New Construction""}, {""id"": 560, ""class"": ""Room"", ""level"": 501, ""phase"": 505, ""name"": ""Lobby"",
+                 ""number"": ""201"", ""boundary"": [[0, 0], [10, 0], [10, 10], [0, 10]], ""upperLimit"": 502, ""limitOffset"": 4}]}");
+            doc.AddElement(new RevitLinkInstance { StandInLinkDocument = annex, StandInTransform = Transform.CreateTranslation(new XYZ(100, 0, 0)) });
+            return doc;
+        }
+
         internal static View3D View(Document doc, string name) => doc.AllElements.OfType<View3D>().Single(view => view.Name == "3D - velvono " + name);
 
         /// <summary>The velvono views made by CreateViews (the roofs view active), the model linked to project 1, signed in.</summary>

@@ -188,5 +188,20 @@ namespace SelsaVex.Tests
             Assert.Equal(0, document.GetElement(new ElementId(161)).get_Parameter(BuiltInParameter.ROOM_LOWER_OFFSET).AsDouble());
             Assert.Equal(0, document.GetElement(new ElementId(141)).get_Parameter(BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM).AsDouble());
         }
+
+        [Fact]
+        public void FixRoomHeightAsksAboutALinkedRoomAboveItsNextLevel()
+        {
+            Document document = UploadTests.WithAnnex(ModelFile.Load(SamplePath));
+            // The atrium ends at the floor above, so only the annex's lobby rises past its next level.
+            document.LoadingModel = true;
+            ((Autodesk.Revit.DB.Architecture.Room)document.GetElement(new ElementId(162))).UpperLimit = (Level)document.GetElement(new ElementId(2));
+            document.LoadingModel = false;
+            Answer(TaskDialogResult.No);
+
+            using (new FormAnswers(FormAnswers.Press("OK")))
+                Assert.Equal(Result.Failed, Run(new FixRoomHeight(), document));
+            Assert.Contains("exceed the upper floor", LastDialog);
+        }
     }
 }

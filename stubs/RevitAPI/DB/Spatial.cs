@@ -153,20 +153,22 @@ namespace Autodesk.Revit.DB
 
     public class SpatialElementGeometryCalculator
     {
+        readonly Document document;
         readonly SpatialElementBoundaryOptions options;
 
         public SpatialElementGeometryCalculator(Document document) : this(document, new SpatialElementBoundaryOptions()) { }
 
         public SpatialElementGeometryCalculator(Document document, SpatialElementBoundaryOptions options)
         {
-            if (document == null) throw new Autodesk.Revit.Exceptions.ArgumentException("The document is null.");
+            this.document = document ?? throw new Autodesk.Revit.Exceptions.ArgumentException("The document is null.");
             this.options = options ?? new SpatialElementBoundaryOptions();
         }
 
-        /// <summary>Works on the element's own document (which may be a linked one).</summary>
+        /// <summary>Works only on a spatial element of the calculator's own document.</summary>
         public SpatialElementGeometryResults CalculateSpatialElementGeometry(SpatialElement spatialElement)
         {
             if (spatialElement == null) throw new Autodesk.Revit.Exceptions.ArgumentException("The spatial element is null.");
+            if (spatialElement.Document != document) throw new Autodesk.Revit.Exceptions.ArgumentException("The spatial element is not in the calculator's document.");
             var shell = spatialElement.StandInShell(out var top)
                 ?? throw new Autodesk.Revit.Exceptions.ArgumentException("The spatial element is not placed or not enclosed.");
             return new SpatialElementGeometryResults(spatialElement, shell, top, options.StoreFreeBoundaryFaces);
@@ -194,14 +196,14 @@ namespace Autodesk.Revit.DB
         /// The element faces that bound a face of the geometry: the floor on the room's level for
         /// the bottom, the floor or roof above for the top, for a side the walls whose location line
         /// runs along its bottom edge (within half the wall's width), each over the height it
-        /// covers. Unbounded parts are free subfaces when StoreFreeBoundaryFaces is set. A face of
-        /// a transformed copy of the geometry is recognised by its reference.
+        /// covers. Unbounded parts are free subfaces when StoreFreeBoundaryFaces is set. Null for a
+        /// face that is not one of GetGeometry()'s own (a face of a transformed copy, say).
         /// </summary>
         public IList<SpatialElementBoundarySubface> GetBoundaryFaceInfo(Face face)
         {
             var result = new List<SpatialElementBoundarySubface>();
             int index = IndexOf(face);
-            if (index < 0) return result;
+            if (index < 0) return null;
             var own = shell.Faces[index];
             var doc = spatial.Document;
             if (index <= 1)
@@ -277,14 +279,6 @@ namespace Autodesk.Revit.DB
         {
             for (int i = 0; i < shell.Faces.Size; i++)
                 if (ReferenceEquals(shell.Faces[i], face)) return i;
-            if (face?.Reference != null && face.Reference.ElementId == spatial.Id
-                && face.Reference.StandInIndex >= 0 && face.Reference.StandInIndex < shell.Faces.Size)
-                return face.Reference.StandInIndex;
-            if (face is PlanarFace pf)
-                for (int i = 0; i < shell.Faces.Size; i++)
-                    if (shell.Faces[i] is PlanarFace sf && sf.FaceNormal.IsAlmostEqualTo(pf.FaceNormal, 1e-6)
-                        && Math.Abs(sf.Area - pf.Area) < 1e-6 && sf.OuterLoop.All(v => pf.OuterLoop.Any(w => w.IsAlmostEqualTo(v, 1e-6))))
-                        return i;
             return -1;
         }
 
