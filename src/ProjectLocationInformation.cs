@@ -39,8 +39,7 @@ namespace SelsaVex
 
 			if (coveOriginType == ProjectInfoStorageExtensible.CoveOriginType.BasePoint)
 			{
-				var baseBox = basePoint.get_BoundingBox(doc.ActiveView);
-				output.Position = baseBox.Min;
+				output.Position = ((BasePoint)basePoint).Position;
 			}
 			else if (coveOriginType == ProjectInfoStorageExtensible.CoveOriginType.SurveyPoint)
 			{
@@ -48,8 +47,7 @@ namespace SelsaVex
 					.FirstElement();
 				// Without a survey point, the rotation is kept and the position stays zero.
 				if (surveyPoint == null) return output;
-				var surveyBox = surveyPoint.get_BoundingBox(doc.ActiveView);
-				output.Position = surveyBox.Min;
+				output.Position = ((BasePoint)surveyPoint).Position;
 			}
 
 			return output;

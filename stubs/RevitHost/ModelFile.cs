@@ -8,7 +8,7 @@
 //   box [min, max] or faces [[p, p, p, ...], ...] (its solid), location p (a point).
 // Classes and their own keys:
 //   Level elevation | Phase | WallType kind, function, width | FloorType | RoofType | PanelType | FamilySymbol
-//   ViewFamilyType family | Opening | Element (e.g. a project base point) | DataStorage
+//   ViewFamilyType family | Opening | BasePoint (a project base or survey point, by its category) | Element | DataStorage
 //   Wall line [p, q], height, width (else the type's), baseOffset, flipped; one of a Curtain type has a grid
 //     that holds the Panels and mullions hosted in it
 //   Floor outline, thickness (its top at the level plus FLOOR_HEIGHTABOVELEVEL_PARAM)
@@ -44,7 +44,7 @@ namespace RevitHost
             ["FamilyInstance"] = () => new FamilyInstance(), ["Panel"] = () => new Panel(), ["Opening"] = () => new Opening(),
             ["Room"] = () => new Room(), ["Space"] = () => new Autodesk.Revit.DB.Mechanical.Space(), ["View3D"] = () => new View3D(), ["ViewPlan"] = () => new ViewPlan(),
             ["DataStorage"] = () => new DataStorage(), ["DirectShape"] = () => new DirectShape(),
-            ["RevitLinkInstance"] = () => new RevitLinkInstance(), ["Element"] = () => new Element(),
+            ["RevitLinkInstance"] = () => new RevitLinkInstance(), ["BasePoint"] = () => new BasePoint(), ["Element"] = () => new Element(),
         };
 
         /// <summary>The JSON each element was read from.</summary>

@@ -187,7 +187,7 @@ namespace SelsaVex.Tests
         public void ConfigListsTheOriginTypesAndTheChoiceMovesTheOriginToTheBasePoint()
         {
             var doc = new Document("t") { LoadingModel = true };
-            var basePoint = doc.AddElement(new Element { StandInCategory = BuiltInCategory.OST_ProjectBasePoint, Location = new LocationPoint(new XYZ(10, 20, 3)) });
+            var basePoint = doc.AddElement(new BasePoint { StandInCategory = BuiltInCategory.OST_ProjectBasePoint, Location = new LocationPoint(new XYZ(10, 20, 3)) });
             basePoint.StandInAddParameter(BuiltInParameter.BASEPOINT_ANGLETON_PARAM, 0.5);
             doc.LoadingModel = false;
             var items = new List<string>();

@@ -281,6 +281,20 @@ namespace SelsaVex.Tests
             Assert.Equal(-10 - 0.67 / 2, ((List<FlatSurfaceElement>)table["walls"]).SelectMany(wall => wall.Mesh.Vertices).Min(v => v.X), 6);
         }
 
+        [Fact]
+        public void ASurveyPointHiddenInTheActiveViewIsStillTheOrigin()
+        {
+            var doc = Model();
+            Linked(doc);
+            doc.LoadingModel = true;
+            var surveyPoint = doc.AddElement(new BasePoint { StandInCategory = BuiltInCategory.OST_SharedBasePoint, Location = new LocationPoint(new XYZ(-3, 4, 0)) });
+            doc.LoadingModel = false;
+            doc.ActiveView.StandInHiddenElementIds.Add(surveyPoint.Id);
+            ProjectInfoStorageExtensible.SetCoveOriginType(doc, ProjectInfoStorageExtensible.CoveOriginType.SurveyPoint);
+
+            Assert.True(ProjectLocationInformation.FromDocument(doc).Position.IsAlmostEqualTo(new XYZ(-3, 4, 0)));
+        }
+
         private static double[] Areas(Hashtable table, string key) => Facades.Select(f => Math.Round(Convert.ToDouble(table[key + "_" + f]), 6)).ToArray();
     }
 }

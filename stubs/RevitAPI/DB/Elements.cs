@@ -112,10 +112,10 @@ namespace Autodesk.Revit.DB
             return new GeometryElement(new GeometryObject[] { solid });
         }
 
-        /// <summary>The box of the element's solid; for an element without one, its location point (a base point, say).</summary>
+        /// <summary>The box of the element's solid; for an element without one, its location point (a base point, say), none in a view that hides it.</summary>
         public virtual BoundingBoxXYZ get_BoundingBox(View view) =>
             StandInGeometry?.GetBoundingBox()
-            ?? (Location is LocationPoint lp ? new BoundingBoxXYZ { Min = lp.Point, Max = lp.Point } : null);
+            ?? (Location is LocationPoint lp && !IsHidden(view) ? new BoundingBoxXYZ { Min = lp.Point, Max = lp.Point } : null);
 
         /// <summary>The face of the element's solid that the reference names.</summary>
         public GeometryObject GetGeometryObjectFromReference(Reference reference)
@@ -656,5 +656,11 @@ namespace Autodesk.Revit.DB
     public class Phase : Element
     {
         internal override bool StandInIsModelElement => false;
+    }
+
+    /// <summary>The project base point or the survey point (its category tells which), at its location point.</summary>
+    public class BasePoint : Element
+    {
+        public XYZ Position => (Location as LocationPoint)?.Point ?? XYZ.Zero;
     }
 }
