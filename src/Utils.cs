@@ -146,9 +146,7 @@ namespace SelsaVex
                 httpWebRequest.Headers.Add("Authorization", "Token " + UserInfoStorage.ApiToken);
                 data.Add("si_units", false);
                 data.Add("source", "revit-" + Globals.VERSION);
-                // The double braces are literal here because this is plain concatenation, not a
-                // format string. For id 42 the sent value is "{{42}}".
-                string projectIdArg = "{{" + projectId + "}}";
+                string projectIdArg = projectId;
                 data.Add("project_id", projectIdArg);
             }
 

@@ -111,7 +111,7 @@ namespace SelsaVex.Tests
             // the east one only the upper storey is a wall, the lower one's two 15 x 9 ft panels are windows.
             Assert.Equal(new[] { 960.0, 360, 960 - 40 - 21, 720 - 40 }, Areas(body, "wall_area"));
             Assert.Equal(new[] { 0.0, 270, 40, 40 }, Areas(body, "window_area"));
-            Assert.Equal("{{1}}", (string)body["project_id"]);
+            Assert.Equal("1", (string)body["project_id"]);
         }
     }
 
