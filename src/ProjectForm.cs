@@ -39,8 +39,8 @@ namespace SelsaVex
 				projectSelect.ValueMember = "FirstRunSet";
 				cb_buildingTypeSelection.DataBindings.Clear();
 				cb_buildingTypeSelection.DataSource = null;
-				// No project is preselected after binding. Building types are only loaded in
-				// DropDownClosed, so the type list stays empty until the user picks a project.
+				// No project is preselected after binding, so the type list stays empty until the
+				// user picks a project.
 				projectSelect.SelectedItem = null;
 				Utils.GetProjectInfo(out string projectId, out string projectName);
 			}
@@ -86,7 +86,13 @@ namespace SelsaVex
 
 		private void projectSelect_SelectedIndexChanged(object sender, EventArgs e)
 		{
-
+			// A project changed with the arrow keys closes no list, so its building types are loaded
+			// here. A change while the list is open is loaded when it closes, and the binding in the
+			// constructor runs before the form is shown.
+			if (Visible && !projectSelect.DroppedDown)
+			{
+				projectSelect_DropDownClosed(sender, e);
+			}
 		}
 
 		private void projectSelect_DropDownClosed(object sender, EventArgs e)

@@ -165,6 +165,30 @@ namespace SelsaVex.Tests
         }
 
         [Fact]
+        public void AProjectChangedWithTheArrowKeysIsLinkedWithItsOwnBuildingTypes()
+        {
+            Document doc = NewDocument();
+            Globals.DbDoc = doc;
+            Assert.True(Utils.GetApiToken("ann@example.com", "pw-ann@example.com"));
+            var types = new List<string>();
+            using (new FormAnswers(form =>
+                {
+                    var projectSelect = Find<ComboBox>(form, "projectSelect");
+                    projectSelect.SelectedIndex = projectSelect.FindStringExact("Pier Offices");
+                    projectSelect.DroppedDown = true;
+                    projectSelect.DroppedDown = false;
+                    projectSelect.Focus();
+                    FormAnswers.Key(projectSelect, Keys.Down);
+                    types.AddRange(Texts(Find<ComboBox>(form, "cb_buildingTypeSelection")));
+                    FormAnswers.Press("Submit")(form);
+                }))
+                Assert.Equal(Result.Succeeded, Run(new SwitchProject(), doc));
+
+            Assert.Equal(new[] { "Multifamily" }, types);
+            Assert.Equal(new[] { "2", "Elm Flats", "Multifamily" }, new[] { "project_id", "project_name", "building_type" }.Select(k => Stored(doc, k)));
+        }
+
+        [Fact]
         public void LinkToProjectAsksToSignInWithoutATokenAndReportsARejectedOne()
         {
             Document doc = NewDocument();

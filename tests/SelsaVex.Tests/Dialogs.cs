@@ -47,6 +47,11 @@ namespace SelsaVex.Tests
         public static Action<Form> Press(string buttonText) =>
             form => AllControls(form).OfType<Button>().First(button => button.Text == buttonText).PerformClick();
 
+        /// <summary>Presses a key in the control as the window system brings it: a key-down message.</summary>
+        public static void Key(Control control, Keys key) =>
+            typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(control, new object[] { Message.Create(control.Handle, 0x100, (IntPtr)key, IntPtr.Zero) });
+
         /// <summary>Types into the first text box, then presses OK.</summary>
         public static Action<Form> Type(string text) => form =>
         {
