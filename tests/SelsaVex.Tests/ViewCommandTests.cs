@@ -152,6 +152,21 @@ namespace SelsaVex.Tests
         }
 
         [Fact]
+        public void RoomShapesInAModelWithoutRoomsHideNothing()
+        {
+            Document document = WithViews();
+            using (var transaction = new Transaction(document, "Rooms"))
+            {
+                transaction.Start();
+                foreach (long id in new long[] { 160, 161, 162 }) document.Delete(new ElementId(id));
+                Services.Views.CoveViewHelpers.CreateRoomBoundary(document, View(document, "{3D}"));
+                transaction.Commit();
+            }
+
+            Assert.Empty(document.AllElements.OfType<DirectShape>());
+        }
+
+        [Fact]
         public void CreateRoomsFillsTheEmptyCircuitsAfterThePhaseIsConfirmed()
         {
             TestSettings.Write("token", "test-token");

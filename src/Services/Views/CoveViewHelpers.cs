@@ -672,6 +672,9 @@ class CoveViewHelpers
 			}
 		}
 
+		if (allDirectShapes.Count == 0)
+			return;
+
 		var views = GetCreatedCoveViews(doc);
 		// Each created view is passed every shape id, including the given view when its name
 		// matches an entry.

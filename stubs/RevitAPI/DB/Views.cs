@@ -58,7 +58,7 @@ namespace Autodesk.Revit.DB
 
         List<ElementId> Checked(ICollection<ElementId> ids)
         {
-            if (ids == null) throw new Autodesk.Revit.Exceptions.ArgumentException("The id collection is null.");
+            if (ids == null || ids.Count == 0) throw new Autodesk.Revit.Exceptions.ArgumentException("The id collection is null or empty.");
             Document.StandInCheckModifiable();
             foreach (var id in ids)
                 if (Document.GetElement(id) == null)
