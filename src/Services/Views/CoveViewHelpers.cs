@@ -533,7 +533,7 @@ class CoveViewHelpers
 		foreach (var item in CoveViewCreationInformations)
 		{
 			var coveView = item.ViewType;
-			if (existingNames.Contains(coveView.GetRevitViewname()) || coveView == CoveViewEnum.Columns)
+			if (existingNames.Contains(coveView.GetRevitViewname()) || coveView == CoveViewEnum.Columns || coveView == CoveViewEnum.Rooms)
 			{
 				continue;
 			}
