@@ -198,9 +198,9 @@ namespace SelsaVex
             // request.
             while (total == -1 || offset < total)
             {
-                // On the first pass the total is -1, so this asks for min(100, 0) = 0. After that,
-                // for a total of 250 and an offset of 100, it asks for min(100, 151) = 100.
-                int numToFetch = Math.Min(limit, total - offset + 1);
+                // On the first pass the total is not known yet, so a full page is asked for. After
+                // that, for a total of 250 and an offset of 100, it asks for min(100, 151) = 100.
+                int numToFetch = total == -1 ? limit : Math.Min(limit, total - offset + 1);
                 string path = $"projects?limit={numToFetch}&offset={offset}";
                 dynamic response = GetRequest(path);
                 // Error replies are Hashtables, while successful replies are JSON objects, so the
@@ -233,8 +233,7 @@ namespace SelsaVex
                     allProjects.AddRange(newProjects);
                 }
 
-                // The offset advances by the amount requested, not the amount returned. If it
-                // never advances, the loop repeats the same request.
+                // The offset advances by the amount requested, not the amount returned.
                 offset += numToFetch;
             }
 

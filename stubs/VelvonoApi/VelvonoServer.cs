@@ -1,7 +1,7 @@
 // Stand-in for the product's web service (velvono.example), which cannot be had here.
 // Serves http://127.0.0.1:{port}/api/v2/ from a data file of accounts and projects:
 //   POST auth/signin                  {"username","password"} -> {"token"} | 400 non_field_errors
-//   GET  projects?limit=L&offset=O    {"data":[project...], "pagination":{"total","limit","offset"}}
+//   GET  projects?limit=L&offset=O    {"data":[project...], "pagination":{"total","limit","offset"}} (no or no positive L: the whole list)
 //   GET  projects/{id}                {"data": project}
 //   GET  users/me                     {"data": {id, is_owner, is_admin, created_at, email, first_name}}
 //   POST projects/{id}/geometry[?building_type=x]  keeps the body as {uploadDir}/{seq:D4}-project-{id}.json
@@ -140,7 +140,7 @@ namespace VelvonoApi
             var own = OwnProjects(account);
             if (kind == "list")
             {
-                int limit = int.TryParse(request.QueryString["limit"], out int l) ? Math.Max(0, l) : own.Count;
+                int limit = int.TryParse(request.QueryString["limit"], out int l) && l > 0 ? l : own.Count;
                 int offset = int.TryParse(request.QueryString["offset"], out int o) ? Math.Max(0, o) : 0;
                 return (200, new JObject
                 {

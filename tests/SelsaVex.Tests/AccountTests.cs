@@ -239,6 +239,9 @@ namespace SelsaVex.Tests
             Assert.True(Utils.GetProjects(out List<CoveProject> projects, out string error));
             Assert.Null(error);
             Assert.Equal(Enumerable.Range(100, 205), projects.Select(p => p.Id));
+            Assert.True(Utils.GetApiToken("ann@example.com", "pw-ann@example.com"));
+            Assert.True(Utils.GetProjects(out projects, out error));
+            Assert.Equal(new[] { 1, 2, 3 }, projects.Select(p => p.Id));
 
             TestSettings.Write("token", "no-such-token");
             Assert.False(Utils.GetProjects(out _, out error));
