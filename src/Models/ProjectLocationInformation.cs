@@ -34,15 +34,13 @@ namespace SelsaVex.Models
             OriginType originType = new ProjectInfoStorage(doc).OriginType;
             switch (originType)
             {
-                case OriginType.InternalOrigin:
+                case var _ when originType == OriginType.InternalOrigin:
                     return result;
-                case OriginType.BasePoint:
-                    // Uses the bounding box minimum of the point's glyph in the active view as its
-                    // location; the box may be null when the point is hidden there.
-                    BoundingBoxXYZ boundingBox = element.get_BoundingBox(doc.ActiveView);
-                    result.Position = boundingBox.Min;
+                case var _ when originType == OriginType.BasePoint:
+                    // The point's own position, whether or not it is shown in the active view.
+                    result.Position = ((BasePoint)element).Position;
                     break;
-                case OriginType.SurveyPoint:
+                case var _ when originType == OriginType.SurveyPoint:
                     Element? surveyPointElement = new FilteredElementCollector(doc)
                         .OfCategory(BuiltInCategory.OST_SharedBasePoint)
                         .FirstElement();
@@ -51,8 +49,7 @@ namespace SelsaVex.Models
                     {
                         return result;
                     }
-                    BoundingBoxXYZ surveyPointBoundingBox = surveyPointElement.get_BoundingBox(doc.ActiveView);
-                    result.Position = surveyPointBoundingBox.Min;
+                    result.Position = ((BasePoint)surveyPointElement).Position;
                     break;
             }
 
