@@ -519,9 +519,8 @@ namespace SelsaVex
                     tx.RollBack();
                     string content = AuthenticationManager.IsInternal() ? ex.ToString() : ex.Message;
                     TaskDialog.Show("Visualize Rooms Error", content);
+                    return Result.Failed;
                 }
-                // Succeeded is returned even after the outer catch has rolled back the
-                // transaction.
                 return Result.Succeeded;
             }
         }

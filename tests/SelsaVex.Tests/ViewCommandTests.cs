@@ -152,6 +152,16 @@ namespace SelsaVex.Tests
         }
 
         [Fact]
+        public void RoomVisualizerFailsWhenItsViewNameIsTaken()
+        {
+            Document document = WithViews();
+
+            Assert.Equal(Result.Failed, Run(new RoomVisualizer(), document));
+            Assert.StartsWith("Name must be unique", LastDialog);
+            Assert.Empty(document.AllElements.OfType<DirectShape>());
+        }
+
+        [Fact]
         public void RoomShapesInAModelWithoutRoomsHideNothing()
         {
             Document document = WithViews();
