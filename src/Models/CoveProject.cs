@@ -16,10 +16,9 @@ namespace SelsaVex.Models
         [JsonProperty("created_at")] public DateTime CreatedAt { get; set; }
         [JsonProperty("updated_at")] public DateTime UpdatedAt { get; set; }
         /// <summary>
-        /// Null when the run set is empty. The list starts empty, so a missing "run_set" leaves it
-        /// empty, but an explicit JSON null may set it to null, and then this throws.
+        /// Null when the run set is empty, or null (an explicit JSON null).
         /// </summary>
-        [JsonIgnore] public string FirstRunSet => RunSet.Count > 0 ? RunSet[0] : null;
+        [JsonIgnore] public string FirstRunSet => RunSet?.Count > 0 ? RunSet[0] : null;
         [JsonProperty("run_set")] public List<string> RunSet { get; set; } = new List<string>();
     }
 }
