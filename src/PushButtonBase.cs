@@ -77,7 +77,7 @@ namespace SelsaVex
 
             // A missing resource is not an error: the button is created without an icon instead of
             // failing ribbon setup.
-            Stream? imageStream = _executingAssembly.GetManifestResourceStream(resourceName);
+            using Stream? imageStream = _executingAssembly.GetManifestResourceStream(resourceName);
 
             if (imageStream == null)
             {
@@ -88,7 +88,7 @@ namespace SelsaVex
             image.BeginInit();
             image.StreamSource = imageStream;
             // OnLoad decodes the whole image during EndInit, so the bitmap stays usable after the
-            // stream is no longer read.
+            // stream is disposed.
             image.CacheOption = BitmapCacheOption.OnLoad;
             image.EndInit();
 
