@@ -111,13 +111,11 @@ namespace SelsaVex
 
 				JArray json_data = project_request["data"]["building_types"];
 				var items = json_data.ToObject<List<object>>();
-				List<string> job_list = json_data.Select(entry => entry.ToString(Formatting.None)).ToList();
+				List<string> job_list = json_data.Select(entry => entry.ToString()).ToList();
 
 				foreach (String job in job_list)
 				{
-					// ToString(Formatting.None) keeps JSON quotes on string tokens, e.g. "Office"
-					// with quotes becomes Office. Quotes inside a name are removed too.
-					cb_buildingTypeSelection.Items.Add(job.Replace("\"", ""));
+					cb_buildingTypeSelection.Items.Add(job);
 				}
 
 				if (cb_buildingTypeSelection.Items.Count > 0)
