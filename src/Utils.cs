@@ -272,7 +272,7 @@ namespace SelsaVex
                     var listResponse = response["data"] as JArray;
                     projects = listResponse?.Select(entry => entry as JObject)?.Select(entry => entry?.ToObject<CoveProject>())?.ToList();
                 }
-                catch (Exception) { }
+                catch (Exception ex) { error = ex.Message; return false; }
             }
 
             return true;
