@@ -165,7 +165,8 @@ namespace SelsaVex
                 {
                     // Only protocol errors carry a response. For other failures, such as a
                     // timeout, the status code stays 0.
-                    statusCode = (int)((HttpWebResponse)wEx.Response).StatusCode;
+                    using (wEx.Response)
+                        statusCode = (int)((HttpWebResponse)wEx.Response).StatusCode;
                 }
 
                 return ErrorData(wEx.Message, statusCode);
@@ -301,12 +302,14 @@ namespace SelsaVex
                 int statusCode = 0;
                 if (wEx.Status == WebExceptionStatus.ProtocolError)
                 {
-                    statusCode = (int)((HttpWebResponse)wEx.Response).StatusCode;
+                    using (wEx.Response)
+                        statusCode = (int)((HttpWebResponse)wEx.Response).StatusCode;
                 }
 
                 return ErrorData(wEx.Message, statusCode);
             }
 
+            using (httpResponse)
             using (var streamReader = new StreamReader(httpResponse.GetResponseStream()))
             {
                 resultData = JsonConvert.DeserializeObject(streamReader.ReadToEnd());
