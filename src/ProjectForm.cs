@@ -39,8 +39,8 @@ namespace SelsaVex
 				projectSelect.ValueMember = "FirstRunSet";
 				cb_buildingTypeSelection.DataBindings.Clear();
 				cb_buildingTypeSelection.DataSource = null;
-				// No project is preselected after binding. Building types are only loaded in
-				// DropDownClosed, so the type list stays empty until the user picks a project.
+				// No project is preselected after binding, so the type list stays empty until the
+				// user picks a project.
 				projectSelect.SelectedItem = null;
 				Utils.GetProjectInfo(out string projectId, out string projectName);
 			}
@@ -86,7 +86,13 @@ namespace SelsaVex
 
 		private void projectSelect_SelectedIndexChanged(object sender, EventArgs e)
 		{
-
+			// A project changed with the arrow keys closes no list, so its building types are loaded
+			// here. A change while the list is open is loaded when it closes, and the binding in the
+			// constructor runs before the form is shown.
+			if (Visible && !projectSelect.DroppedDown)
+			{
+				projectSelect_DropDownClosed(sender, e);
+			}
 		}
 
 		private void projectSelect_DropDownClosed(object sender, EventArgs e)
@@ -105,13 +111,11 @@ namespace SelsaVex
 
 				JArray json_data = project_request["data"]["building_types"];
 				var items = json_data.ToObject<List<object>>();
-				List<string> job_list = json_data.Select(entry => entry.ToString(Formatting.None)).ToList();
+				List<string> job_list = json_data.Select(entry => entry.ToString()).ToList();
 
 				foreach (String job in job_list)
 				{
-					// ToString(Formatting.None) keeps JSON quotes on string tokens, e.g. "Office"
-					// with quotes becomes Office. Quotes inside a name are removed too.
-					cb_buildingTypeSelection.Items.Add(job.Replace("\"", ""));
+					cb_buildingTypeSelection.Items.Add(job);
 				}
 
 				if (cb_buildingTypeSelection.Items.Count > 0)

@@ -146,9 +146,7 @@ namespace SelsaVex
                 httpWebRequest.Headers.Add("Authorization", "Token " + UserInfoStorage.ApiToken);
                 data.Add("si_units", false);
                 data.Add("source", "revit-" + Globals.VERSION);
-                // The double braces are literal here because this is plain concatenation, not a
-                // format string. For id 42 the sent value is "{{42}}".
-                string projectIdArg = "{{" + projectId + "}}";
+                string projectIdArg = projectId;
                 data.Add("project_id", projectIdArg);
             }
 
@@ -167,7 +165,8 @@ namespace SelsaVex
                 {
                     // Only protocol errors carry a response. For other failures, such as a
                     // timeout, the status code stays 0.
-                    statusCode = (int)((HttpWebResponse)wEx.Response).StatusCode;
+                    using (wEx.Response)
+                        statusCode = (int)((HttpWebResponse)wEx.Response).StatusCode;
                 }
 
                 return ErrorData(wEx.Message, statusCode);
@@ -200,9 +199,9 @@ namespace SelsaVex
             // request.
             while (total == -1 || offset < total)
             {
-                // On the first pass the total is -1, so this asks for min(100, 0) = 0. After that,
-                // for a total of 250 and an offset of 100, it asks for min(100, 151) = 100.
-                int numToFetch = Math.Min(limit, total - offset + 1);
+                // On the first pass the total is not known yet, so a full page is asked for. After
+                // that, for a total of 250 and an offset of 100, it asks for min(100, 151) = 100.
+                int numToFetch = total == -1 ? limit : Math.Min(limit, total - offset + 1);
                 string path = $"projects?limit={numToFetch}&offset={offset}";
                 dynamic response = GetRequest(path);
                 // Error replies are Hashtables, while successful replies are JSON objects, so the
@@ -235,8 +234,7 @@ namespace SelsaVex
                     allProjects.AddRange(newProjects);
                 }
 
-                // The offset advances by the amount requested, not the amount returned. If it
-                // never advances, the loop repeats the same request.
+                // The offset advances by the amount requested, not the amount returned.
                 offset += numToFetch;
             }
 
@@ -275,7 +273,7 @@ namespace SelsaVex
                     var listResponse = response["data"] as JArray;
                     projects = listResponse?.Select(entry => entry as JObject)?.Select(entry => entry?.ToObject<CoveProject>())?.ToList();
                 }
-                catch (Exception) { }
+                catch (Exception ex) { error = ex.Message; return false; }
             }
 
             return true;
@@ -304,12 +302,14 @@ namespace SelsaVex
                 int statusCode = 0;
                 if (wEx.Status == WebExceptionStatus.ProtocolError)
                 {
-                    statusCode = (int)((HttpWebResponse)wEx.Response).StatusCode;
+                    using (wEx.Response)
+                        statusCode = (int)((HttpWebResponse)wEx.Response).StatusCode;
                 }
 
                 return ErrorData(wEx.Message, statusCode);
             }
 
+            using (httpResponse)
             using (var streamReader = new StreamReader(httpResponse.GetResponseStream()))
             {
                 resultData = JsonConvert.DeserializeObject(streamReader.ReadToEnd());

@@ -165,6 +165,30 @@ namespace SelsaVex.Tests
         }
 
         [Fact]
+        public void AProjectChangedWithTheArrowKeysIsLinkedWithItsOwnBuildingTypes()
+        {
+            Document doc = NewDocument();
+            Globals.DbDoc = doc;
+            Assert.True(Utils.GetApiToken("ann@example.com", "pw-ann@example.com"));
+            var types = new List<string>();
+            using (new FormAnswers(form =>
+                {
+                    var projectSelect = Find<ComboBox>(form, "projectSelect");
+                    projectSelect.SelectedIndex = projectSelect.FindStringExact("Pier Offices");
+                    projectSelect.DroppedDown = true;
+                    projectSelect.DroppedDown = false;
+                    projectSelect.Focus();
+                    FormAnswers.Key(projectSelect, Keys.Down);
+                    types.AddRange(Texts(Find<ComboBox>(form, "cb_buildingTypeSelection")));
+                    FormAnswers.Press("Submit")(form);
+                }))
+                Assert.Equal(Result.Succeeded, Run(new SwitchProject(), doc));
+
+            Assert.Equal(new[] { "Multifamily" }, types);
+            Assert.Equal(new[] { "2", "Elm Flats", "Multifamily" }, new[] { "project_id", "project_name", "building_type" }.Select(k => Stored(doc, k)));
+        }
+
+        [Fact]
         public void LinkToProjectAsksToSignInWithoutATokenAndReportsARejectedOne()
         {
             Document doc = NewDocument();
@@ -187,7 +211,7 @@ namespace SelsaVex.Tests
         public void ConfigListsTheOriginTypesAndTheChoiceMovesTheOriginToTheBasePoint()
         {
             var doc = new Document("t") { LoadingModel = true };
-            var basePoint = doc.AddElement(new Element { StandInCategory = BuiltInCategory.OST_ProjectBasePoint, Location = new LocationPoint(new XYZ(10, 20, 3)) });
+            var basePoint = doc.AddElement(new BasePoint { StandInCategory = BuiltInCategory.OST_ProjectBasePoint, Location = new LocationPoint(new XYZ(10, 20, 3)) });
             basePoint.StandInAddParameter(BuiltInParameter.BASEPOINT_ANGLETON_PARAM, 0.5);
             doc.LoadingModel = false;
             var items = new List<string>();
@@ -215,6 +239,9 @@ namespace SelsaVex.Tests
             Assert.True(Utils.GetProjects(out List<CoveProject> projects, out string error));
             Assert.Null(error);
             Assert.Equal(Enumerable.Range(100, 205), projects.Select(p => p.Id));
+            Assert.True(Utils.GetApiToken("ann@example.com", "pw-ann@example.com"));
+            Assert.True(Utils.GetProjects(out projects, out error));
+            Assert.Equal(new[] { 1, 2, 3 }, projects.Select(p => p.Id));
 
             TestSettings.Write("token", "no-such-token");
             Assert.False(Utils.GetProjects(out _, out error));

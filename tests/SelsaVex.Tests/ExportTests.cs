@@ -122,7 +122,7 @@ namespace SelsaVex.Tests
             // the east one only the upper storey is a wall, the lower one's two 15 x 9 ft panels are windows.
             Assert.Equal(new[] { 960.0, 360, 960 - 40 - 21, 720 - 40 }, Areas(body, "wall_area"));
             Assert.Equal(new[] { 0.0, 270, 40, 40 }, Areas(body, "window_area"));
-            Assert.Equal("{{1}}", (string)body["project_id"]);
+            Assert.Equal("1", (string)body["project_id"]);
         }
     }
 
@@ -310,6 +310,20 @@ namespace SelsaVex.Tests
             Assert.Equal(5, table.Count); // the walls and the four facades that have some
             // Moved so that the base point is the origin.
             Assert.Equal(-10 - 0.67 / 2, ((List<FlatSurfaceElement>)table["walls"]).SelectMany(wall => wall.Mesh.Vertices).Min(v => v.X), 6);
+        }
+
+        [Fact]
+        public void ASurveyPointHiddenInTheActiveViewIsStillTheOrigin()
+        {
+            var doc = Model();
+            Linked(doc);
+            doc.LoadingModel = true;
+            var surveyPoint = doc.AddElement(new BasePoint { StandInCategory = BuiltInCategory.OST_SharedBasePoint, Location = new LocationPoint(new XYZ(-3, 4, 0)) });
+            doc.LoadingModel = false;
+            doc.ActiveView.StandInHiddenElementIds.Add(surveyPoint.Id);
+            ProjectInfoStorageExtensible.SetCoveOriginType(doc, ProjectInfoStorageExtensible.CoveOriginType.SurveyPoint);
+
+            Assert.True(ProjectLocationInformation.FromDocument(doc).Position.IsAlmostEqualTo(new XYZ(-3, 4, 0)));
         }
 
         private static double[] Areas(Hashtable table, string key) => Facades.Select(f => Math.Round(Convert.ToDouble(table[key + "_" + f]), 6)).ToArray();

@@ -533,7 +533,7 @@ class CoveViewHelpers
 		foreach (var item in CoveViewCreationInformations)
 		{
 			var coveView = item.ViewType;
-			if (existingNames.Contains(coveView.GetRevitViewname()) || coveView == CoveViewEnum.Columns)
+			if (existingNames.Contains(coveView.GetRevitViewname()) || coveView == CoveViewEnum.Columns || coveView == CoveViewEnum.Rooms)
 			{
 				continue;
 			}
@@ -671,6 +671,9 @@ class CoveViewHelpers
             {
 			}
 		}
+
+		if (allDirectShapes.Count == 0)
+			return;
 
 		var views = GetCreatedCoveViews(doc);
 		// Each created view is passed every shape id, including the given view when its name
