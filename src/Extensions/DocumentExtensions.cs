@@ -37,7 +37,7 @@ namespace SelsaVex.Extensions
 
             // ShouldStopOnError is false, so one failing element does not end the walk before
             // geometry is found.
-            var customExporter = new CustomExporter(document, hasGeometryContext)
+            using var customExporter = new CustomExporter(document, hasGeometryContext)
             {
                 IncludeGeometricObjects = true,
                 ShouldStopOnError = false,

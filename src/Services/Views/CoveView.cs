@@ -13,7 +13,7 @@ internal static class CoveViewGeometryPresentExtension
         ElementsCounterContext context = new(document, view);
         // Errors during the export do not abort it, so a single element that fails to render still
         // lets the rest be counted toward the result.
-        var exporter = new CustomExporter(document, context)
+        using var exporter = new CustomExporter(document, context)
         {
             IncludeGeometricObjects = true,
             ShouldStopOnError = false
