@@ -21,8 +21,8 @@ namespace SelsaVex
         /// Built-in parameter id read from a curtain panel type; a positive value marks a vision
         /// panel, zero or below a spandrel.
         /// </summary>
-        private const int PanelTypeValueParameterId = -1005433;
-        private const int DoorTypeParameterId = -1001006;
+        private const int PanelTypeValueParameterId = (int)BuiltInParameter.ANALYTICAL_VISUAL_LIGHT_TRANSMITTANCE;
+        private const int DoorTypeParameterId = (int)BuiltInParameter.FUNCTION_PARAM;
 
         // Create a list to capture the filtering creation information
         public static readonly List<CoveViewCreationInformation> CoveViewCreationInformations = new List<CoveViewCreationInformation>
@@ -613,9 +613,9 @@ namespace SelsaVex
         private static void SetVisibilityInWindows(Document document, View3D view3D)
         {
             Category windowsCategory = Category.GetCategory(document, BuiltInCategory.OST_Windows);
-            IEnumerable<int> visibleSubCategories = new List<int> { -2000016 };
-            view3D.SetCategoryHidden(new ElementId(-2000171), true);
-            view3D.SetCategoryHidden(new ElementId(-2000340), true);
+            IEnumerable<int> visibleSubCategories = new List<int> { (int)BuiltInCategory.OST_WindowsGlassProjection };
+            view3D.SetCategoryHidden(new ElementId(BuiltInCategory.OST_CurtainWallMullions), true);
+            view3D.SetCategoryHidden(new ElementId(BuiltInCategory.OST_CurtaSystem), true);
             SetVisibilityBySubCatWindows(view3D, windowsCategory, visibleSubCategories);
         }
 
@@ -714,7 +714,7 @@ namespace SelsaVex
 
             List<Element> additionalElements = new FilteredElementCollector(document)
                 .WhereElementIsNotElementType()
-                .OfCategoryId(new ElementId(-2000996))
+                .OfCategoryId(new ElementId(BuiltInCategory.OST_ShaftOpening))
                 .ToElements()
                 .ToList();
             visibleElements.AddRange(additionalElements);
