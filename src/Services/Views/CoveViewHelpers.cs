@@ -807,13 +807,12 @@ class CoveViewHelpers
 	private static void SetVisibilityInWindows(Document document, View3D view3D)
 	{
 		// Window Panel Mullions
-		// We use magical numbers here... because we are insane.
 		Category windowCategory = Category.GetCategory(document, BuiltInCategory.OST_Windows);
 		// Only the listed window subcategory ids are unhidden, and the two listed category ids are
 		// hidden. Subcategories that are not listed keep their current visibility.
-		List<int> subcategoriesVisibles = new() { -2000016 };
-		view3D.SetCategoryHidden(new ElementId(-2000171), true);
-		view3D.SetCategoryHidden(new ElementId(-2000340), true);
+		List<int> subcategoriesVisibles = new() { (int)BuiltInCategory.OST_WindowsGlassProjection };
+		view3D.SetCategoryHidden(new ElementId(BuiltInCategory.OST_CurtainWallMullions), true);
+		view3D.SetCategoryHidden(new ElementId(BuiltInCategory.OST_CurtaSystem), true);
 
 		SetVisibilityBySubCatWindows(view3D, windowCategory, subcategoriesVisibles);
 	}
