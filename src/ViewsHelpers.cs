@@ -57,13 +57,13 @@ namespace SelsaVex
 
         public IEnumerable<Element> GetAllElementsByViewExceptLinks(Autodesk.Revit.DB.View view)
         {
-            // Collects instances visible in the view; category -2001352 is excluded, elements
+            // Collects instances visible in the view; Revit links are excluded, elements
             // without a category are skipped, and only elements that are not hidden and can be
             // hidden remain.
             return new FilteredElementCollector(_document, view.Id)
                 .WhereElementIsNotElementType()
                 .Where(x => x.Category != null &&
-                           x.Category.Id.IntegerValue != -2001352 &&
+                           x.Category.Id.IntegerValue != (int)BuiltInCategory.OST_RvtLinks &&
                            !x.IsHidden(view) &&
                            x.CanBeHidden(view));
         }
