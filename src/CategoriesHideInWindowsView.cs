@@ -1,3 +1,4 @@
+using Autodesk.Revit.DB;
 using System.Collections.Generic;
 
 namespace SelsaVex
@@ -9,7 +10,7 @@ namespace SelsaVex
         /// </summary>
         public static List<int> HideCategories()
         {
-            List<int> hideCategories = new List<int>() { -2000171, -2000340 };
+            List<int> hideCategories = new List<int>() { (int)BuiltInCategory.OST_CurtainWallMullions, (int)BuiltInCategory.OST_CurtaSystem };
             return hideCategories;
         }
     }
