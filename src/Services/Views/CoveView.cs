@@ -20,8 +20,7 @@ internal static class CoveViewGeometryPresentExtension
         };
         // Only this one view is exported; the context records whether any geometry reached it.
         exporter.Export([view.Id]);
-        var result = context.HasGeometries;
-        return result;
+        return context.HasGeometries;
     }
 }
 
