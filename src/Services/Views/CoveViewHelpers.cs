@@ -870,8 +870,8 @@ class CoveViewHelpers
 			try
 			{
 				Category category = (Category)catSetting.Current;
-				bool flag = category.get_Visible(view);
-				if (category.Id != null && flag)
+				bool visible = category.get_Visible(view);
+				if (category.Id != null && visible)
 				{
 					categories.Add(category);
 				}
