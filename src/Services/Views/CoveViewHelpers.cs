@@ -917,15 +917,15 @@ class CoveViewHelpers
 		List<Element> shaftOpenings = new FilteredElementCollector(document).WhereElementIsNotElementType().OfCategory(BuiltInCategory.OST_ShaftOpening).ToElements().ToList();
 		elementsInExportViews.AddRange(shaftOpenings);
 
-		List<ElementId> elementsIdsToHide = elementsInExportViews.Select(e => e.Id).Distinct().ToList();
+		List<ElementId> visibleIds = elementsInExportViews.Select(e => e.Id).Distinct().ToList();
 		List<ElementId> combinedIds = new FilteredElementCollector(document, combinedView.RevitView.Id).WhereElementIsNotElementType().Where(element => element.CanBeHidden(combinedView.RevitView)).Select(e => e.Id).ToList();
 		List<ElementId> hiddenIdsInCombined = new List<ElementId>();
-		if (elementsIdsToHide.Any())
-			hiddenIdsInCombined = new FilteredElementCollector(document, elementsIdsToHide).WhereElementIsNotElementType().Where(element => element.IsHidden(combinedView.RevitView)).Select(e => e.Id).ToList();
+		if (visibleIds.Any())
+			hiddenIdsInCombined = new FilteredElementCollector(document, visibleIds).WhereElementIsNotElementType().Where(element => element.IsHidden(combinedView.RevitView)).Select(e => e.Id).ToList();
         if(hiddenIdsInCombined.Count > 0) combinedView.RevitView.UnhideElements(hiddenIdsInCombined);
 		// Example: combined view holds ids {1,2,3,4} and the export views hold {2,3,9}; 9 is
 		// unhidden if hidden, and 1 and 4 become hidden.
-		List<ElementId> newIdsToHide = combinedIds.Except(elementsIdsToHide).ToList();
+		List<ElementId> newIdsToHide = combinedIds.Except(visibleIds).ToList();
 		if(newIdsToHide.Count > 0) combinedView.RevitView.HideElements(newIdsToHide);
 	}
 }
