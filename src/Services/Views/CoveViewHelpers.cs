@@ -770,7 +770,7 @@ class CoveViewHelpers
 			{
 				SetVisibilityInWindows(document, view3D);
 
-				var wallSubCategoriesCache = new List<Category>();
+				var handledCategories = new List<Category>();
 				// Window-category elements rejected by the filter are hidden individually, but
 				// their subcategories are turned back on so the accepted windows still draw fully.
 				if(elementsToHide.Count > 0)
@@ -783,12 +783,12 @@ class CoveViewHelpers
 						{
 							// Each category's subcategories are processed once; Category equality
 							// decides what counts as already seen.
-							if (wallSubCategoriesCache.Contains(element.Category))
+							if (handledCategories.Contains(element.Category))
 							{
 								continue;
 							}
 
-							wallSubCategoriesCache.Add(element.Category);
+							handledCategories.Add(element.Category);
 							foreach (Category subcat in element.Category.SubCategories)
 							{
 								if (subcat == null || subcat.Id == ElementId.InvalidElementId)
