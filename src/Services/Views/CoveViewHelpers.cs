@@ -854,10 +854,10 @@ class CoveViewHelpers
 			.WhereElementIsNotElementType()
 			.Where(e => e.Category != null && e.CanBeHidden(view)).ToList();
 
-		List<ElementId> idsInLinked = elementsInView.Where(e => !e.Category.Name.Contains("Link")).Select(element => element.Id).ToList();
+		List<ElementId> idsToHide = elementsInView.Where(e => !e.Category.Name.Contains("Link")).Select(element => element.Id).ToList();
 		// parentIds is never filled in this method, so this filter removes nothing.
-		idsInLinked = idsInLinked.Where(id => !parentIds.Contains(id)).ToList();
-		if (idsInLinked.Any()) view.HideElements(idsInLinked);
+		idsToHide = idsToHide.Where(id => !parentIds.Contains(id)).ToList();
+		if (idsToHide.Any()) view.HideElements(idsToHide);
 	}
 
 	private static IEnumerable<Category> GetAllCategoriesVisible(Document document, View view)
