@@ -91,7 +91,7 @@ namespace SelsaVex
                 return result;
             }
 
-            string wingetName = type.Name;
+            string typeName = type.Name;
 
             if (type == CoveExportType.Envelope)
             {
@@ -102,7 +102,7 @@ namespace SelsaVex
             }
             else if (askConfirmation)
             {
-                string message = "Export the area of all elements visible in the active view as " + wingetName + " and Envelope 3D views.\n Are you sure you want to proceed?";
+                string message = "Export the area of all elements visible in the active view as " + typeName + " and Envelope 3D views.\n Are you sure you want to proceed?";
                 ExportForm f = new ExportForm(message);
                 f.ShowDialog();
                 if (f.DialogResult != DialogResult.OK) return Result.Cancelled;
@@ -390,7 +390,7 @@ namespace SelsaVex
             {
                 if (result != Result.Succeeded)
                 {
-                    TaskDialog.Show("Error", $"Failed to export {wingetName} to cove.tool.");
+                    TaskDialog.Show("Error", $"Failed to export {typeName} to cove.tool.");
                 }
                 else
                 {
@@ -400,17 +400,17 @@ namespace SelsaVex
                     if (triangleCounter.LastTrianglesIgnored(type) != false)
                     {
                         // The first letter is capitalised, so the type name must not be empty.
-                        TaskDialog.Show("Success", $"{char.ToUpper(wingetName[0]) + wingetName.Substring(1)} successfully exported with {AllTriangles.ReportTotalTriangleCount().ToString()} triangles.");
+                        TaskDialog.Show("Success", $"{char.ToUpper(typeName[0]) + typeName.Substring(1)} successfully exported with {AllTriangles.ReportTotalTriangleCount().ToString()} triangles.");
                     }
                     else
                     {
-                        if (wingetName.ToLower().Equals("envelope"))
+                        if (typeName.ToLower().Equals("envelope"))
                         {
-                            TaskDialog.Show("Success", $"{wingetName} successfully exported with {AllTriangles.ReportTotalTriangleCount().ToString()} triangles.");
+                            TaskDialog.Show("Success", $"{typeName} successfully exported with {AllTriangles.ReportTotalTriangleCount().ToString()} triangles.");
                         }
                         else
                         {
-                            TaskDialog.Show("Success", $"{char.ToUpper(wingetName[0]) + wingetName.Substring(1)} successfully exported with {triangleCounter.ReportTotalTriangleCount().ToString()} triangles. \n" +
+                            TaskDialog.Show("Success", $"{char.ToUpper(typeName[0]) + typeName.Substring(1)} successfully exported with {triangleCounter.ReportTotalTriangleCount().ToString()} triangles. \n" +
                                 $"Envelope successfully exported with {AllTriangles.ReportTotalTriangleCount().ToString()} triangles.");
                         }
                     }
