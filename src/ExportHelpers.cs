@@ -289,7 +289,7 @@ namespace SelsaVex
                     // Elevations are in Revit internal units (feet). The dialog shows feet unless
                     // the model uses a metric length unit.
                     double displayBuildingHeight = lastElevation;
-                    var wunit = "feet";
+                    var unitName = "feet";
 
 
                     var unitType = units.GetFormatOptions(SpecTypeId.Length).GetUnitTypeId();
@@ -300,11 +300,11 @@ namespace SelsaVex
                         // For example, 30 ft is shown as 9.144 m. The user's entry is converted
                         // back to feet below, so the stored value is always in feet.
                         displayBuildingHeight = UnitUtils.ConvertFromInternalUnits(lastElevation, UnitTypeId.Meters);
-                        wunit = "meters";
+                        unitName = "meters";
 
                     }
 
-                    var bheight = new ExportHeightForm(displayBuildingHeight, wunit);
+                    var bheight = new ExportHeightForm(displayBuildingHeight, unitName);
 
                     bheight.ShowDialog();
 
@@ -608,7 +608,7 @@ namespace SelsaVex
                         var units = doc.GetUnits();
                         bool transformToMeters = false;
                         double displayBuildingHeight = lastElevation;
-                        var wunit = "feet";
+                        var unitName = "feet";
 
                         var unitType = units.GetFormatOptions(SpecTypeId.Length).GetUnitTypeId();
                         if (unitType == UnitTypeId.Millimeters || unitType == UnitTypeId.Centimeters || unitType == UnitTypeId.Decimeters ||
@@ -616,10 +616,10 @@ namespace SelsaVex
                         {
                             transformToMeters = true;
                             displayBuildingHeight = UnitUtils.ConvertFromInternalUnits(lastElevation, UnitTypeId.Meters);
-                            wunit = "meters";
+                            unitName = "meters";
                         }
 
-                        var bheight = new ExportHeightForm(displayBuildingHeight, wunit);
+                        var bheight = new ExportHeightForm(displayBuildingHeight, unitName);
 
                         bheight.ShowDialog();
 
