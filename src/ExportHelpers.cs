@@ -962,21 +962,21 @@ namespace SelsaVex
         /// </summary>
         public static Result UpdateCove(Hashtable data)
         {
-            string wendpoint = string.Empty;
+            string endpoint = string.Empty;
 
             string project = Utils.GetStoredValue("project_id");
             string building_type = Utils.GetStoredValue("building_type");
 
             if (string.IsNullOrEmpty(building_type))
             {
-                wendpoint = $"projects/{project}/geometry";
+                endpoint = $"projects/{project}/geometry";
             }
             else
             {
-                wendpoint = $"projects/{project}/geometry?building_type={building_type.ToLower()}";
+                endpoint = $"projects/{project}/geometry?building_type={building_type.ToLower()}";
             }
 
-            var process = Utils.PostRequest(wendpoint, data, true);
+            var process = Utils.PostRequest(endpoint, data, true);
 
 
             // A response with no "error" field counts as success.
