@@ -976,18 +976,18 @@ namespace SelsaVex
                 endpoint = $"projects/{project}/geometry?building_type={building_type.ToLower()}";
             }
 
-            var process = Utils.PostRequest(endpoint, data, true);
+            var response = Utils.PostRequest(endpoint, data, true);
 
 
             // A response with no "error" field counts as success.
-            if (process["error"] == null)
+            if (response["error"] == null)
             {
                 return Result.Succeeded;
             }
 
             // Returns Cancelled rather than Failed, so the caller signs the user out and
             // authentication is asked for again.
-            if (process["statusCode"] == 401)
+            if (response["statusCode"] == 401)
             {
                 return Result.Cancelled;
             }
