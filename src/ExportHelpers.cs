@@ -127,8 +127,7 @@ namespace SelsaVex
             }
             var projectLocationData = ProjectLocationInformation.FromDocument(doc);
             // convert angle from radians to degrees
-            double tempVar = projectLocationData.AngleToNorth * 180 / Math.PI;
-            double angleToNorthDegrees = Math.Round(tempVar, 1);
+            double angleToNorthDegrees = Math.Round(projectLocationData.AngleToNorth * 180 / Math.PI, 1);
             // "rotation_angle" is added first; any later Add with the same key would throw.
             finalgeomElements.Add("rotation_angle", angleToNorthDegrees);
 
