@@ -732,8 +732,7 @@ namespace SelsaVex
 
             if (askConfirmation)
             {
-                string message = confirmationMessage;
-                ExportForm f = new ExportForm(message);
+                ExportForm f = new ExportForm(confirmationMessage);
                 f.ShowDialog();
                 if (f.DialogResult != DialogResult.OK)
                 {
