@@ -863,13 +863,13 @@ namespace SelsaVex
             // setting translation for origin
             geomSurfaces.ForEach(e => { e.Translate(translation); });
 
-            long totalmeshes = 0;
+            long totalTriangles = 0;
             foreach (var single in geomSurfaces)
             {
-                totalmeshes += single.Mesh.Triangles.Count;
+                totalTriangles += single.Mesh.Triangles.Count;
             }
 
-            triangleCounter.AddTriangles(totalmeshes);
+            triangleCounter.AddTriangles(totalTriangles);
 
             // This type's surfaces are stored under "doors" rather than under its own name.
             if (type.ToString().Equals("exterior Doors"))
