@@ -80,7 +80,7 @@ internal class AssociationHandler : IBaseDocumentHandler
     {
         // Uses only the filtered views of each export type that exist in the document.
         var existingView3Ds = Enumeration.GetAll<ExportType>().Select(t => t.FilteredView).GetExistingView3Ds(doc).ToList();
-        var existingView3DIds = new List<Element>();
+        var exposedElements = new List<Element>();
         foreach (var view in existingView3Ds)
         {
             // Get all visible elements in the view
@@ -93,9 +93,9 @@ internal class AssociationHandler : IBaseDocumentHandler
                  ).ToList();
             // Except skips elements already gathered from an earlier view, so an element seen in
             // several views appears once.
-            existingView3DIds.AddRange(checkedIn3DViewList.Except(existingView3DIds));
+            exposedElements.AddRange(checkedIn3DViewList.Except(exposedElements));
         }
-        return existingView3DIds;
+        return exposedElements;
     }
 
     private static List<FlatSurfaceElement> FindElementsWithHost(long hostId, ExportContext context)
