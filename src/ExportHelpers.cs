@@ -91,7 +91,7 @@ namespace SelsaVex
                 return result;
             }
 
-            string wingetName = type.Name;
+            string typeName = type.Name;
 
             if (type == CoveExportType.Envelope)
             {
@@ -102,7 +102,7 @@ namespace SelsaVex
             }
             else if (askConfirmation)
             {
-                string message = "Export the area of all elements visible in the active view as " + wingetName + " and Envelope 3D views.\n Are you sure you want to proceed?";
+                string message = "Export the area of all elements visible in the active view as " + typeName + " and Envelope 3D views.\n Are you sure you want to proceed?";
                 ExportForm f = new ExportForm(message);
                 f.ShowDialog();
                 if (f.DialogResult != DialogResult.OK) return Result.Cancelled;
@@ -127,8 +127,7 @@ namespace SelsaVex
             }
             var projectLocationData = ProjectLocationInformation.FromDocument(doc);
             // convert angle from radians to degrees
-            double tempVar = projectLocationData.AngleToNorth * 180 / Math.PI;
-            double angleToNorthDegrees = Math.Round(tempVar, 1);
+            double angleToNorthDegrees = Math.Round(projectLocationData.AngleToNorth * 180 / Math.PI, 1);
             // "rotation_angle" is added first; any later Add with the same key would throw.
             finalgeomElements.Add("rotation_angle", angleToNorthDegrees);
 
@@ -289,7 +288,7 @@ namespace SelsaVex
                     // Elevations are in Revit internal units (feet). The dialog shows feet unless
                     // the model uses a metric length unit.
                     double displayBuildingHeight = lastElevation;
-                    var wunit = "feet";
+                    var unitName = "feet";
 
 
                     var unitType = units.GetFormatOptions(SpecTypeId.Length).GetUnitTypeId();
@@ -300,11 +299,11 @@ namespace SelsaVex
                         // For example, 30 ft is shown as 9.144 m. The user's entry is converted
                         // back to feet below, so the stored value is always in feet.
                         displayBuildingHeight = UnitUtils.ConvertFromInternalUnits(lastElevation, UnitTypeId.Meters);
-                        wunit = "meters";
+                        unitName = "meters";
 
                     }
 
-                    var bheight = new ExportHeightForm(displayBuildingHeight, wunit);
+                    var bheight = new ExportHeightForm(displayBuildingHeight, unitName);
 
                     bheight.ShowDialog();
 
@@ -390,7 +389,7 @@ namespace SelsaVex
             {
                 if (result != Result.Succeeded)
                 {
-                    TaskDialog.Show("Error", $"Failed to export {wingetName} to cove.tool.");
+                    TaskDialog.Show("Error", $"Failed to export {typeName} to cove.tool.");
                 }
                 else
                 {
@@ -400,17 +399,17 @@ namespace SelsaVex
                     if (triangleCounter.LastTrianglesIgnored(type) != false)
                     {
                         // The first letter is capitalised, so the type name must not be empty.
-                        TaskDialog.Show("Success", $"{char.ToUpper(wingetName[0]) + wingetName.Substring(1)} successfully exported with {AllTriangles.ReportTotalTriangleCount().ToString()} triangles.");
+                        TaskDialog.Show("Success", $"{char.ToUpper(typeName[0]) + typeName.Substring(1)} successfully exported with {AllTriangles.ReportTotalTriangleCount().ToString()} triangles.");
                     }
                     else
                     {
-                        if (wingetName.ToLower().Equals("envelope"))
+                        if (typeName.ToLower().Equals("envelope"))
                         {
-                            TaskDialog.Show("Success", $"{wingetName} successfully exported with {AllTriangles.ReportTotalTriangleCount().ToString()} triangles.");
+                            TaskDialog.Show("Success", $"{typeName} successfully exported with {AllTriangles.ReportTotalTriangleCount().ToString()} triangles.");
                         }
                         else
                         {
-                            TaskDialog.Show("Success", $"{char.ToUpper(wingetName[0]) + wingetName.Substring(1)} successfully exported with {triangleCounter.ReportTotalTriangleCount().ToString()} triangles. \n" +
+                            TaskDialog.Show("Success", $"{char.ToUpper(typeName[0]) + typeName.Substring(1)} successfully exported with {triangleCounter.ReportTotalTriangleCount().ToString()} triangles. \n" +
                                 $"Envelope successfully exported with {AllTriangles.ReportTotalTriangleCount().ToString()} triangles.");
                         }
                     }
@@ -608,7 +607,7 @@ namespace SelsaVex
                         var units = doc.GetUnits();
                         bool transformToMeters = false;
                         double displayBuildingHeight = lastElevation;
-                        var wunit = "feet";
+                        var unitName = "feet";
 
                         var unitType = units.GetFormatOptions(SpecTypeId.Length).GetUnitTypeId();
                         if (unitType == UnitTypeId.Millimeters || unitType == UnitTypeId.Centimeters || unitType == UnitTypeId.Decimeters ||
@@ -616,10 +615,10 @@ namespace SelsaVex
                         {
                             transformToMeters = true;
                             displayBuildingHeight = UnitUtils.ConvertFromInternalUnits(lastElevation, UnitTypeId.Meters);
-                            wunit = "meters";
+                            unitName = "meters";
                         }
 
-                        var bheight = new ExportHeightForm(displayBuildingHeight, wunit);
+                        var bheight = new ExportHeightForm(displayBuildingHeight, unitName);
 
                         bheight.ShowDialog();
 
@@ -733,8 +732,7 @@ namespace SelsaVex
 
             if (askConfirmation)
             {
-                string message = confirmationMessage;
-                ExportForm f = new ExportForm(message);
+                ExportForm f = new ExportForm(confirmationMessage);
                 f.ShowDialog();
                 if (f.DialogResult != DialogResult.OK)
                 {
@@ -865,13 +863,13 @@ namespace SelsaVex
             // setting translation for origin
             geomSurfaces.ForEach(e => { e.Translate(translation); });
 
-            long totalmeshes = 0;
+            long totalTriangles = 0;
             foreach (var single in geomSurfaces)
             {
-                totalmeshes += single.Mesh.Triangles.Count;
+                totalTriangles += single.Mesh.Triangles.Count;
             }
 
-            triangleCounter.AddTriangles(totalmeshes);
+            triangleCounter.AddTriangles(totalTriangles);
 
             // This type's surfaces are stored under "doors" rather than under its own name.
             if (type.ToString().Equals("exterior Doors"))
@@ -962,32 +960,32 @@ namespace SelsaVex
         /// </summary>
         public static Result UpdateCove(Hashtable data)
         {
-            string wendpoint = string.Empty;
+            string endpoint = string.Empty;
 
             string project = Utils.GetStoredValue("project_id");
             string building_type = Utils.GetStoredValue("building_type");
 
             if (string.IsNullOrEmpty(building_type))
             {
-                wendpoint = $"projects/{project}/geometry";
+                endpoint = $"projects/{project}/geometry";
             }
             else
             {
-                wendpoint = $"projects/{project}/geometry?building_type={building_type.ToLower()}";
+                endpoint = $"projects/{project}/geometry?building_type={building_type.ToLower()}";
             }
 
-            var process = Utils.PostRequest(wendpoint, data, true);
+            var response = Utils.PostRequest(endpoint, data, true);
 
 
             // A response with no "error" field counts as success.
-            if (process["error"] == null)
+            if (response["error"] == null)
             {
                 return Result.Succeeded;
             }
 
             // Returns Cancelled rather than Failed, so the caller signs the user out and
             // authentication is asked for again.
-            if (process["statusCode"] == 401)
+            if (response["statusCode"] == 401)
             {
                 return Result.Cancelled;
             }
