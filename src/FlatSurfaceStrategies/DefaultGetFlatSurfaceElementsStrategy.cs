@@ -73,9 +73,9 @@ namespace SelsaVex.FlatSurfaceStrategies
                 Element element = idPath.GetElement(doc);
 
                 // For these two export types, any element whose category id differs from the
-                // listed value is skipped before any geometry work.
-                if (type == CoveExportType.Columns && element.Category.Id.IntegerValue != -2001330) return null;
-                if (type == CoveExportType.ShaftOpening && element.Category.Id.IntegerValue != -2000996) return null;
+                // listed category is skipped before any geometry work.
+                if (type == CoveExportType.Columns && element.Category.Id.IntegerValue != (int)BuiltInCategory.OST_StructuralColumns) return null;
+                if (type == CoveExportType.ShaftOpening && element.Category.Id.IntegerValue != (int)BuiltInCategory.OST_ShaftOpening) return null;
 
                 Transform linkTransform = idPath.GetLinkTransform(doc);
                 Category category = element.Category;
@@ -184,8 +184,8 @@ namespace SelsaVex.FlatSurfaceStrategies
         {
             try
             {
-                // Elements outside the listed category id are skipped for shaft exports.
-                if (type == CoveExportType.ShaftOpening && element.Category.Id.IntegerValue != -2000996) return null;
+                // Elements outside the listed category are skipped for shaft exports.
+                if (type == CoveExportType.ShaftOpening && element.Category.Id.IntegerValue != (int)BuiltInCategory.OST_ShaftOpening) return null;
 
                 Category category = element.Category;
                 if (null == category)
