@@ -331,15 +331,15 @@ namespace SelsaVex.FlatSurfaceStrategies
                 }
                 else
                 {
-                    CurtainGrid microgrid = wall.CurtainGrid;
-                    ICollection<ElementId> panelIds = microgrid.GetPanelIds();
+                    CurtainGrid curtainGrid = wall.CurtainGrid;
+                    ICollection<ElementId> panelIds = curtainGrid.GetPanelIds();
                     // A panel is matched to its cell by position, which relies on the panel ids
                     // and the cells being listed in the same order. An instance that is no panel,
                     // such as a mullion, has no cell and keeps the default direction.
                     int index = panelIds.ToList().IndexOf(instance.Id);
                     if (index < 0) return;
 
-                    List<CurtainCell> cells = microgrid.GetCurtainCells().ToList();
+                    List<CurtainCell> cells = curtainGrid.GetCurtainCells().ToList();
 
                     CurtainCell cell = cells[index];
                     // Only the first curve loop of the cell is used. Its curve start points, taken
@@ -363,14 +363,14 @@ namespace SelsaVex.FlatSurfaceStrategies
             }
             else if (host is RoofBase roof)
             {
-                CurtainGridSet microgrid = null;
-                if (roof is FootPrintRoof foot) microgrid = foot.CurtainGrids;
-                else if (roof is ExtrusionRoof extrusion) microgrid = extrusion.CurtainGrids;
+                CurtainGridSet curtainGrids = null;
+                if (roof is FootPrintRoof foot) curtainGrids = foot.CurtainGrids;
+                else if (roof is ExtrusionRoof extrusion) curtainGrids = extrusion.CurtainGrids;
 
-                if (null != microgrid && !microgrid.IsEmpty)
+                if (null != curtainGrids && !curtainGrids.IsEmpty)
                 {
                     List<XYZ> points = new List<XYZ>();
-                    foreach (CurtainGrid cg in microgrid)
+                    foreach (CurtainGrid cg in curtainGrids)
                     {
                         ICollection<ElementId> panelIds = cg.GetPanelIds();
                         int index = panelIds.ToList().IndexOf(instance.Id);
@@ -469,11 +469,11 @@ namespace SelsaVex.FlatSurfaceStrategies
                     flatSurfaceElement.Mesh.FillFromPoints(points, linkTransform);
                 }
             }
-            else if (host is CurtainSystem microWall)
+            else if (host is CurtainSystem curtainSystem)
             {
                 List<XYZ> points = new List<XYZ>();
-                CurtainGridSet microgrid = microWall.CurtainGrids;
-                foreach (CurtainGrid cg in microgrid)
+                CurtainGridSet curtainGrids = curtainSystem.CurtainGrids;
+                foreach (CurtainGrid cg in curtainGrids)
                 {
                     ICollection<ElementId> panelIds = cg.GetPanelIds();
                     int index = panelIds.ToList().IndexOf(instance.Id);
