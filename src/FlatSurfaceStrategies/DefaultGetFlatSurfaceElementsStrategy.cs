@@ -399,9 +399,9 @@ namespace SelsaVex.FlatSurfaceStrategies
                 {
                     List<XYZ> points = new List<XYZ>();
                     double minDistance = double.MaxValue;
-                    double maxSegmentCount = double.MaxValue;
-                    CurveLoop closestLoop = null;
-                    CurveLoop preferableLoop = null;
+                    double minSegmentCount = double.MaxValue;
+                    CurveLoop selectedLoop = null;
+                    CurveLoop nearestLoop = null;
 
                     List<Reference> roofBottomReferences = HostObjectUtils.GetBottomFaces(roof as HostObject).ToList();
                     foreach (Reference reference in roofBottomReferences)
@@ -437,16 +437,16 @@ namespace SelsaVex.FlatSurfaceStrategies
                                 if (distance < minDistance)
                                 {
                                     minDistance = distance;
-                                    preferableLoop = loop;
+                                    nearestLoop = loop;
                                 }
                             }
                             // Among legal loops, the one with the fewest segments is kept. Because
                             // the test uses <=, a later loop with the same count replaces an
                             // earlier one.
-                            if (legal && segmentCount <= maxSegmentCount)
+                            if (legal && segmentCount <= minSegmentCount)
                             {
-                                maxSegmentCount = segmentCount;
-                                closestLoop = loop;
+                                minSegmentCount = segmentCount;
+                                selectedLoop = loop;
                             }
                         }
                     }
@@ -454,12 +454,12 @@ namespace SelsaVex.FlatSurfaceStrategies
                     // If no loop lies fully inside the box, the nearest loop is used instead. If
                     // the roof has no bottom faces, this stays null, the Select below throws, and
                     // the element is dropped by the outer catch.
-                    if (null == closestLoop)
+                    if (null == selectedLoop)
                     {
-                        closestLoop = preferableLoop;
+                        selectedLoop = nearestLoop;
                     }
 
-                    points = closestLoop.Select(c => c.GetEndPoint(0)).ToList();
+                    points = selectedLoop.Select(c => c.GetEndPoint(0)).ToList();
                     bool handFlipped = instance.FacingFlipped ^ instance.HandFlipped;
                     if (handFlipped)
                     {

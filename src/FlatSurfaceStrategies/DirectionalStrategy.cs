@@ -417,7 +417,7 @@ namespace SelsaVex.FlatSurfaceStrategies
                     // fewest curves; on a tie, the later loop wins because of the <= test. If no
                     // loop is contained, it falls back to the loop with a start point nearest the
                     // bounding box center.
-                    CurveLoop closestCurveLoop = null;
+                    CurveLoop selectedCurveLoop = null;
 
                     List<XYZ> points = [];
 
@@ -462,17 +462,17 @@ namespace SelsaVex.FlatSurfaceStrategies
                                 if (isContained && i <= minCount)
                                 {
                                     minCount = i;
-                                    closestCurveLoop = curveLoop;
+                                    selectedCurveLoop = curveLoop;
                                 }
                             }
                         }
                     }
 
-                    if (closestCurveLoop == null) closestCurveLoop = fallbackCurveLoop;
+                    if (selectedCurveLoop == null) selectedCurveLoop = fallbackCurveLoop;
 
-                    if (closestCurveLoop != null)
+                    if (selectedCurveLoop != null)
                     {
-                        points = closestCurveLoop.Select(c => c.GetEndPoint(0)).ToList();
+                        points = selectedCurveLoop.Select(c => c.GetEndPoint(0)).ToList();
                         if (instance.FacingFlipped ^ instance.HandFlipped) points.Reverse();
                         flatSurfaceElement.Mesh.FillFromPoints(points, linkTransform);
                         // If no loop is found, control falls through to the default direction at

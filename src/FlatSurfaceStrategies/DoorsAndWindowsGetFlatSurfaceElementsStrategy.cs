@@ -371,9 +371,9 @@ namespace SelsaVex.FlatSurfaceStrategies
                     List<XYZ> vertices = new List<XYZ>();
 
                     double minCenterDistance = Double.MaxValue;
-                    double minSquareFeet = Double.MaxValue;
+                    double minEdgeCount = Double.MaxValue;
 
-                    CurveLoop closest = null, smaller = null;
+                    CurveLoop selected = null, nearest = null;
 
                     // For a plain roof, the opening is looked for among the loops on the roof's
                     // bottom faces.
@@ -388,13 +388,13 @@ namespace SelsaVex.FlatSurfaceStrategies
                             continue;
                         }
 
-                        foreach (CurveLoop list in face.GetEdgesAsCurveLoops())
+                        foreach (CurveLoop loop in face.GetEdgesAsCurveLoops())
                         {
                             bool isCandidate = true;
 
                             int count = 0;
 
-                            foreach (Curve curve in list)
+                            foreach (Curve curve in loop)
                             {
                                 count++;
                                 if (isCandidate)
@@ -427,28 +427,27 @@ namespace SelsaVex.FlatSurfaceStrategies
                                 if (distance < minCenterDistance)
                                 {
                                     minCenterDistance = distance; //Save distance
-                                    smaller = list; // Save Curve
+                                    nearest = loop; // Save Curve
                                 }
                             }
 
                             // Among candidates the one with the fewest edges wins, and ties go to
-                            // the later loop; count is compared with a variable named for area but
-                            // it holds edge counts.
-                            if (isCandidate && count <= minSquareFeet)
+                            // the later loop.
+                            if (isCandidate && count <= minEdgeCount)
                             {
-                                minSquareFeet = count;
-                                closest = list;
+                                minEdgeCount = count;
+                                selected = loop;
                             }
                         }
                     }
 
                     // If no loop fits inside the box, the loop nearest the center is used instead.
-                    if (closest == null)
+                    if (selected == null)
                     {
-                        closest = smaller;
+                        selected = nearest;
                     }
 
-                    vertices = closest.Select(c => c.GetEndPoint(0)).ToList();
+                    vertices = selected.Select(c => c.GetEndPoint(0)).ToList();
 
                     bool hasFlip = (instance.FacingFlipped ^ instance.HandFlipped);
                     if (hasFlip)
