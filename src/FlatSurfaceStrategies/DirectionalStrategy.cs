@@ -424,9 +424,9 @@ namespace SelsaVex.FlatSurfaceStrategies
                     var minDist = double.MaxValue;
                     var minCount = double.MaxValue;
                     CurveLoop fallbackCurveLoop = null;
-                    foreach (var obj in HostObjectUtils.GetBottomFaces(wallOrRoof as HostObject))
+                    foreach (var faceRef in HostObjectUtils.GetBottomFaces(wallOrRoof as HostObject))
                     {
-                        if (wallOrRoof.GetGeometryObjectFromReference(obj) is Face face)
+                        if (wallOrRoof.GetGeometryObjectFromReference(faceRef) is Face face)
                         {
                             foreach (var curveLoop in face.GetEdgesAsCurveLoops())
                             {
