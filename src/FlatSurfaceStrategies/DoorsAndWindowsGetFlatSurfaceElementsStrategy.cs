@@ -39,9 +39,9 @@ namespace SelsaVex.FlatSurfaceStrategies
                 throw new Exception("Exporter is designed for doors and windows only");
 
             Document doc = view3d.Document;
-            MeshCreator mshcrt = new MeshCreator();
+            MeshCreator meshCreator = new MeshCreator();
 
-            using CustomExporter exporter = new CustomExporter(doc, mshcrt);
+            using CustomExporter exporter = new CustomExporter(doc, meshCreator);
             // Keeps one element's export error from aborting the whole view, so the rest still
             // yield meshes.
             exporter.ShouldStopOnError = false;
@@ -49,7 +49,7 @@ namespace SelsaVex.FlatSurfaceStrategies
 
             List<FlatSurfaceElement> elements = new List<FlatSurfaceElement>();
 
-            foreach (var mesh in mshcrt.MeshByElementIdPath)
+            foreach (var mesh in meshCreator.MeshByElementIdPath)
             {
                 var element = GetFlatSurfaceElement(mesh.Key, mesh.Value, view3d, type);
                 // Null results (elements that threw) and empty meshes are dropped, so the returned
