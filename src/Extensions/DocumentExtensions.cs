@@ -195,10 +195,10 @@ namespace SelsaVex.Extensions
 
                                     if (elementId is not null && elementId != ElementId.InvalidElementId)
                                     {
-                                        Element element2 = item.Document.GetElement(elementId);
+                                        Element boundaryElement = item.Document.GetElement(elementId);
 
-                                        if (element2 is not null)
-                                            flatSurfaceElement = new FlatSurfaceElement(element2);
+                                        if (boundaryElement is not null)
+                                            flatSurfaceElement = new FlatSurfaceElement(boundaryElement);
                                     }
                                 }
 
@@ -264,9 +264,9 @@ namespace SelsaVex.Extensions
                     room.get_Parameter(BuiltInParameter.ROOM_NAME).Set(roomName);
                     try
                     {
-                        var room2 = document.Create.NewRoom(room, circuit);
-                        room2.UpperLimit = room2.Level;
-                        room2.LimitOffset = defaultHeight;
+                        var placedRoom = document.Create.NewRoom(room, circuit);
+                        placedRoom.UpperLimit = placedRoom.Level;
+                        placedRoom.LimitOffset = defaultHeight;
                         count++;
                     }
                     catch
@@ -432,7 +432,7 @@ namespace SelsaVex.Extensions
                     if (element is not SpatialElement spatial || spatial.Location == null || spatial.Area <= 0) continue; //for not existing or glitched rooms
                     var level = element switch
                     {
-                        Room r2 => r2.Level,
+                        Room room => room.Level,
                         Space sp => sp.Level,
                         _ => null,
                     };
