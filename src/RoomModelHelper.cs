@@ -27,7 +27,7 @@ namespace SelsaVex
             string errors = string.Empty;
             foreach (var document in documents)
             {
-                var roomCollectors = new ElementMulticategoryFilter(new List<BuiltInCategory>
+                var roomsFilter = new ElementMulticategoryFilter(new List<BuiltInCategory>
                                      {
                                          BuiltInCategory.OST_Rooms,
                                          BuiltInCategory.OST_MEPSpaces
@@ -35,7 +35,7 @@ namespace SelsaVex
 
                 var rooms = new FilteredElementCollector(document.Document)
                       .WhereElementIsNotElementType()
-                      .WherePasses(roomCollectors)
+                      .WherePasses(roomsFilter)
                       .ToList();
 
                 // Finish boundaries measure to the inner face of walls; free boundary faces are
@@ -59,12 +59,12 @@ namespace SelsaVex
                         // than reported as errors.
                         if (spatialElement.Area <= 0) continue;
 
-                        var mechanicalSpae = room as Space;
+                        var mechanicalSpace = room as Space;
                         var arDocumentRoom = room as Autodesk.Revit.DB.Architecture.Room;
 
                         // Only architectural rooms and mechanical spaces go on; this check keeps
                         // the volume and height lookups below from dereferencing null.
-                        if (arDocumentRoom == null && mechanicalSpae == null) continue;
+                        if (arDocumentRoom == null && mechanicalSpace == null) continue;
                         SpatialElementGeometryResults results;
                         try
                         {
@@ -81,7 +81,7 @@ namespace SelsaVex
 
                         var coveRoom = new CoveRoom
                         {
-                            Volume = mechanicalSpae != null ? mechanicalSpae.Volume : arDocumentRoom.Volume,
+                            Volume = mechanicalSpace != null ? mechanicalSpace.Volume : arDocumentRoom.Volume,
                             Area = spatialElement.Area,
                             Perimeter = spatialElement.Perimeter,
                             DerrivingElementUniqueId = room.UniqueId,
@@ -89,7 +89,7 @@ namespace SelsaVex
                             Number = spatialElement.Number,
                             Name = room.Name.EndsWith(" " + spatialElement.Number) ? room.Name.Substring(0, room.Name.Length - spatialElement.Number.Length - 1) : room.Name,
                             TypeName = room.GetType().Name,
-                            UnboundedHeight = mechanicalSpae != null ? mechanicalSpae.UnboundedHeight : arDocumentRoom.UnboundedHeight
+                            UnboundedHeight = mechanicalSpace != null ? mechanicalSpace.UnboundedHeight : arDocumentRoom.UnboundedHeight
                         };
 
                         Solid geometry = results.GetGeometry();
@@ -127,17 +127,17 @@ namespace SelsaVex
 
                                 LinkElementId linkedElementFace = subFaceInfo.SpatialBoundaryElement;
 
-                                var roomInHostId = linkedElementFace.HostElementId;
+                                var boundingElementId = linkedElementFace.HostElementId;
 
-                                if (roomInHostId == null || roomInHostId == ElementId.InvalidElementId) continue;
+                                if (boundingElementId == null || boundingElementId == ElementId.InvalidElementId) continue;
 
                                 // The bounding element is looked up in the room's own document,
                                 // which may be a linked document rather than the root.
-                                var roomInHost = room.Document.GetElement(roomInHostId);
+                                var boundingElement = room.Document.GetElement(boundingElementId);
 
-                                if (roomInHost == null) continue;
+                                if (boundingElement == null) continue;
 
-                                flatEl.Attach(roomInHost as Element);
+                                flatEl.Attach(boundingElement as Element);
                             }
                         }
                         export.Add(coveRoom);
