@@ -137,7 +137,7 @@ namespace SelsaVex
 
                                 if (boundingElement == null) continue;
 
-                                flatEl.Attach(boundingElement as Element);
+                                flatEl.Attach(boundingElement);
                             }
                         }
                         export.Add(coveRoom);
