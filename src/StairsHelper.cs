@@ -40,7 +40,7 @@ namespace SelsaVex
                 // A stair that belongs to a multistory stair is replaced by every stair in that
                 // group, once for the group however many of its members are reached.
                 if (multiId == ElementId.InvalidElementId) result.Add(stair);
-                else if (!result.Any(added => added.MultistoryStairsId == multiId)) result.AddRange(GetStairsFromMultitory(multiId));
+                else if (!result.Any(added => added.MultistoryStairsId == multiId)) result.AddRange(GetStairsFromMultistory(multiId));
 
             }
             return result;
@@ -67,13 +67,13 @@ namespace SelsaVex
         /// </summary>
         /// <param name="multiId">ElementId of MultistoryStairs element</param>
         /// <returns>List of Revit Stairs</returns>
-        private IEnumerable<Stairs> GetStairsFromMultitory(ElementId multiId)
+        private IEnumerable<Stairs> GetStairsFromMultistory(ElementId multiId)
         {
             MultistoryStairs multistory = Document.GetElement(multiId) as MultistoryStairs;
             List<Stairs> result = new List<Stairs>();
-            foreach (ElementId i in multistory.GetAllStairsIds())
+            foreach (ElementId stairsId in multistory.GetAllStairsIds())
             {
-                Stairs stair = multistory.Document.GetElement(i) as Stairs;
+                Stairs stair = multistory.Document.GetElement(stairsId) as Stairs;
                 foreach (Subelement sub in stair.GetSubelements())
                 {
                     // A stair is added once for each subelement whose type matches the stair's own
