@@ -403,7 +403,7 @@ namespace SelsaVex.FlatSurfaceStrategies
                     CurveLoop selectedLoop = null;
                     CurveLoop nearestLoop = null;
 
-                    List<Reference> roofBottomReferences = HostObjectUtils.GetBottomFaces(roof as HostObject).ToList();
+                    List<Reference> roofBottomReferences = HostObjectUtils.GetBottomFaces(roof).ToList();
                     foreach (Reference reference in roofBottomReferences)
                     {
                         if (!(roof.GetGeometryObjectFromReference(reference) is Face face)) continue;
