@@ -73,9 +73,9 @@ namespace SelsaVex.FlatSurfaceStrategies
                 Element element = idPath.GetElement(doc);
 
                 // For these two export types, any element whose category id differs from the
-                // listed value is skipped before any geometry work.
-                if (type == CoveExportType.Columns && element.Category.Id.IntegerValue != -2001330) return null;
-                if (type == CoveExportType.ShaftOpening && element.Category.Id.IntegerValue != -2000996) return null;
+                // listed category is skipped before any geometry work.
+                if (type == CoveExportType.Columns && element.Category.Id.IntegerValue != (int)BuiltInCategory.OST_StructuralColumns) return null;
+                if (type == CoveExportType.ShaftOpening && element.Category.Id.IntegerValue != (int)BuiltInCategory.OST_ShaftOpening) return null;
 
                 Transform linkTransform = idPath.GetLinkTransform(doc);
                 Category category = element.Category;
@@ -184,8 +184,8 @@ namespace SelsaVex.FlatSurfaceStrategies
         {
             try
             {
-                // Elements outside the listed category id are skipped for shaft exports.
-                if (type == CoveExportType.ShaftOpening && element.Category.Id.IntegerValue != -2000996) return null;
+                // Elements outside the listed category are skipped for shaft exports.
+                if (type == CoveExportType.ShaftOpening && element.Category.Id.IntegerValue != (int)BuiltInCategory.OST_ShaftOpening) return null;
 
                 Category category = element.Category;
                 if (null == category)
@@ -331,15 +331,15 @@ namespace SelsaVex.FlatSurfaceStrategies
                 }
                 else
                 {
-                    CurtainGrid microgrid = wall.CurtainGrid;
-                    ICollection<ElementId> panelIds = microgrid.GetPanelIds();
+                    CurtainGrid curtainGrid = wall.CurtainGrid;
+                    ICollection<ElementId> panelIds = curtainGrid.GetPanelIds();
                     // A panel is matched to its cell by position, which relies on the panel ids
                     // and the cells being listed in the same order. An instance that is no panel,
                     // such as a mullion, has no cell and keeps the default direction.
                     int index = panelIds.ToList().IndexOf(instance.Id);
                     if (index < 0) return;
 
-                    List<CurtainCell> cells = microgrid.GetCurtainCells().ToList();
+                    List<CurtainCell> cells = curtainGrid.GetCurtainCells().ToList();
 
                     CurtainCell cell = cells[index];
                     // Only the first curve loop of the cell is used. Its curve start points, taken
@@ -363,14 +363,14 @@ namespace SelsaVex.FlatSurfaceStrategies
             }
             else if (host is RoofBase roof)
             {
-                CurtainGridSet microgrid = null;
-                if (roof is FootPrintRoof foot) microgrid = foot.CurtainGrids;
-                else if (roof is ExtrusionRoof extrusion) microgrid = extrusion.CurtainGrids;
+                CurtainGridSet curtainGrids = null;
+                if (roof is FootPrintRoof foot) curtainGrids = foot.CurtainGrids;
+                else if (roof is ExtrusionRoof extrusion) curtainGrids = extrusion.CurtainGrids;
 
-                if (null != microgrid && !microgrid.IsEmpty)
+                if (null != curtainGrids && !curtainGrids.IsEmpty)
                 {
                     List<XYZ> points = new List<XYZ>();
-                    foreach (CurtainGrid cg in microgrid)
+                    foreach (CurtainGrid cg in curtainGrids)
                     {
                         ICollection<ElementId> panelIds = cg.GetPanelIds();
                         int index = panelIds.ToList().IndexOf(instance.Id);
@@ -399,11 +399,11 @@ namespace SelsaVex.FlatSurfaceStrategies
                 {
                     List<XYZ> points = new List<XYZ>();
                     double minDistance = double.MaxValue;
-                    double maxSegmentCount = double.MaxValue;
-                    CurveLoop closestLoop = null;
-                    CurveLoop preferableLoop = null;
+                    double minSegmentCount = double.MaxValue;
+                    CurveLoop selectedLoop = null;
+                    CurveLoop nearestLoop = null;
 
-                    List<Reference> roofBottomReferences = HostObjectUtils.GetBottomFaces(roof as HostObject).ToList();
+                    List<Reference> roofBottomReferences = HostObjectUtils.GetBottomFaces(roof).ToList();
                     foreach (Reference reference in roofBottomReferences)
                     {
                         if (!(roof.GetGeometryObjectFromReference(reference) is Face face)) continue;
@@ -437,16 +437,16 @@ namespace SelsaVex.FlatSurfaceStrategies
                                 if (distance < minDistance)
                                 {
                                     minDistance = distance;
-                                    preferableLoop = loop;
+                                    nearestLoop = loop;
                                 }
                             }
                             // Among legal loops, the one with the fewest segments is kept. Because
                             // the test uses <=, a later loop with the same count replaces an
                             // earlier one.
-                            if (legal && segmentCount <= maxSegmentCount)
+                            if (legal && segmentCount <= minSegmentCount)
                             {
-                                maxSegmentCount = segmentCount;
-                                closestLoop = loop;
+                                minSegmentCount = segmentCount;
+                                selectedLoop = loop;
                             }
                         }
                     }
@@ -454,12 +454,12 @@ namespace SelsaVex.FlatSurfaceStrategies
                     // If no loop lies fully inside the box, the nearest loop is used instead. If
                     // the roof has no bottom faces, this stays null, the Select below throws, and
                     // the element is dropped by the outer catch.
-                    if (null == closestLoop)
+                    if (null == selectedLoop)
                     {
-                        closestLoop = preferableLoop;
+                        selectedLoop = nearestLoop;
                     }
 
-                    points = closestLoop.Select(c => c.GetEndPoint(0)).ToList();
+                    points = selectedLoop.Select(c => c.GetEndPoint(0)).ToList();
                     bool handFlipped = instance.FacingFlipped ^ instance.HandFlipped;
                     if (handFlipped)
                     {
@@ -469,11 +469,11 @@ namespace SelsaVex.FlatSurfaceStrategies
                     flatSurfaceElement.Mesh.FillFromPoints(points, linkTransform);
                 }
             }
-            else if (host is CurtainSystem microWall)
+            else if (host is CurtainSystem curtainSystem)
             {
                 List<XYZ> points = new List<XYZ>();
-                CurtainGridSet microgrid = microWall.CurtainGrids;
-                foreach (CurtainGrid cg in microgrid)
+                CurtainGridSet curtainGrids = curtainSystem.CurtainGrids;
+                foreach (CurtainGrid cg in curtainGrids)
                 {
                     ICollection<ElementId> panelIds = cg.GetPanelIds();
                     int index = panelIds.ToList().IndexOf(instance.Id);

@@ -417,16 +417,16 @@ namespace SelsaVex.FlatSurfaceStrategies
                     // fewest curves; on a tie, the later loop wins because of the <= test. If no
                     // loop is contained, it falls back to the loop with a start point nearest the
                     // bounding box center.
-                    CurveLoop closestCurveLoop = null;
+                    CurveLoop selectedCurveLoop = null;
 
                     List<XYZ> points = [];
 
                     var minDist = double.MaxValue;
                     var minCount = double.MaxValue;
                     CurveLoop fallbackCurveLoop = null;
-                    foreach (var obj in HostObjectUtils.GetBottomFaces(wallOrRoof as HostObject))
+                    foreach (var faceRef in HostObjectUtils.GetBottomFaces(wallOrRoof as HostObject))
                     {
-                        if (wallOrRoof.GetGeometryObjectFromReference(obj) is Face face)
+                        if (wallOrRoof.GetGeometryObjectFromReference(faceRef) is Face face)
                         {
                             foreach (var curveLoop in face.GetEdgesAsCurveLoops())
                             {
@@ -462,17 +462,17 @@ namespace SelsaVex.FlatSurfaceStrategies
                                 if (isContained && i <= minCount)
                                 {
                                     minCount = i;
-                                    closestCurveLoop = curveLoop;
+                                    selectedCurveLoop = curveLoop;
                                 }
                             }
                         }
                     }
 
-                    if (closestCurveLoop == null) closestCurveLoop = fallbackCurveLoop;
+                    if (selectedCurveLoop == null) selectedCurveLoop = fallbackCurveLoop;
 
-                    if (closestCurveLoop != null)
+                    if (selectedCurveLoop != null)
                     {
-                        points = closestCurveLoop.Select(c => c.GetEndPoint(0)).ToList();
+                        points = selectedCurveLoop.Select(c => c.GetEndPoint(0)).ToList();
                         if (instance.FacingFlipped ^ instance.HandFlipped) points.Reverse();
                         flatSurfaceElement.Mesh.FillFromPoints(points, linkTransform);
                         // If no loop is found, control falls through to the default direction at

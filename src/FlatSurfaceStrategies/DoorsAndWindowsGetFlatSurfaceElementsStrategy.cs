@@ -39,9 +39,9 @@ namespace SelsaVex.FlatSurfaceStrategies
                 throw new Exception("Exporter is designed for doors and windows only");
 
             Document doc = view3d.Document;
-            MeshCreator mshcrt = new MeshCreator();
+            MeshCreator meshCreator = new MeshCreator();
 
-            using CustomExporter exporter = new CustomExporter(doc, mshcrt);
+            using CustomExporter exporter = new CustomExporter(doc, meshCreator);
             // Keeps one element's export error from aborting the whole view, so the rest still
             // yield meshes.
             exporter.ShouldStopOnError = false;
@@ -49,7 +49,7 @@ namespace SelsaVex.FlatSurfaceStrategies
 
             List<FlatSurfaceElement> elements = new List<FlatSurfaceElement>();
 
-            foreach (var mesh in mshcrt.MeshByElementIdPath)
+            foreach (var mesh in meshCreator.MeshByElementIdPath)
             {
                 var element = GetFlatSurfaceElement(mesh.Key, mesh.Value, view3d, type);
                 // Null results (elements that threw) and empty meshes are dropped, so the returned
@@ -371,9 +371,9 @@ namespace SelsaVex.FlatSurfaceStrategies
                     List<XYZ> vertices = new List<XYZ>();
 
                     double minCenterDistance = Double.MaxValue;
-                    double minSquareFeet = Double.MaxValue;
+                    double minEdgeCount = Double.MaxValue;
 
-                    CurveLoop closest = null, smaller = null;
+                    CurveLoop selected = null, nearest = null;
 
                     // For a plain roof, the opening is looked for among the loops on the roof's
                     // bottom faces.
@@ -388,13 +388,13 @@ namespace SelsaVex.FlatSurfaceStrategies
                             continue;
                         }
 
-                        foreach (CurveLoop list in face.GetEdgesAsCurveLoops())
+                        foreach (CurveLoop loop in face.GetEdgesAsCurveLoops())
                         {
                             bool isCandidate = true;
 
                             int count = 0;
 
-                            foreach (Curve curve in list)
+                            foreach (Curve curve in loop)
                             {
                                 count++;
                                 if (isCandidate)
@@ -427,28 +427,27 @@ namespace SelsaVex.FlatSurfaceStrategies
                                 if (distance < minCenterDistance)
                                 {
                                     minCenterDistance = distance; //Save distance
-                                    smaller = list; // Save Curve
+                                    nearest = loop; // Save Curve
                                 }
                             }
 
                             // Among candidates the one with the fewest edges wins, and ties go to
-                            // the later loop; count is compared with a variable named for area but
-                            // it holds edge counts.
-                            if (isCandidate && count <= minSquareFeet)
+                            // the later loop.
+                            if (isCandidate && count <= minEdgeCount)
                             {
-                                minSquareFeet = count;
-                                closest = list;
+                                minEdgeCount = count;
+                                selected = loop;
                             }
                         }
                     }
 
                     // If no loop fits inside the box, the loop nearest the center is used instead.
-                    if (closest == null)
+                    if (selected == null)
                     {
-                        closest = smaller;
+                        selected = nearest;
                     }
 
-                    vertices = closest.Select(c => c.GetEndPoint(0)).ToList();
+                    vertices = selected.Select(c => c.GetEndPoint(0)).ToList();
 
                     bool hasFlip = (instance.FacingFlipped ^ instance.HandFlipped);
                     if (hasFlip)
