@@ -27,10 +27,10 @@ namespace SelsaVex.Models
                     continue;
                 }
                 // Keeps only elements with a category that are shown and can be hidden in that
-                // view. The one category id is always left out.
+                // view. Revit links are always left out.
                 var located = new FilteredElementCollector(doc, cv.RevitView.Id)
                         .WhereElementIsNotElementType()
-                        .Where(x => x.Category != null && (long)x.Category.BuiltInCategory != -2001352L && !x.IsHidden(cv.RevitView) && x.CanBeHidden(cv.RevitView))
+                        .Where(x => x.Category != null && x.Category.BuiltInCategory != BuiltInCategory.OST_RvtLinks && !x.IsHidden(cv.RevitView) && x.CanBeHidden(cv.RevitView))
                         .ToList();
 
                 // Except drops elements already gathered from earlier views, so an element shown

@@ -610,7 +610,7 @@ public class FilteredView : Enumeration
     return new FilteredElementCollector(view.Document, view.Id)
       .WhereElementIsNotElementType()
       .Where(x => x.Category is not null &&
-                  x.Category.Id.Value != -2001352 && // OST_RvtLinks
+                  x.Category.Id.Value != (long)BuiltInCategory.OST_RvtLinks &&
                   x.CanBeHidden(view) &&
                   !x.IsHidden(view));
   }
