@@ -310,8 +310,7 @@ public class FilteredView : Enumeration
     // the opening sits in the view.
     if (curtainGridSet is not null && !curtainGridSet.IsEmpty)
     {
-      ElementId roofId = roof.Id;
-      elementIds.Add(roofId);
+      elementIds.Add(roof.Id);
     }
     return elementIds;
   }
@@ -428,12 +427,10 @@ public class FilteredView : Enumeration
     {
       // A plain exterior wall host is not added, only curtain walls and curtain systems.
       case Wall { WallType: { Function :WallFunction.Exterior, Kind: WallKind.Curtain} } wall:
-        ElementId id = wall.Id;
-        elementIds.Add(id);
+        elementIds.Add(wall.Id);
         break;
       case CurtainSystem:
-        ElementId id2 = host.Id;
-        elementIds.Add(id2);
+        elementIds.Add(host.Id);
         break;
     }
 

@@ -46,9 +46,8 @@ internal class LinkedElementIdPath
     /// </summary>
     public Transform? GetFirstLinkTotalTransform(Document rootDocument)
     {
-        Document current = rootDocument;
         return ElementIds.Count > 1
-            ? (current.GetElement(ElementIds[0]) as RevitLinkInstance)?.GetTotalTransform()
+            ? (rootDocument.GetElement(ElementIds[0]) as RevitLinkInstance)?.GetTotalTransform()
             : Transform.Identity;
     }
 

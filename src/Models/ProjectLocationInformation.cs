@@ -24,10 +24,7 @@ namespace SelsaVex.Models
 
             // Angle from project north to true north in radians, as stored on the project base
             // point.
-            BuiltInParameter builtInParameter = BuiltInParameter.BASEPOINT_ANGLETON_PARAM;
-
-            double angle = element.get_Parameter(builtInParameter).AsDouble();
-            result.AngleToNorth = angle;
+            result.AngleToNorth = element.get_Parameter(BuiltInParameter.BASEPOINT_ANGLETON_PARAM).AsDouble();
 
             // The stored origin choice decides which point supplies Position; InternalOrigin keeps
             // it at zero.

@@ -67,8 +67,7 @@ public class ShaftMeshExtractor {
 		tessellatedShapeBuilder.CloseConnectedFaceSet();
 		tessellatedShapeBuilder.Build();
 		TessellatedShapeBuilderResult result = tessellatedShapeBuilder.GetBuildResult();
-		var res = result.GetGeometricalObjects().OfType<Solid>().ToList();
-		return res;
+		return result.GetGeometricalObjects().OfType<Solid>().ToList();
 	}
 	private static List<Mesh> ConvertSolidToMesh(Solid solid) {
 		List<Mesh> meshes = new List<Mesh>();
