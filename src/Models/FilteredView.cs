@@ -48,7 +48,7 @@ public class FilteredView : Enumeration
     Document document = view3D.Document;
     var shownIds = new HashSet<ElementId>();
 
-    var elementIds = new FilteredElementCollector(document, view3D.Id)
+    var elements = new FilteredElementCollector(document, view3D.Id)
       .WhereElementIsNotElementType()
       .Where(element => element.CanBeHidden(view3D)).ToList();
 
@@ -68,55 +68,55 @@ public class FilteredView : Enumeration
 
     if (this == RoomsView)
     {
-      shownIds = elementIds
+      shownIds = elements
         .Where(element => element.Category != null)
         .SelectMany(RoomsViewShownElementIds).ToHashSet();
     }
     else if (this == RoofView)
     {
-      shownIds = elementIds
+      shownIds = elements
         .Where(element => element.Category != null)
         .SelectMany(RoofViewShownElementIds).ToHashSet();
     }
     else if (this == SkylightsView)
     {
-      shownIds = elementIds
+      shownIds = elements
         .Where(element => element.Category != null)
         .SelectMany(SkylightsViewShownElementIds).ToHashSet();
     }
     else if (this == FloorsView)
     {
-      shownIds = elementIds
+      shownIds = elements
         .Where(element => element.Category != null)
         .SelectMany(FloorsViewShownElementIds).ToHashSet();
     }
     else if (this == WindowsView)
     {
-      shownIds = elementIds
+      shownIds = elements
         .Where(element => element.Category != null)
         .SelectMany(WindowsViewShownElementIds).ToHashSet();
     }
     else if (this == ExteriorWallsView)
     {
-      shownIds = elementIds
+      shownIds = elements
         .Where(element => element.Category != null)
         .SelectMany(ExteriorWallsViewShownElementIds).ToHashSet();
     }
     else if (this == InteriorWallsView)
     {
-      shownIds = elementIds
+      shownIds = elements
         .Where(element => element.Category != null)
         .SelectMany(InteriorWallsViewShownElementIds).ToHashSet();
     }
     else if (this == ShadingDevicesView)
     {
-      shownIds = elementIds
+      shownIds = elements
         .Where(element => element.Category != null)
         .SelectMany(ShadingDevicesViewShownElementIds).ToHashSet();
     }
     else if (this == SpandrelsView)
     {
-      shownIds = elementIds
+      shownIds = elements
         .Where(element => element.Category != null)
         .SelectMany(SpandrelsViewShownElementIds).ToHashSet();
     }
@@ -125,25 +125,25 @@ public class FilteredView : Enumeration
     }
     else if (this == FurnitureView)
     {
-      shownIds = elementIds
+      shownIds = elements
         .Where(element => element.Category != null)
         .SelectMany(FurnitureViewShownElementIds).ToHashSet();
     }
     else if (this == BelowGradeWallsView)
     {
-      shownIds = elementIds
+      shownIds = elements
         .Where(element => element.Category != null)
         .SelectMany(BelowGradeWallsViewShownElementIds).ToHashSet();
     }
     else if (this == ExteriorDoorsView)
     {
-      shownIds = elementIds.Where(element => element.Category != null)
+      shownIds = elements.Where(element => element.Category != null)
         .SelectMany(ExteriorDoorsViewShownElementIds).ToHashSet();
     }
 
     // Every element that can be hidden and is not in the shown set gets hidden, so a view with an
     // empty shown set, such as the outdoor floors view, hides everything in it.
-    var elementIdsToHide = elementIds
+    var elementIdsToHide = elements
       .Where(element => !shownIds.Contains(element.Id))
       .Select(element => element.Id).ToList();
 
@@ -225,14 +225,14 @@ public class FilteredView : Enumeration
     // Only the categories listed stay on; every other visible category is turned off in this view.
     foreach (Category category in GetAllVisibleCategories(view))
     {
-      bool isLink = category.BuiltInCategory == BuiltInCategory.OST_Walls ||
+      bool isVisibleInLinks = category.BuiltInCategory == BuiltInCategory.OST_Walls ||
                     category.BuiltInCategory == BuiltInCategory.OST_Floors ||
                     category.BuiltInCategory == BuiltInCategory.OST_Furniture ||
                     category.BuiltInCategory == BuiltInCategory.OST_Roofs ||
                     category.BuiltInCategory == BuiltInCategory.OST_CurtainWallMullions ||
                     category.BuiltInCategory == BuiltInCategory.OST_Windows ||
                     category.BuiltInCategory == BuiltInCategory.OST_Doors;
-      category.set_Visible(view, isLink);
+      category.set_Visible(view, isVisibleInLinks);
     }
 
     // Elements in the view are hidden unless their category name contains "Link", which leaves the
@@ -461,13 +461,13 @@ public class FilteredView : Enumeration
   private static HashSet<ElementId> ExteriorDoorsViewShownElementIds(Element element)
   {
     if (element.Category.Id.Value != (long)BuiltInCategory.OST_Doors) return [];
-    Element hostType = element.Document.GetElement(element.GetTypeId());
+    Element doorType = element.Document.GetElement(element.GetTypeId());
     
     // This parameter only has to exist on the type; its value is not read.
-    Parameter doorFunctionParameter = hostType.get_Parameter(BuiltInParameter.DOOR_CURTAIN_WALL_TYPE_PARAM);
+    Parameter doorFunctionParameter = doorType.get_Parameter(BuiltInParameter.DOOR_CURTAIN_WALL_TYPE_PARAM);
     if (doorFunctionParameter is null) return [];
 
-    Parameter functionParameter = hostType.LookupParameter("Function");
+    Parameter functionParameter = doorType.LookupParameter("Function");
     if (functionParameter is null) return [];
 
     // The match is on the displayed text, so a different display language or wording makes every
