@@ -14,7 +14,7 @@ public class ShaftMeshExtractor {
 	public static void ClearMeshes() {
 		ShaftMeshes.Clear();
 	}
-	private static List<Solid> GetAllShaftMeshTriangles(Document doc) {
+	private static List<Solid> GetAllShaftSolids(Document doc) {
 		// The cache is reused only once it holds solids. A model with no shaft solids is collected
 		// again on every call.
 		if (ShaftMeshes.Count > 0)
@@ -88,13 +88,13 @@ public class ShaftMeshExtractor {
 			return [];
 		for (int i = 0; i < solids.Count; i++) {
 			Solid solid = solids[i];
-			var meshOfTriangles = GetAllShaftMeshTriangles(doc);
+			var shaftSolids = GetAllShaftSolids(doc);
 			if (solid != null) {
-				foreach (var shaftMesh in meshOfTriangles) {
-					if (shaftMesh != null) {
+				foreach (var shaftSolid in shaftSolids) {
+					if (shaftSolid != null) {
 						// Each shaft solid is subtracted in turn, so the result lacks every shaft
 						// volume.
-						solid = BooleanOperationsUtils.ExecuteBooleanOperation(solid, shaftMesh, BooleanOperationsType.Difference);
+						solid = BooleanOperationsUtils.ExecuteBooleanOperation(solid, shaftSolid, BooleanOperationsType.Difference);
 					}
 				}
 			}
