@@ -116,22 +116,22 @@ namespace SelsaVex.Models
                     var outline = new Outline(b.Min, b.Max);
                     var filter = new BoundingBoxIntersectsFilter(outline);
                     var filteredElements = new FilteredElementCollector(document);
-                    var collector = filteredElements.WherePasses(filter).Select(x => x.Id).ToList();
+                    var intersectingIds = filteredElements.WherePasses(filter).Select(x => x.Id).ToList();
                     // Keeps only the hits that are also in the visible set, so elements hidden in
                     // every export view are left out.
-                    collector = collector.Join(allElements, a => a, 
+                    intersectingIds = intersectingIds.Join(allElements, a => a, 
                                                       b => b.Id, 
                                                       (a, b) => a)
                                          .ToList();
                     // Removes the element itself, since its own box always meets itself.
-                    collector = collector.Where(x => x.Value != flatElement.Id).ToList();
+                    intersectingIds = intersectingIds.Where(x => x.Value != flatElement.Id).ToList();
                     // Hits are narrowed to this wall's own mullions and panels by matching the raw
                     // id values.
-                    var mullionIdsFound = collector.Join(mullionIds, a => a.Value, 
+                    var mullionIdsFound = intersectingIds.Join(mullionIds, a => a.Value, 
                                                                         b => b.Value, 
                                                                         (a, b) => b)
                                                     .ToList();
-                    var panelIdsFound = collector.Join(panelIds, a => a.Value, 
+                    var panelIdsFound = intersectingIds.Join(panelIds, a => a.Value, 
                                                                         b => b.Value, 
                                                                         (a, b) => b)
                                                     .ToList();
