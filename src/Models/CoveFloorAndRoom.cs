@@ -72,17 +72,17 @@ namespace SelsaVex.Models
         public bool CheckIfAnyWithoutRooms() {
             bool showWarningExportForm = false;
             if (Rooms != null) {
-                bool rooms = false;
+                bool anyRoomHasFloor = false;
                 foreach (var room in Rooms) {
                     if (room.Faces != null) {
                         foreach (var face in room.Faces) {
                             if (face.DerrivingElementCategoryName == "Floors") {
-                                rooms = true;
+                                anyRoomHasFloor = true;
                             }
                         }  
                     }
                 }
-                showWarningExportForm |= !rooms;
+                showWarningExportForm |= !anyRoomHasFloor;
             }
 
             if (showWarningExportForm) {
