@@ -280,9 +280,9 @@ namespace SelsaVex.Models
                         // Accumulate total area
                         area += triangleArea;
                         // Calculate the centroid of the triangle (average of vertices)
-                        var center2d = (p1 + p2 + p3) / 3;
+                        var centroid = (p1 + p2 + p3) / 3;
                         // Weight the centroid by the triangle's area
-                        center += center2d * triangleArea;
+                        center += centroid * triangleArea;
                     }
                     catch (ArgumentOutOfRangeException)
                     {
