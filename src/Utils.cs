@@ -146,8 +146,7 @@ namespace SelsaVex
                 httpWebRequest.Headers.Add("Authorization", "Token " + UserInfoStorage.ApiToken);
                 data.Add("si_units", false);
                 data.Add("source", "revit-" + Globals.VERSION);
-                string projectIdArg = projectId;
-                data.Add("project_id", projectIdArg);
+                data.Add("project_id", projectId);
             }
 
             try
