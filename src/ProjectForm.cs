@@ -111,11 +111,11 @@ namespace SelsaVex
 
 				JArray json_data = project_request["data"]["building_types"];
 				var items = json_data.ToObject<List<object>>();
-				List<string> job_list = json_data.Select(entry => entry.ToString()).ToList();
+				List<string> buildingTypes = json_data.Select(entry => entry.ToString()).ToList();
 
-				foreach (String job in job_list)
+				foreach (String buildingType in buildingTypes)
 				{
-					cb_buildingTypeSelection.Items.Add(job);
+					cb_buildingTypeSelection.Items.Add(buildingType);
 				}
 
 				if (cb_buildingTypeSelection.Items.Count > 0)
