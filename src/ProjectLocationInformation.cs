@@ -15,15 +15,13 @@ namespace SelsaVex
 			
 
 
-			//This post introduces some scary hard-coded numbers for categories, be careful!
-			//https://forums.autodesk.com/t5/revit-api-forum/enum-obsolete-warning-when-using-builtincategory-ot-basepoints-and/td-p/10368191
-			var basePoint = new FilteredElementCollector(doc).OfCategory((BuiltInCategory)(-2001271))
+			var basePoint = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_ProjectBasePoint)
 				.FirstElement();
 			// Without a base point, both the angle and the position stay zero.
 			if (basePoint == null) return output;
 
 
-			var angleToNorthParam = (BuiltInParameter)(-1150194);
+			var angleToNorthParam = BuiltInParameter.BASEPOINT_ANGLETON_PARAM;
 			var angleToNorthParamElement = basePoint.get_Parameter(angleToNorthParam);
 			// Revit returns this angle in radians.
 			var rotation = angleToNorthParamElement.AsDouble();
@@ -43,7 +41,7 @@ namespace SelsaVex
 			}
 			else if (coveOriginType == ProjectInfoStorageExtensible.CoveOriginType.SurveyPoint)
 			{
-				var surveyPoint = new FilteredElementCollector(doc).OfCategory((BuiltInCategory)(-2001272))
+				var surveyPoint = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_SharedBasePoint)
 					.FirstElement();
 				// Without a survey point, the rotation is kept and the position stays zero.
 				if (surveyPoint == null) return output;
