@@ -31,10 +31,10 @@ namespace SelsaVex
         /// <summary>
         /// Set the type. Must be called before verification.
         /// </summary>
-        /// <param name="ctTypes">The type</param>
-        internal void SetType(CoveExportType ctTypes)
+        /// <param name="exportType">The type</param>
+        internal void SetType(CoveExportType exportType)
         {
-            LastType = ctTypes;
+            LastType = exportType;
             // Changing type clears the per-view state but keeps the running total.
             LastViewTriangleCount = 0;
             LastIgnored = true;
@@ -64,13 +64,13 @@ namespace SelsaVex
         /// <summary>
         /// Last triangle count if it should be ignored.
         /// </summary>
-        /// <param name="ctTypes"></param>
+        /// <param name="exportType"></param>
         /// <returns></returns>
-        internal bool? LastTrianglesIgnored(CoveExportType ctTypes)
+        internal bool? LastTrianglesIgnored(CoveExportType exportType)
         {
             // Null means the queried type is not the current one, as opposed to false, which means
             // not ignored.
-            if (!VerifyType(ctTypes))
+            if (!VerifyType(exportType))
             {
                 return null;
             }
@@ -96,10 +96,10 @@ namespace SelsaVex
         }
 
         
-        private bool VerifyType(CoveExportType ctTypes)
+        private bool VerifyType(CoveExportType exportType)
         {
-            // Throws if ctTypes is null; with no type set yet it returns false.
-            return ctTypes.Equals(LastType);
+            // Throws if exportType is null; with no type set yet it returns false.
+            return exportType.Equals(LastType);
         }
     }
 }
