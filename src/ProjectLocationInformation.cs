@@ -15,13 +15,15 @@ namespace SelsaVex
 			
 
 
-			var basePoint = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_ProjectBasePoint)
+			//This post introduces some scary hard-coded numbers for categories, be careful!
+			//https://forums.autodesk.com/t5/revit-api-forum/enum-obsolete-warning-when-using-builtincategory-ot-basepoints-and/td-p/10368191
+			var basePoint = new FilteredElementCollector(doc).OfCategory((BuiltInCategory)(-2001271))
 				.FirstElement();
 			// Without a base point, both the angle and the position stay zero.
 			if (basePoint == null) return output;
 
 
-			var angleToNorthParam = BuiltInParameter.BASEPOINT_ANGLETON_PARAM;
+			var angleToNorthParam = (BuiltInParameter)(-1150194);
 			var angleToNorthParamElement = basePoint.get_Parameter(angleToNorthParam);
 			// Revit returns this angle in radians.
 			var rotation = angleToNorthParamElement.AsDouble();
@@ -41,7 +43,7 @@ namespace SelsaVex
 			}
 			else if (coveOriginType == ProjectInfoStorageExtensible.CoveOriginType.SurveyPoint)
 			{
-				var surveyPoint = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_SharedBasePoint)
+				var surveyPoint = new FilteredElementCollector(doc).OfCategory((BuiltInCategory)(-2001272))
 					.FirstElement();
 				// Without a survey point, the rotation is kept and the position stays zero.
 				if (surveyPoint == null) return output;
