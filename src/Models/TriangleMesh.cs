@@ -1,20 +1,6 @@
 using Autodesk.Revit.DB;
-using Newtonsoft.Json.Converters;
 using Newtonsoft.Json;
-using System.Windows.Media;
-using System.Windows;
-using System.Windows.Documents;
-using System.Runtime.CompilerServices;
-using System.Windows.Interop;
-using Autodesk.Revit.UI;
-using Autodesk.Revit.UI.Selection;
 using System.Linq;
-using System.Windows.Controls;
-using System.Data;
-using System.Security.Cryptography;
-using System.Net.Http;
-using System.Net.NetworkInformation;
-using System.Windows.Media.Media3D;
 
 namespace SelsaVex.Models
 {
@@ -77,7 +63,7 @@ namespace SelsaVex.Models
         /// Each model triangle is moved into place by the transform before vertices are matched, so
         /// matching works in the target coordinates.
         /// </summary>
-        public void FillFromMesh(Mesh mesh, Autodesk.Revit.DB.Transform transform, bool reverse)
+        public void FillFromMesh(Mesh mesh, Transform transform, bool reverse)
         {
             var triCount = mesh.NumTriangles;
             for (int tri = 0; tri < triCount; tri++)
@@ -99,7 +85,7 @@ namespace SelsaVex.Models
         /// Builds a single face from the outline points, triangulates it and adds the result. The
         /// points are expected to form one planar face, and a failed build throws.
         /// </summary>
-        public void FillFromPoints(List<XYZ> points, Autodesk.Revit.DB.Transform transform)
+        public void FillFromPoints(List<XYZ> points, Transform transform)
         {
             using (var builder = new TessellatedShapeBuilder())
             {
@@ -133,7 +119,7 @@ namespace SelsaVex.Models
         /// Appends the eight corners of the box without welding, so they are never merged with
         /// existing vertices, then adds twelve triangles, two per side.
         /// </summary>
-        public void FillFromBounds(XYZ min, XYZ max, Autodesk.Revit.DB.Transform transform)
+        public void FillFromBounds(XYZ min, XYZ max, Transform transform)
         {
             List<XYZ> filledVerts = new List<XYZ> {
                 new XYZ(min.X, min.Y, min.Z),
