@@ -657,10 +657,10 @@ class CoveViewHelpers
 
 			try
 			{
-				var closedSheel = room.ClosedShell;
+				var closedShell = room.ClosedShell;
 				DirectShape ds = DirectShape.CreateElement(doc, directShapeCatId);
 				ds.ApplicationId = doc.Application.ActiveAddInId.ToString();
-				ds.SetShape(closedSheel.ToList());
+				ds.SetShape(closedShell.ToList());
 				ds.Name = "Room volume for " + room.Name;
 				OverrideGraphicSettings ogs = new OverrideGraphicSettings();
 				ogs.SetProjectionLineColor(color);
