@@ -226,12 +226,12 @@ public class FilteredView : Enumeration
     foreach (Category category in GetAllVisibleCategories(view))
     {
       bool isVisibleInLinks = category.BuiltInCategory == BuiltInCategory.OST_Walls ||
-                    category.BuiltInCategory == BuiltInCategory.OST_Floors ||
-                    category.BuiltInCategory == BuiltInCategory.OST_Furniture ||
-                    category.BuiltInCategory == BuiltInCategory.OST_Roofs ||
-                    category.BuiltInCategory == BuiltInCategory.OST_CurtainWallMullions ||
-                    category.BuiltInCategory == BuiltInCategory.OST_Windows ||
-                    category.BuiltInCategory == BuiltInCategory.OST_Doors;
+                              category.BuiltInCategory == BuiltInCategory.OST_Floors ||
+                              category.BuiltInCategory == BuiltInCategory.OST_Furniture ||
+                              category.BuiltInCategory == BuiltInCategory.OST_Roofs ||
+                              category.BuiltInCategory == BuiltInCategory.OST_CurtainWallMullions ||
+                              category.BuiltInCategory == BuiltInCategory.OST_Windows ||
+                              category.BuiltInCategory == BuiltInCategory.OST_Doors;
       category.set_Visible(view, isVisibleInLinks);
     }
 
